@@ -1,0 +1,10 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace ObreNia.Desktop.ViewModels;
+
+/// <summary>
+/// Shared root for the view models, so all of them get property change notification.
+/// </summary>
+public abstract class ViewModelBase : ObservableObject
+{
+}

@@ -1,0 +1,12 @@
+using Avalonia.Controls;
+
+namespace ObreNia.Desktop.Views.Dialogs;
+
+public partial class MessageDialogView : UserControl
+{
+    /// <summary>
+    /// Loads the layout from MessageDialogView.axaml; the Message and HasMessage bindings resolve
+    /// against the DataContext.
+    /// </summary>
+    public MessageDialogView() => InitializeComponent();
+}

@@ -1,0 +1,15 @@
+#pragma warning disable CS0649 // Field is never assigned
+#pragma warning disable CS0169 // Field is never used
+using Avalonia.Controls;
+namespace ObreNia.Desktop.Views.Pages;
+public partial class HomeView : UserControl
+{
+    /// <summary>
+    /// Avalonia user control whose layout comes from its markup file.
+    /// </summary>
+    public HomeView()
+    {
+        // Must run first so named controls exist before anything uses them.
+        this.InitializeComponent();
+    }
+}

@@ -1,0 +1,273 @@
+using System;
+
+using Avalonia;
+
+using Avalonia.Controls;
+
+using Avalonia.Controls.Documents;
+
+using Avalonia.Controls.Primitives;
+
+using Avalonia.Controls.Shapes;
+
+using Avalonia.Data;
+
+using Avalonia.Layout;
+
+using Avalonia.Media;
+
+
+namespace ObreNia.Desktop.Views.Pages;
+
+public partial class OrdersView : UserControl
+{
+    private partial class DataTemplateClosure
+    {
+        // Views/Pages/OrdersView.axaml: order row template
+        public static object Build_2(IServiceProvider serviceProvider)
+        {
+            var row = new Border();
+            row.Classes.Add("row");
+
+            // Eight columns, indices 0–7, matching the Grid.SetColumn calls below. Column 0 is 26
+            // px for the checkbox, columns 1 and 2 split the leftover width 2.4:1.6 (60%/40%), and
+            // column 7 sizes to the 40 px actions panel.
+            var grid = new Grid
+            {
+                ColumnDefinitions = new ColumnDefinitions("26,2.4*,1.6*,128,96,104,96,Auto"),
+                ColumnSpacing = 12
+            };
+            row.Child = grid;
+
+            // Seen checkbox
+            var seenBox = new CheckBox { VerticalAlignment = VerticalAlignment.Center, MinWidth = 0 };
+            // IsChecked binds two-way by default, so ticking the box writes back to Seen.
+            seenBox.Bind(ToggleButton.IsCheckedProperty, new Binding("Seen"));
+            seenBox.Bind(Visual.IsVisibleProperty, new Binding("IsNew"));
+            // No Grid.SetColumn here, so the checkbox sits in column 0 by default.
+            grid.Children.Add(seenBox);
+
+            // Order number and details
+            var titlePanel = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Spacing = 1 };
+            Grid.SetColumn(titlePanel, 1);
+            grid.Children.Add(titlePanel);
+
+            // Trimming works here because the star column limits the width of the vertical
+            // StackPanel.
+            var shortNo = new TextBlock
+            {
+                FontSize = 13,
+                FontWeight = FontWeight.SemiBold,
+                TextTrimming = TextTrimming.CharacterEllipsis
+            };
+            shortNo.Bind(TextBlock.TextProperty, new Binding("Order.ShortNo"));
+            titlePanel.Children.Add(shortNo);
+
+            var details = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
+            details.Classes.Add("muted");
+            details.Classes.Add("small");
+            // The runs are joined with " · ". DurationDays is shown as a bare number with no unit.
+            details.Inlines!.Add(BoundRun("Order.Username"));
+            details.Inlines.Add(new Run(" · "));
+            details.Inlines.Add(BoundRun("PlanName"));
+            details.Inlines.Add(new Run(" · "));
+            details.Inlines.Add(BoundRun("Order.DurationDays"));
+            titlePanel.Children.Add(details);
+
+            // Customer
+            var customerPanel = new StackPanel
+            {
+                Orientation = Orientation.Horizontal,
+                Spacing = 10,
+                VerticalAlignment = VerticalAlignment.Center
+            };
+            Grid.SetColumn(customerPanel, 2);
+            grid.Children.Add(customerPanel);
+
+            var avatar = new Border { Width = 30, Height = 30, CornerRadius = new CornerRadius(9) };
+            // A resource observable, rather than a one-time lookup, keeps the brush updated when
+            // the resource changes.
+            avatar.Bind(Border.BackgroundProperty, avatar.GetResourceObservable("BrandSoft"));
+            customerPanel.Children.Add(avatar);
+
+            var initial = new TextBlock
+            {
+                FontWeight = FontWeight.Bold,
+                FontSize = 12,
+                HorizontalAlignment = HorizontalAlignment.Center,
+                VerticalAlignment = VerticalAlignment.Center
+            };
+            initial.Bind(TextBlock.TextProperty, new Binding("Initial"));
+            initial.Bind(TextBlock.ForegroundProperty, initial.GetResourceObservable("BrandText"));
+            avatar.Child = initial;
+
+            var customerName = new TextBlock
+            {
+                FontSize = 13,
+                TextTrimming = TextTrimming.CharacterEllipsis,
+                VerticalAlignment = VerticalAlignment.Center,
+                MaxWidth = 120
+            };
+            // The horizontal StackPanel gives its children unlimited width, so without this
+            // MaxWidth the name would never be trimmed and could push past column 2.
+            customerName.Bind(TextBlock.TextProperty, new Binding("Order.CustomerName"));
+            customerPanel.Children.Add(customerName);
+
+            // Status badges
+            var statusPanel = new StackPanel
+            {
+                Spacing = 3,
+                VerticalAlignment = VerticalAlignment.Center,
+                HorizontalAlignment = HorizontalAlignment.Left
+            };
+            Grid.SetColumn(statusPanel, 3);
+            grid.Children.Add(statusPanel);
+
+            var statusBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
+            statusBadge.Classes.Add("badge");
+            // Each flag switches its class on its own. If more than one is true, several colour
+            // classes apply at once and the styles decide the result.
+            statusBadge.BindClass("success", new Binding("IsReceived"), null);
+            statusBadge.BindClass("danger", new Binding("IsCanceled"), null);
+            statusBadge.BindClass("warning", new Binding("IsPending"), null);
+            statusBadge.BindClass("info", new Binding("IsConfirmed"), null);
+            var statusLabel = new TextBlock();
+            statusLabel.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
+            statusBadge.Child = statusLabel;
+            statusPanel.Children.Add(statusBadge);
+
+            var slowBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
+            slowBadge.Classes.Add("badge");
+            slowBadge.Classes.Add("danger");
+            slowBadge.Bind(Visual.IsVisibleProperty, new Binding("IsSlowWarning"));
+            slowBadge.Child = new TextBlock { Text = "Kontör bekliyor" };
+            statusPanel.Children.Add(slowBadge);
+
+            var editBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
+            editBadge.Classes.Add("badge");
+            editBadge.Classes.Add("info");
+            editBadge.Bind(Visual.IsVisibleProperty, new Binding("CanEditOrder"));
+            // The tooltip shows the same text as the dimmed second line of the badge.
+            editBadge.Bind(ToolTip.TipProperty, new Binding("EditSubText"));
+            var editPanel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 5 };
+            var editClaim = new TextBlock();
+            editClaim.Bind(TextBlock.TextProperty, new Binding("EditClaimText"));
+            editPanel.Children.Add(editClaim);
+            var editSub = new TextBlock { Opacity = 0.7 };
+            editSub.Bind(TextBlock.TextProperty, new Binding("EditSubText"));
+            editPanel.Children.Add(editSub);
+            editBadge.Child = editPanel;
+            statusPanel.Children.Add(editBadge);
+
+            // Price and remaining
+            var price = new TextBlock { FontWeight = FontWeight.SemiBold, VerticalAlignment = VerticalAlignment.Center };
+            Grid.SetColumn(price, 4);
+            price.Bind(TextBlock.TextProperty, new Binding("PriceText"));
+            grid.Children.Add(price);
+
+            var remaining = new TextBlock { FontSize = 13, VerticalAlignment = VerticalAlignment.Center };
+            Grid.SetColumn(remaining, 5);
+            remaining.Bind(TextBlock.TextProperty, new Binding("RemainingText"));
+            grid.Children.Add(remaining);
+
+            // Created time
+            var createdPanel = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Spacing = 1 };
+            Grid.SetColumn(createdPanel, 6);
+            grid.Children.Add(createdPanel);
+
+            var created = new TextBlock { FontSize = 13 };
+            created.Bind(TextBlock.TextProperty, new Binding("CreatedLocalText"));
+            createdPanel.Children.Add(created);
+
+            var createdAgo = new TextBlock();
+            createdAgo.Classes.Add("muted");
+            createdAgo.Classes.Add("small");
+            createdAgo.Bind(TextBlock.TextProperty, new Binding("CreatedAgoText"));
+            createdPanel.Children.Add(createdAgo);
+
+            // Actions
+            var actionsPanel = new Panel { VerticalAlignment = VerticalAlignment.Center, Width = 40 };
+            Grid.SetColumn(actionsPanel, 7);
+            grid.Children.Add(actionsPanel);
+
+            var noAction = new TextBlock { Text = "—", HorizontalAlignment = HorizontalAlignment.Center };
+            noAction.Classes.Add("muted");
+            noAction.Bind(Visual.IsVisibleProperty, new Binding("HasNoAction"));
+            actionsPanel.Children.Add(noAction);
+
+            var actionsButton = new Button();
+            actionsButton.Classes.Add("iconbtn");
+            actionsButton.Bind(Visual.IsVisibleProperty, new Binding("HasAnyAction"));
+            ToolTip.SetTip(actionsButton, "İşlemler");
+            actionsPanel.Children.Add(actionsButton);
+
+            var flyout = new Flyout { Placement = PlacementMode.BottomEdgeAlignedRight };
+            flyout.FlyoutPresenterClasses.Add("menu");
+            var menu = new StackPanel { Width = 230, Margin = new Thickness(8) };
+            flyout.Content = menu;
+
+            // The label of this entry is bound, while the other entries use fixed text.
+            var editItem = MenuItem("ClaimEditCommand", "CanClaimEdit");
+            editItem.Bind(ContentControl.ContentProperty, new Binding("EditMenuText"));
+            menu.Children.Add(editItem);
+
+            var preparedItem = MenuItem("MarkPreparedCommand", "CanConfirm");
+            preparedItem.Content = "Hazırlandı";
+            menu.Children.Add(preparedItem);
+
+            var deliveredItem = MenuItem("MarkDeliveredCommand", "CanDeliver");
+            deliveredItem.Content = "Mağazaya Vardım";
+            menu.Children.Add(deliveredItem);
+
+            var receivedItem = MenuItem("MarkReceivedCommand", "CanReceive");
+            receivedItem.Content = "Teslim Aldım";
+            menu.Children.Add(receivedItem);
+
+            var paidItem = MenuItem("MarkPaidCommand", "CanMarkPaid");
+            paidItem.Content = "Teslim Edildi";
+            menu.Children.Add(paidItem);
+
+            var bulkItem = MenuItem("OpenBulkAssignCommand", "CanBulkAssign");
+            bulkItem.Content = "Çoklu siparişi çöz";
+            menu.Children.Add(bulkItem);
+
+            var cancelItem = MenuItem("CancelCommand", "CanCancel");
+            cancelItem.Bind(TemplatedControl.ForegroundProperty, cancelItem.GetResourceObservable("Danger"));
+            cancelItem.Content = "İptal Et";
+            menu.Children.Add(cancelItem);
+
+            // Assigning the flyout makes a click on the button open the menu.
+            actionsButton.Flyout = flyout;
+
+            var icon = new Path();
+            icon.Classes.Add("icon");
+            icon.Bind(Path.DataProperty, icon.GetResourceObservable("IconMore"));
+            actionsButton.Content = icon;
+
+            return row;
+        }
+
+        /// <summary>
+        /// Returns a Run whose text follows the given binding path on the row's data context.
+        /// </summary>
+        private static Run BoundRun(string path)
+        {
+            var run = new Run();
+            run.Bind(Run.TextProperty, new Binding(path));
+            return run;
+        }
+
+        /// <summary>
+        /// Builds a Button styled as a menu entry, not an Avalonia MenuItem. Visibility comes only
+        /// from its own flag, and hidden entries take no space in the menu's StackPanel.
+        /// </summary>
+        private static Button MenuItem(string commandPath, string visibilityPath)
+        {
+            var item = new Button();
+            item.Classes.Add("menuitem");
+            item.Bind(Button.CommandProperty, new Binding(commandPath));
+            item.Bind(Visual.IsVisibleProperty, new Binding(visibilityPath));
+            return item;
+        }
+    }
+}

@@ -1,0 +1,304 @@
+namespace ObreNia.Desktop.Views.Pages
+{
+    using System;
+    using Avalonia;
+    using Avalonia.Controls;
+    using Avalonia.Controls.Primitives;
+    using Avalonia.Data;
+    using Avalonia.Data.Converters;
+    using Avalonia.Layout;
+    using Avalonia.Markup.Xaml.MarkupExtensions;
+    using Avalonia.Media;
+
+    public partial class OrdersView : 
+        global::Avalonia.Controls.UserControl
+    {
+        private partial class DataTemplateClosure
+        {
+            /// <summary>
+            /// Builds the visual tree for one orders-list row. Every binding resolves against the
+            /// row's DataContext, and nothing here sets it.
+            /// </summary>
+            public static object Build_5(IServiceProvider serviceProvider)
+            {
+                var row = new Border();
+                row.Classes.Add("row");
+
+                // The four star columns split what is left in the ratio 1.6:1.8:1.5:1.7 (6.6 in
+                // all). With 660 px left they get 160, 180, 150 and 170 px. That space comes after
+                // the 26 px and 90 px columns, the Auto column and six 12 px gaps (72 px).
+                var grid = new Grid
+                {
+                    ColumnDefinitions = new ColumnDefinitions
+                    {
+                        new ColumnDefinition(new GridLength(26, GridUnitType.Pixel)),
+                        new ColumnDefinition(new GridLength(1.6, GridUnitType.Star)),
+                        new ColumnDefinition(new GridLength(90, GridUnitType.Pixel)),
+                        new ColumnDefinition(new GridLength(1.8, GridUnitType.Star)),
+                        new ColumnDefinition(new GridLength(1.5, GridUnitType.Star)),
+                        new ColumnDefinition(new GridLength(1.7, GridUnitType.Star)),
+                        new ColumnDefinition(new GridLength(0, GridUnitType.Auto))
+                    },
+                    ColumnSpacing = 12
+                };
+                // Each row builds its own Grid, so the Auto actions column is sized for this row's
+                // buttons only.
+                row.Child = grid;
+
+                // Selection
+                var selection = new CheckBox
+                {
+                    [!ToggleButton.IsCheckedProperty] = new Binding("IsSelected"),
+                    VerticalAlignment = VerticalAlignment.Center,
+                    MinWidth = 0
+                };
+                // With no Grid.SetColumn call, the checkbox sits in column 0.
+                grid.Children.Add(selection);
+
+                // Avatar, care section and patient
+                var patientPanel = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal,
+                    Spacing = 10,
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                // Column indices must follow the ColumnDefinitions order. Adding or removing a
+                // column means renumbering every SetColumn below.
+                Grid.SetColumn(patientPanel, 1);
+                grid.Children.Add(patientPanel);
+
+                // A radius of 9 on a 30 px box gives a rounded square; a circle would need 15.
+                var avatar = new Border
+                {
+                    Width = 30,
+                    Height = 30,
+                    CornerRadius = new CornerRadius(9, 9, 9, 9),
+                    [!Border.BackgroundProperty] = new DynamicResourceExtension("BrandSoft"),
+                    Child = new TextBlock
+                    {
+                        [!TextBlock.TextProperty] = new Binding("AvatarInitial"),
+                        FontWeight = FontWeight.Bold,
+                        FontSize = 12,
+                        [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("BrandText"),
+                        HorizontalAlignment = HorizontalAlignment.Center,
+                        VerticalAlignment = VerticalAlignment.Center
+                    }
+                };
+                patientPanel.Children.Add(avatar);
+
+                var patientTexts = new StackPanel { Spacing = 1 };
+                patientPanel.Children.Add(patientTexts);
+
+                // The star columns can shrink, so long texts get an ellipsis instead of
+                // overflowing into the next column.
+                patientTexts.Children.Add(new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("Order.CareSectionLabel"),
+                    FontWeight = FontWeight.SemiBold,
+                    FontSize = 13,
+                    TextTrimming = TextTrimming.CharacterEllipsis
+                });
+
+                var patientName = new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("Order.PatientName"),
+                    TextTrimming = TextTrimming.CharacterEllipsis
+                };
+                patientName.Classes.Add("muted");
+                patientName.Classes.Add("small");
+                patientTexts.Children.Add(patientName);
+
+                // Status
+                var statusBadge = new Border
+                {
+                    VerticalAlignment = VerticalAlignment.Center,
+                    HorizontalAlignment = HorizontalAlignment.Left,
+                    Child = new TextBlock
+                    {
+                        [!TextBlock.TextProperty] = new Binding("StatusText")
+                    }
+                };
+                Grid.SetColumn(statusBadge, 2);
+                // Appearance comes from styles that select on these class names, so renaming a
+                // class detaches its style.
+                statusBadge.Classes.Add("badge");
+                statusBadge.Classes.Add("danger");
+                grid.Children.Add(statusBadge);
+
+                // Care and service
+                var carePanel = new StackPanel
+                {
+                    VerticalAlignment = VerticalAlignment.Center,
+                    Spacing = 1
+                };
+                Grid.SetColumn(carePanel, 3);
+                grid.Children.Add(carePanel);
+
+                carePanel.Children.Add(new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("Order.CareName"),
+                    FontSize = 12.5,
+                    TextTrimming = TextTrimming.CharacterEllipsis
+                });
+
+                var serviceLabel = new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("ServiceLabel")
+                };
+                serviceLabel.Classes.Add("muted");
+                serviceLabel.Classes.Add("small");
+                carePanel.Children.Add(serviceLabel);
+
+                var creditBadge = new Border
+                {
+                    HorizontalAlignment = HorizontalAlignment.Left,
+                    [!Visual.IsVisibleProperty] = new Binding("IsSosOrder"),
+                    Child = new TextBlock { Text = "Kontör bekliyor" }
+                };
+                creditBadge.Classes.Add("badge");
+                creditBadge.Classes.Add("danger");
+                carePanel.Children.Add(creditBadge);
+
+                // The full Detail also goes into the tooltip, because the inline copy is dimmed
+                // and can be crowded out by the column width.
+                var sosBadge = new Border
+                {
+                    HorizontalAlignment = HorizontalAlignment.Left,
+                    [!Visual.IsVisibleProperty] = new Binding("SosBadge.IsVisible"),
+                    [!ToolTip.TipProperty] = new Binding("SosBadge.Detail"),
+                    Child = new StackPanel
+                    {
+                        Orientation = Orientation.Horizontal,
+                        Spacing = 5,
+                        Children =
+                        {
+                            new TextBlock
+                            {
+                                [!TextBlock.TextProperty] = new Binding("SosBadge.Title")
+                            },
+                            new TextBlock
+                            {
+                                [!TextBlock.TextProperty] = new Binding("SosBadge.Detail"),
+                                Opacity = 0.7
+                            }
+                        }
+                    }
+                };
+                sosBadge.Classes.Add("badge");
+                sosBadge.Classes.Add("info");
+                carePanel.Children.Add(sosBadge);
+
+                // Courier
+                var courierPanel = new StackPanel
+                {
+                    VerticalAlignment = VerticalAlignment.Center,
+                    Spacing = 1
+                };
+                Grid.SetColumn(courierPanel, 4);
+                grid.Children.Add(courierPanel);
+
+                // Name and plate follow IsShowingCourier, but the missing-courier badge follows a
+                // separate flag. If both flags agree, both parts show or neither does.
+                courierPanel.Children.Add(new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("CourierName"),
+                    FontWeight = FontWeight.SemiBold,
+                    FontSize = 13,
+                    [!Visual.IsVisibleProperty] = new Binding("IsShowingCourier")
+                });
+
+                var courierPlate = new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("CourierPlate"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsShowingCourier")
+                };
+                courierPlate.Classes.Add("muted");
+                courierPlate.Classes.Add("small");
+                courierPanel.Children.Add(courierPlate);
+
+                var noCourierBadge = new Border
+                {
+                    HorizontalAlignment = HorizontalAlignment.Left,
+                    [!Visual.IsVisibleProperty] = new Binding("IsCourierMissing"),
+                    Child = new TextBlock { Text = "Kurye atanmadı" }
+                };
+                noCourierBadge.Classes.Add("badge");
+                noCourierBadge.Classes.Add("warning");
+                courierPanel.Children.Add(noCourierBadge);
+
+                // Address and delivery time
+                var addressPanel = new StackPanel
+                {
+                    VerticalAlignment = VerticalAlignment.Center,
+                    Spacing = 1,
+                    [!Visual.IsVisibleProperty] = new Binding("IsShowingCourier")
+                };
+                Grid.SetColumn(addressPanel, 5);
+                grid.Children.Add(addressPanel);
+
+                addressPanel.Children.Add(new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("Address"),
+                    FontSize = 12.5,
+                    TextTrimming = TextTrimming.CharacterEllipsis
+                });
+
+                // This and the next TextBlock share DeliveryText and use opposite IsScheduled
+                // conditions, so exactly one shows: muted when unscheduled, danger-coloured when
+                // scheduled.
+                var unscheduledDelivery = new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("DeliveryText"),
+                    [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Muted"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsScheduled") { Converter = BoolConverters.Not }
+                };
+                unscheduledDelivery.Classes.Add("small");
+                addressPanel.Children.Add(unscheduledDelivery);
+
+                var scheduledDelivery = new TextBlock
+                {
+                    [!TextBlock.TextProperty] = new Binding("DeliveryText"),
+                    [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Danger"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsScheduled")
+                };
+                scheduledDelivery.Classes.Add("small");
+                addressPanel.Children.Add(scheduledDelivery);
+
+                // Actions
+                var actionsPanel = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal,
+                    Spacing = 6,
+                    VerticalAlignment = VerticalAlignment.Center
+                };
+                Grid.SetColumn(actionsPanel, 6);
+                grid.Children.Add(actionsPanel);
+
+                // An invisible control takes no layout space, so hiding this button also narrows
+                // the Auto column for the row.
+                var deliveredButton = new Button
+                {
+                    [!Button.CommandProperty] = new Binding("MarkDeliveredCommand"),
+                    [!Visual.IsVisibleProperty] = new Binding("IsShowingCourier"),
+                    Content = "Teslim Edildi"
+                };
+                deliveredButton.Classes.Add("chip");
+                actionsPanel.Children.Add(deliveredButton);
+
+                // The button's content comes from the view model, so the label can change without
+                // changing this template.
+                var openButton = new Button
+                {
+                    [!Button.CommandProperty] = new Binding("OpenOrderCommand"),
+                    [!ContentControl.ContentProperty] = new Binding("FileRecordButtonContent")
+                };
+                openButton.Classes.Add("chip");
+                actionsPanel.Children.Add(openButton);
+
+                // The outer Border is the template root, so the "row" style class applies to the
+                // whole row.
+                return row;
+            }
+        }
+    }
+}
