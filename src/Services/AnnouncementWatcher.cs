@@ -80,7 +80,7 @@ public sealed class AnnouncementWatcher : IDisposable
 			while (!_stopped && _queue.TryDequeue(out var announcement))
 			{
 				await _services.Dialogs.ShowAsync(new AnnouncementDialogViewModel(announcement, _services));
-				var recorded = await _services.Api.MarkSeenAsync(announcement.Id);
+				var recorded = await _services.Api.MarkSeenAsync([announcement.Id]);
 				// When marking as seen fails, the id is forgotten so a later poll can offer it
 				// again.
 				if (!recorded.IsSuccess)

@@ -105,13 +105,11 @@ public sealed class DemoFleetApi
             c.Lng += (tLng - c.Lng) * 0.18;
         }
         var now = DateTimeOffset.UtcNow;
-        // Offline couriers are still returned at their frozen position, with current timestamps.
+        // Offline couriers are still returned at their frozen position, with their stale timestamp.
         return ApiOutcome<IReadOnlyList<CourierLocation>>.Ok(_couriers.Select(c => new CourierLocation(
-            c.Id, c.Name, c.Phone,
-            new WebCheckpoint(c.Lat, c.Lng, DateKind.Point, now, 10, Speed: null, Battery: 100, Signal: 4), now,
-            Kind: c.Vehicle, Status: c.Status, OrderNumber: c.Order, RestaurantName: c.Restaurant, AppVersion: "2.1.0",
-            LastConnectedAt: now,
-            LastPoint: new WebCheckpoint(c.DestLat, c.DestLng, DateKind.Point, now.AddMinutes(-4), 10, Speed: null, Battery: 100, Signal: 4),
-            LastPointAt: now.AddMinutes(-4))).ToList());
+            c.Id, c.Name, c.Phone, c.Lat, c.Lng, c.Offline ? _staleAt : now,
+            IsBusy: c.Status is not null, OrderStatus: c.Status, OrderNumber: c.Order, RestaurantName: c.Restaurant,
+            VehicleType: c.Vehicle, DestinationLatitude: c.Status is null ? null : c.DestLat,
+            DestinationLongitude: c.Status is null ? null : c.DestLng)).ToList());
     }
 }

@@ -303,9 +303,9 @@ public sealed partial class ShellViewModel : ViewModelBase, IDisposable
 
             // Havale sonucu popup'ı: ilk yüklemede baz alınır, sonraki tazelemelerde yeni bir karar oluştu mu denetlenir.
             if (_balanceBaseline && dto.LastDecidedTopUpId is { } lastId && lastId != _lastDecidedTopUp &&
-                dto.LastDecidedStatus is TopUpStatus.Approved or TopUpStatus.Rejected)
+                dto.LastDecidedStatus is TopUpStatuses.Approved or TopUpStatuses.Rejected)
             {
-                if (dto.LastDecidedStatus == TopUpStatus.Approved)
+                if (dto.LastDecidedStatus == TopUpStatuses.Approved)
                     Services.Toasts.Show(ToastKind.Success, "Havaleniz onaylandı!", "Kontörler bakiyenize yansıtıldı.",
                         "Cüzdanı Görüntüle", () => Navigate("wallet"), 15);
                 else

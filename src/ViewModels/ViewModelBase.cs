@@ -2,6 +2,9 @@ using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace ObreNia.Desktop.ViewModels;
 
-public partial class ViewModelBase : ObservableObject
+/// <summary>
+/// Shared root for the view models, so all of them get property change notification.
+/// </summary>
+public abstract partial class ViewModelBase : ObservableObject
 {
 }

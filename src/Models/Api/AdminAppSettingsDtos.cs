@@ -19,7 +19,10 @@ public sealed record RegionPricingDto(
     List<PricingTierDto> Tiers,
     string Neighborhood = "",
     decimal BaseFeeAmount = 0m,
-    decimal RestaurantFeeAmount = 0m);
+    decimal RestaurantFeeAmount = 0m)
+{
+    public bool HasRule => PricingModel is not null;
+}
 
 public sealed record BadWeatherRegionDto(
     Guid Id,

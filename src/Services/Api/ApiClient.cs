@@ -67,7 +67,7 @@ public sealed class ApiClient : IDisposable
     /// Kullanıcı uygulamayı kapatıp güncellenmiş sürümle yeniden açana kadar bu mesajla kısa devre yapılır.
     private volatile string? _updateRequiredMessage;
 
-    public ApiClient(Uri baseAddress, string internalKey, AuthTokenStore? tokens = null, HttpMessageHandler? handler = null)
+    public ApiClient(Uri baseAddress, string? internalKey = null, AuthTokenStore? tokens = null, HttpMessageHandler? handler = null)
     {
         BaseAddress = baseAddress;
         // A null key is kept as an empty string so the property never returns null.

@@ -2,7 +2,6 @@ using ObreNia.Desktop.Models;
 using ObreNia.Desktop.Models.Api;
 using ObreNia.Shared;
 using ObreNia.Shared.DTOs.Integrations;
-using ObreNia.Shared.DTOs.Orders;
 
 namespace ObreNia.Desktop.Services.Api;
 
@@ -187,9 +186,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     }
 
     public Task<ApiOutcome<CreditBalanceDto>> GetBalanceAsync(CancellationToken ct = default) =>
-        Ok(new CreditBalanceDto(_credit, Low: _credit <= DemoLowCreditThreshold,
-            ThresholdCredits: DemoLowCreditThreshold,
-            AwaitingCreditCount: _orders.Count(IsAwaitingCredit)));
+        Ok(new CreditBalanceDto(_credit, null, null, null, "", IsLow: _credit <= DemoLowCreditThreshold,
+            LowCreditThreshold: DemoLowCreditThreshold,
+            CreditWaitingOrderCount: _orders.Count(IsAwaitingCredit)));
 
     public Task<ApiOutcome<RestaurantMetricsDto>> GetRestaurantMetricsAsync(int days, CancellationToken ct = default)
     {
@@ -394,7 +393,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         CompanyRestaurantDto? r = _restaurants.FirstOrDefault(x => x.Id == id);
         return r is null
             ? Fail<OverdraftDto>("Mağaza bulunamadı.")
-            : Ok(new OverdraftDto(r.BusinessName, 320, 500, OpenBalance: 0m));
+            : Ok(new OverdraftDto(r.BusinessName, 320, 500, OverdraftDebt: 0m));
     }
 
     public Task<ApiOutcome<decimal?>> SetRestaurantFeeAsync(Guid id, decimal? amount, CancellationToken ct = default)
@@ -451,20 +450,20 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         {
             16 => new List<LocationOptionDto>
             {
-                new(1601, "Nilüfer", ProvinceId: 16),
-                new(1602, "Osmangazi", ProvinceId: 16),
-                new(1603, "Yıldırım", ProvinceId: 16),
-                new(1604, "Mudanya", ProvinceId: 16),
+                new(1601, "Nilüfer", ParentCode: 16),
+                new(1602, "Osmangazi", ParentCode: 16),
+                new(1603, "Yıldırım", ParentCode: 16),
+                new(1604, "Mudanya", ParentCode: 16),
             },
             34 => new List<LocationOptionDto>
             {
-                new(3401, "Kadıköy", ProvinceId: 34),
-                new(3402, "Beşiktaş", ProvinceId: 34),
+                new(3401, "Kadıköy", ParentCode: 34),
+                new(3402, "Beşiktaş", ParentCode: 34),
             },
             _ => new List<LocationOptionDto>
             {
-                new(601, "Çankaya", ProvinceId: 6),
-                new(602, "Keçiören", ProvinceId: 6),
+                new(601, "Çankaya", ParentCode: 6),
+                new(602, "Keçiören", ParentCode: 6),
             },
         };
         return Ok(list);
@@ -478,13 +477,13 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             string[] names = ["Mevlana", "Millet", "Mimarsinan", "Yavuzselim", "Yeşil", "Güllük",
                               "Vaktif", "Hamitler", "Çavuşbey", "Ulus", "Bağlarbaşı", "Davutkadı"];
             return Ok(names.Select((n, i) =>
-                new LocationOptionDto(16030 + i, n + " Mahallesi", DistrictId: 1603)).ToList());
+                new LocationOptionDto(16030 + i, n + " Mahallesi", ParentCode: 1603)).ToList());
         }
         return Ok(new List<LocationOptionDto>
         {
-            new(districtId * 10 + 1, "Merkez Mahallesi", DistrictId: districtId),
-            new(districtId * 10 + 2, "Yeni Mahalle", DistrictId: districtId),
-            new(districtId * 10 + 3, "Cumhuriyet Mahallesi", DistrictId: districtId),
+            new(districtId * 10 + 1, "Merkez Mahallesi", ParentCode: districtId),
+            new(districtId * 10 + 2, "Yeni Mahalle", ParentCode: districtId),
+            new(districtId * 10 + 3, "Cumhuriyet Mahallesi", ParentCode: districtId),
         });
     }
 
@@ -509,10 +508,10 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             .Select(o => new OverdueOrderDto(o.OrderId, o.OrderNumber, o.RestaurantName, o.Status, o.CreatedAtUtc,
                 (int)(DateTimeOffset.UtcNow - o.CreatedAtUtc).TotalMinutes,
                 o.DeliveryAddressText, o.CustomerName, o.AssignedCourierId, o.CourierName,
-                CustomerPhone: "+905320000011",
-                CustomerAddressTitle: "Nilüfer civarı",
-                LastSeenUtc: DateTimeOffset.UtcNow.AddMinutes(-3),
-                AssignedCourierPhone: null, o.RestaurantId, DeliveryOverdue: false,
+                CourierPhone: "+905320000011",
+                CourierLocationText: "Nilüfer civarı",
+                CourierLocationAtUtc: DateTimeOffset.UtcNow.AddMinutes(-3),
+                CourierLocationMapUrl: null, o.RestaurantId, HasLogo: false,
                 AwaitingCredit: IsAwaitingCredit(o), o.OrderGroupId, o.OrderGroupStatus)).ToList());
 
     private bool Update(Guid orderId, Func<OrderListItemDto, OrderListItemDto> change)

@@ -26,7 +26,7 @@ public interface IAnnouncementsApi
     Task<ApiOutcome<DownloadedFile>> DownloadImageAsync(Guid id, CancellationToken ct = default);
 
     /// <summary>فهرست صفحه‌بندی‌شدهٔ اعلان‌ها.</summary>
-    Task<ApiOutcome<PagedDto<AnnouncementListItemDto>>> ListAnnouncementsAsync(int page, CancellationToken ct = default);
+    Task<ApiOutcome<PagedDto<AnnouncementListItemDto>>> ListAnnouncementsAsync(int page = 1, CancellationToken ct = default);
 
     /// <summary>ایجاد اعلان برای همهٔ پیک‌ها یا پیک‌های انتخاب‌شده، با عکس اختیاری.</summary>
     Task<ApiOutcome<bool>> CreateAnnouncementAsync(string title, string body, bool allCouriers, IReadOnlyList<Guid> courierIds, UploadFile image, CancellationToken ct = default);

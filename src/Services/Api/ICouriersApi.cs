@@ -17,7 +17,7 @@ public interface ICouriersApi
     /// The same period and amount apply to every listed courier; period may be null, and the int
     /// result is returned as an outcome.
     /// </summary>
-    Task<ApiOutcome<int>> SetSalaryPlansAsync(IReadOnlyList<Guid> courierIds, int? period, decimal amount, CancellationToken ct = default);
+    Task<ApiOutcome<int>> SetSalaryPlansAsync(IReadOnlyList<Guid> courierIds, int? period = null, decimal amount = 0, CancellationToken ct = default);
 
     Task<ApiOutcome<CourierDetailDto>> GetCourierDetailAsync(Guid id, CancellationToken ct = default);
 

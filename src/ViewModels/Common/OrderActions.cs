@@ -34,7 +34,7 @@ public static class OrderGroupActions
         // dialog is shown.
         if (row.Order.OrderGroupId is not { } groupId) return false;
         if (!await services.Dialogs.ConfirmAsync("Çoklu sipariş çözülsün mü?",
-                "Siparişler tek tek dağıtılacak.", "Çöz", "Vazgeç", danger: false))
+                "Siparişler tek tek dağıtılacak.", "Çöz", "Vazgeç", destructive: false))
             return false;
 
         // Api is cast to IOrdersApi; it throws InvalidCastException if that interface is not

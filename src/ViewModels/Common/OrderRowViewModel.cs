@@ -89,6 +89,16 @@ public sealed partial class OrderRowViewModel : ViewModelBase
 
     public bool AwaitingCredit => Order.AwaitingCredit;
 
+    public bool IsHeld => HoldRemaining is not null;
+
+    public bool HasCourier => Order.AssignedCourierId is not null;
+
+    /// <summary>A member of a multi-order group that is still open (1) or on offer (2).</summary>
+    public static bool IsOpenGroupMember(ObreNia.Desktop.Models.Api.OrderListItemDto o) =>
+        o.OrderGroupId is not null && o.OrderGroupStatus is 1 or 2;
+
+    public bool HasGroupBadge => IsOpenGroupMember(Order);
+
     public string GroupBadgeText => HasGroupBadge
         ? (Order.OrderGroupStatus is 2 ? "Çoklu sipariş · teklifte" : "Çoklu sipariş")
         : "";

@@ -42,6 +42,7 @@ public sealed partial class OverdueRowViewModel : ViewModelBase
 
     public string RestaurantInitial => string.IsNullOrWhiteSpace(Order.RestaurantName) ? "?" : Order.RestaurantName[..1].ToUpperInvariant();
 
+    public bool HasCourier => Order.CourierId is not null;
     public bool NoCourier => !HasCourier;
     public bool AwaitingCredit => Order.AwaitingCredit;
 

@@ -62,13 +62,13 @@ public abstract partial class PageViewModel : ViewModelBase, IDisposable
 
 	/// <summary>
 	/// Returns whether the outcome succeeded; on failure it shows an error toast with the outcome's
-	/// message unless toast is false.
+	/// message unless toast is false, or silentNotFound is set and the record is gone (HTTP 404).
 	/// </summary>
-	protected bool Check<T>(ApiOutcome<T> outcome, bool toast = true)
+	protected bool Check<T>(ApiOutcome<T> outcome, bool toast = true, bool silentNotFound = false)
 	{
 		if (outcome.IsSuccess)
 			return true;
-		if (toast)
+		if (toast && !(silentNotFound && outcome.StatusCode == 404))
 			Services.Toasts.Error("İşlem tamamlanamadı", outcome.Error);
 		return false;
 	}

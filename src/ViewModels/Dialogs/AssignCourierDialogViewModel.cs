@@ -2,6 +2,7 @@ using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObreNia.Desktop.Models.Api;
+using ObreNia.Desktop.Services;
 using ObreNia.Desktop.Services.Api;
 using ObreNia.Desktop.Services.UI;
 using ObreNia.Desktop.ViewModels.Common;
@@ -31,7 +32,7 @@ public sealed partial class AssignCourierDialogViewModel : DialogViewModel
     [ObservableProperty] private CourierOption? _selectedCourier;
     [ObservableProperty] private List<CourierOption> _couriers = new();
 
-    public AssignCourierDialogViewModel(AppServices services, IReadOnlyList<AssignSummary> orders, string? currentCourier)
+    public AssignCourierDialogViewModel(AppServices services, IReadOnlyList<AssignSummary> orders, string? currentCourier = null)
     {
         _services = services;
         _orders = orders;

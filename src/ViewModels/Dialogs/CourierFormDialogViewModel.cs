@@ -29,7 +29,7 @@ public sealed partial class CourierFormDialogViewModel : DialogViewModel
     public List<Option> BloodOptions { get; }
     public List<Option> VehicleOptions { get; }
 
-    public CourierFormDialogViewModel(AppServices services, CourierDetailDto? detail)
+    public CourierFormDialogViewModel(AppServices services, CourierDetailDto? detail = null)
     {
         _services = services;
         _detail = detail;
@@ -37,7 +37,7 @@ public sealed partial class CourierFormDialogViewModel : DialogViewModel
         Title = IsEdit ? "Kuryeyi Düzenle" : "Yeni Kurye";
         Subtitle = "Ad, soyad, telefon ve kan grubu zorunludur; diğer bilgileri sonra da tamamlayabilirsiniz. Kuryenin mobil panel hesabı telefon doğrulamasıyla açılır.";
 
-        BloodOptions = TurkishLabels.BloodGroups.Select(x => new Option(x.Value, x.Label)).ToList();
+        BloodOptions = TurkishLabels.BloodGroups.Select(x => new Option(x.Value, x.Name)).ToList();
         // In edit mode the "not selected" entry is left out, so an existing courier always has a
         // concrete vehicle; Load falls back to the first option when the stored type matches none.
         VehicleOptions = IsEdit

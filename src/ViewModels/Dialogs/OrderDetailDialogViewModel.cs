@@ -25,6 +25,8 @@ public sealed class OrderDetailDialogViewModel : DialogViewModel
 
     public OrderRowViewModel Row { get; }
 
+    public OrderListItemDto Order => Row.Order;
+
     public List<string> Products { get; }
 
     public string CourierText => Row.Order.CourierName ?? "Henüz atanmadı";

@@ -837,7 +837,7 @@ public sealed partial class PricingRuleDialogViewModel : DialogViewModel
             if (!await _services.Dialogs.ConfirmAsync(
                     "Maaş planı kaldırılsın mı?",
                     "Tüm kuryelerin maaş planı kaldırılır. Yeni paketler yeniden bölge fiyatlandırma kuralına göre hesaplanır; önceki paketler eski bilgileriyle kalır.",
-                    "Evet, kaldır", isDestructive: true))
+                    "Evet, kaldır", destructive: true))
                 return;
 
             IsBusy = true;
@@ -865,7 +865,7 @@ public sealed partial class PricingRuleDialogViewModel : DialogViewModel
         if (!await _services.Dialogs.ConfirmAsync(
                 "Kural temizlensin mi?",
                 districtCount == 1 ? "Bu ilçedeki fiyatlandırma kuralı kaldırılacak." : $"{districtCount} ilçenin fiyatlandırma kuralı kaldırılacak.",
-                "Evet, temizle", isDestructive: true))
+                "Evet, temizle", destructive: true))
             return;
 
         IsBusy = true;

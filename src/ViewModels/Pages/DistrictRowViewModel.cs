@@ -62,6 +62,7 @@ public sealed partial class DistrictRowViewModel : ViewModelBase
 
     public string IntakeActionText => IsOpen ? "Havuzu Kapat" : "Havuzu Aç";
 
+    public bool HasRule => Region.HasRule;
     public bool NoRule => !HasRule;
     public string RuleText => HasRule ? TurkishLabels.RuleSummary(Region) : "Tanımlı değil";
     public string RuleHint => HasRule ? "" : "Kurye ücreti tanımlanana kadar bu ilçeden firma kuryelerine sipariş gitmez.";

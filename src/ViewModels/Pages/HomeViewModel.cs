@@ -206,4 +206,13 @@ public sealed partial class HomeViewModel : PageViewModel
     [RelayCommand] private void OpenReports() => Services.NavigateTo?.Invoke("report-earnings");
 
     [RelayCommand] private void OpenCouriers() => Services.NavigateTo?.Invoke("couriers");
+
+    /// <summary>Orders still waiting for a courier come first, then those on the way, then delivered, then cancelled.</summary>
+    private static int OrderStatusRank(OrderListItemDto o) => o.Status switch
+    {
+        1 or 2 or 3 => 0,
+        4 or 8 or 5 => 1,
+        6 => 2,
+        _ => 3,
+    };
 }

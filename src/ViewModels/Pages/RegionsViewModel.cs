@@ -296,7 +296,7 @@ public sealed partial class RegionsViewModel : PageViewModel
 
         // The district dialog locks the pricing model to the firm rule, so only the amounts can be
         // changed here.
-        var vm = new PricingRuleDialogViewModel(Services, row.Rows, regionMode: false, modelLocked: FirmRule);
+        var vm = new PricingRuleDialogViewModel(Services, row.Rows, general: false, firmRule: FirmRule);
         if (await Services.Dialogs.ShowAsync<bool?>(vm) == true)
         {
             await ActivateAsync();
@@ -318,8 +318,8 @@ public sealed partial class RegionsViewModel : PageViewModel
         var vm = new PricingRuleDialogViewModel(
             Services,
             Districts.SelectMany(x => x.Rows).ToList(),
-            regionMode: true,
-            modelLocked: null);
+            general: true,
+            firmRule: null);
 
         if (await Services.Dialogs.ShowAsync<bool?>(vm) == true)
         {

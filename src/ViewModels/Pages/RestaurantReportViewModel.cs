@@ -61,14 +61,14 @@ public sealed partial class RestaurantReportViewModel : ReportBaseViewModel
         await base.ActivateAsync();
     }
 
-    public bool HasFilter => !string.IsNullOrWhiteSpace(Search) || SelectedStore is { Id: not Guid.Empty };
+    public bool HasFilter => !string.IsNullOrWhiteSpace(Search) || SelectedStore is { } selected && selected.Id != Guid.Empty;
 
     /// <summary>Seçili mağaza varsa önce ona indir, arama metnini uygula.</summary>
     private IReadOnlyList<RestaurantReportDto> Filtered()
     {
         // With no store selected, the list is _data itself, not a copy, so the result must not be
         // mutated.
-        var list = SelectedStore is { Id: not Guid.Empty } s
+        var list = SelectedStore is { } s && s.Id != Guid.Empty
             ? _data.Where(x => x.RestaurantId == s.Id).ToList()
             : _data;
         var q = Search.Trim();
