@@ -65,6 +65,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         _topUps.Add(MakeTopUp(2000, 3, "KC-A1B2C3D4"));
         _topUps.Add(MakeTopUp(1000, 2, "KC-E5F6G7H8"));
         _topUps.Add(MakeTopUp(3000, 1, "KC-J9K0L1M2"));
+        // Older settled requests, so the history runs past one page.
+        for (int i = 0; i < 9; i++)
+            _topUps.Add(MakeTopUp(1000 * (1 + i % 3), i == 1 ? 4 : 3, $"KC-00{i}DEMO") with { CreatedAtUtc = DateTimeOffset.UtcNow.AddDays(-8 - 6 * i) });
         _notifications =
         [
             new(Guid.NewGuid(), _couriers[0].Id, _couriers[0].FullName, "Kaza bildirimi",
@@ -107,6 +110,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         new(Guid.NewGuid(), "İş Bankası", "Örnek Yazılım A.Ş.", "TR34 **** **** **** **** **34", "TR340006400000000000000034", "TL hesabı", true),
     ];
     private readonly List<TopUpDto> _topUps = [];
+    private readonly Dictionary<Guid, UploadFile> _receipts = [];
     private readonly List<NotificationDto> _notifications;
     private readonly List<AnnouncementListItemDto> _announcements = [];
     private readonly List<AnnouncementDto> _pending;
@@ -810,6 +814,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         int index = _topUps.FindIndex(x => x.Id == id);
         if (index < 0) return Fail<TopUpDto>("Talep bulunamadı.");
+        if (form.Receipt is not null) _receipts[id] = form.Receipt;
         _topUps[index] = _topUps[index] with
         {
             Status = 2, StatusText = TurkishLabels.TopUpStatus(2), SenderName = form.SenderName,
@@ -827,7 +832,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     }
 
     public Task<ApiOutcome<DownloadedFile>> DownloadReceiptAsync(Guid id, CancellationToken ct = default) =>
-        Fail<DownloadedFile>("Örnek veride dekont yok.");
+        _receipts.TryGetValue(id, out UploadFile? receipt)
+            ? Ok(new DownloadedFile(receipt.Bytes, receipt.ContentType, receipt.FileName))
+            : Fail<DownloadedFile>("Örnek veride dekont yok.");
 
     private List<OrderLineReportDto> Lines(int count, int seed)
     {

@@ -7,7 +7,7 @@ namespace ObreNia.Desktop.Views.Pages;
 /// <summary>
 /// Code-behind only loads the markup; all state and commands live in WalletViewModel.
 /// </summary>
-public class WalletView : UserControl
+public partial class WalletView : UserControl
 {
     public WalletView() => InitializeComponent();
     private void InitializeComponent()
