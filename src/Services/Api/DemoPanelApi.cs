@@ -115,6 +115,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     private readonly Dictionary<Guid, CourierSalaryPlanDto> _salaryPlans = [];
     private string? _supportPhone;
     private bool _hasPhoto;
+    private byte[]? _photo;
+    /// <summary>Files uploaded through the courier form, by courier and document kind.</summary>
+    private readonly Dictionary<(Guid, string), UploadFile> _documents = [];
     private bool _badWeatherActive;
     private DateTimeOffset? _badWeatherStarted;
     private const int DemoLowCreditThreshold = 50;
@@ -163,17 +166,19 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
                           _couriers.Count, new List<RegionDto>(), _hasPhoto, _supportPhone));
 
     public Task<ApiOutcome<byte[]>> GetPhotoAsync(CancellationToken ct = default) =>
-        Task.FromResult(ApiOutcome<byte[]>.Fail("Fotoğraf yok."));
+        _photo is { } photo ? Ok(photo) : Task.FromResult(ApiOutcome<byte[]>.Fail("Fotoğraf yok."));
 
     public Task<ApiOutcome<bool>> UploadPhotoAsync(UploadFile file, CancellationToken ct = default)
     {
         _hasPhoto = true;
+        _photo = file.Bytes;
         return Ok(true, "Firma fotoğrafı güncellendi.");
     }
 
     public Task<ApiOutcome<bool>> RemovePhotoAsync(CancellationToken ct = default)
     {
         _hasPhoto = false;
+        _photo = null;
         return Ok(true, "Firma fotoğrafı kaldırıldı.");
     }
 
@@ -266,8 +271,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         var courier = _couriers.FirstOrDefault(x => x.Id == id);
         return courier is null
             ? Fail<CourierDetailDto>("Kurye bulunamadı.")
-            : Ok(new CourierDetailDto(courier, "123*****45", "TR12 **** **** **** **** **12",
-                "TR120001000000000000000012"));
+            : Ok(new CourierDetailDto(courier, "123*****45", "TR36 **** **** **** **** **12",
+                "TR360001000000000000000012"));
     }
 
     private static CourierDto ToDto(Guid id, CourierForm f) => new(id,
@@ -280,6 +285,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         var dto = ToDto(Guid.NewGuid(), form);
         _couriers.Add(dto);
+        KeepDocuments(dto.Id, form);
         return Ok(dto.Id, "Kurye kaydedildi. Mobil uygulama girişine hazır.");
     }
 
@@ -287,7 +293,17 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         int i = _couriers.FindIndex(x => x.Id == id);
         if (i < 0) return Fail<Guid>("Kurye bulunamadı.");
-        _couriers[i] = ToDto(id, form);
+        // Like the server, a file left out of the form keeps the one on record, and so does the status.
+        var old = _couriers[i];
+        _couriers[i] = ToDto(id, form) with
+        {
+            PhotoContentType = form.Photo?.ContentType ?? old.PhotoContentType,
+            DriverLicenseFrontContentType = form.DriverLicenseFront?.ContentType ?? old.DriverLicenseFrontContentType,
+            DriverLicenseBackContentType = form.DriverLicenseBack?.ContentType ?? old.DriverLicenseBackContentType,
+            CriminalRecordContentType = form.CriminalRecord?.ContentType ?? old.CriminalRecordContentType,
+            Status = old.Status,
+        };
+        KeepDocuments(id, form);
         return Ok(id, "Kurye bilgileri güncellendi.");
     }
 
@@ -329,8 +345,58 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         return Ok(true, "Kurye silindi.");
     }
 
-    public Task<ApiOutcome<DownloadedFile>> DownloadDocumentAsync(Guid id, string kind, CancellationToken ct = default) =>
-        Fail<DownloadedFile>("Örnek veride belge dosyası yok.");
+    private void KeepDocuments(Guid id, CourierForm form)
+    {
+        foreach (var (kind, file) in new[] { ("photo", form.Photo), ("license-front", form.DriverLicenseFront),
+                     ("license-back", form.DriverLicenseBack), ("criminal-record", form.CriminalRecord) })
+            if (file is not null) _documents[(id, kind)] = file;
+    }
+
+    /// <summary>
+    /// An uploaded file comes back as it was sent. The sample couriers' documents come back as a one-page
+    /// sample PDF; their photos have no file.
+    /// </summary>
+    public Task<ApiOutcome<DownloadedFile>> DownloadDocumentAsync(Guid id, string kind, CancellationToken ct = default)
+    {
+        if (_documents.TryGetValue((id, kind), out var file))
+            return Ok(new DownloadedFile(file.Bytes, file.ContentType, file.FileName));
+        var courier = _couriers.FirstOrDefault(x => x.Id == id);
+        bool has = kind switch
+        {
+            "license-front" => courier?.HasLicenseFront == true,
+            "license-back" => courier?.HasLicenseBack == true,
+            "criminal-record" => courier?.HasCriminalRecord == true,
+            _ => false,
+        };
+        return has
+            ? Ok(new DownloadedFile(SamplePdf($"Demo document: {kind}"), "application/pdf", kind + ".pdf"))
+            : Fail<DownloadedFile>("Örnek veride belge dosyası yok.");
+    }
+
+    private static byte[] SamplePdf(string text)
+    {
+        string content = $"BT /F1 18 Tf 40 100 Td ({text}) Tj ET";
+        string[] objects =
+        [
+            "<</Type/Catalog/Pages 2 0 R>>",
+            "<</Type/Pages/Kids[3 0 R]/Count 1>>",
+            "<</Type/Page/Parent 2 0 R/MediaBox[0 0 420 200]/Contents 4 0 R/Resources<</Font<</F1 5 0 R>>>>>>",
+            $"<</Length {content.Length}>>stream\n{content}\nendstream",
+            "<</Type/Font/Subtype/Type1/BaseFont/Helvetica>>",
+        ];
+        var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+        var offsets = new List<int>();
+        for (int i = 0; i < objects.Length; i++)
+        {
+            offsets.Add(pdf.Length);
+            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+        }
+        int xref = pdf.Length;
+        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+        foreach (int offset in offsets) pdf.Append($"{offset:D10} 00000 n \n");
+        pdf.Append($"trailer\n<</Size {objects.Length + 1}/Root 1 0 R>>\nstartxref\n{xref}\n%%EOF\n");
+        return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
+    }
 
     public Task<ApiOutcome<List<CompanyRestaurantDto>>> ListRestaurantsAsync(CancellationToken ct = default) =>
         Ok(_restaurants.ToList());

@@ -71,7 +71,7 @@ public sealed class FilePickerService
             var safe = string.Concat(fileName.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
             var path = Path.Combine(dir, safe);
             File.WriteAllBytes(path, bytes);
-            OpenPath(path);
+            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             return path;
         }
         catch (Exception) { return null; }
