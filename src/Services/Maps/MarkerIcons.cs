@@ -27,12 +27,12 @@ public static class MarkerIcons
 
         var color = state switch
         {
-            CourierState.Available => new SKColor(34, 197, 94),
+            CourierState.Idle => new SKColor(34, 197, 94),
             CourierState.Busy => new SKColor(245, 158, 11),
             _ => new SKColor(148, 163, 184),
         };
 
-        // The cache key is the state itself, not the colour. Any state that is neither Available
+        // The cache key is the state itself, not the colour. Any state that is neither Idle
         // nor Busy gets its own entry with the grey icon.
         Sources[state] = source = "base64-content://" + Convert.ToBase64String(Render(color).ToArray());
         return source;

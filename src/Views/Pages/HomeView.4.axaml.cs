@@ -2,6 +2,7 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using ObreNia.Desktop.Services;
+using ObreNia.Desktop.ViewModels.Pages;
 
 namespace ObreNia.Desktop.Views.Pages;
 
@@ -29,21 +30,21 @@ public partial class HomeView : UserControl
                 FontSize = 12.5,
                 TextTrimming = Avalonia.Media.TextTrimming.CharacterEllipsis,
             };
-            title.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding(nameof(VehicleProgressItem.Title)));
+            title.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding(nameof(PerfItem.Name)));
 
             var meta = new TextBlock { Classes = { "muted", "small" } };
             // The title has no column set, so it stays in column 0.
             Grid.SetColumn(meta, 1);
-            meta.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding(nameof(VehicleProgressItem.Meta)));
+            meta.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding(nameof(PerfItem.PrimaryText)));
 
             var percent = new TextBlock { FontSize = 12, FontWeight = Avalonia.Media.FontWeight.SemiBold };
             Grid.SetColumn(percent, 2);
-            percent.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding(nameof(VehicleProgressItem.Percent)));
+            percent.Bind(TextBlock.TextProperty, new Avalonia.Data.Binding(nameof(PerfItem.SecondaryText)));
 
             // Range 0 to 1 expects Fraction as a share, so 0.25 fills a quarter of the bar. A 0 to
             // 100 value would show full.
             var bar = new ProgressBar { Classes = { "bar" }, Minimum = 0, Maximum = 1 };
-            bar.Bind(ProgressBar.ValueProperty, new Avalonia.Data.Binding(nameof(VehicleProgressItem.Fraction)));
+            bar.Bind(ProgressBar.ValueProperty, new Avalonia.Data.Binding(nameof(PerfItem.Fraction)));
 
             return new StackPanel
             {
