@@ -11,6 +11,7 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
+using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Data;
 using Avalonia.Data.Core.Plugins;
 using Avalonia.Layout;
@@ -35,25 +36,6 @@ public partial class App : Application
     public override void Initialize()
     {
        InitializeLayout();
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        // Removes every binding data validator, so bindings report no validation errors from data
-        // annotations, thrown exceptions or INotifyDataErrorInfo unless a validator is added back.
-        BindingPlugins.DataValidators.Clear();
-
-        // Only a classic desktop lifetime gets a main window; under any other lifetime no window
-        // is created here.
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            // Created after Initialize has run, so every style and DynamicResource key below is
-            // already in place when the window first looks them up.
-            desktop.MainWindow = new ObreniaWindow();
-        }
-
-        // The base call stays last so the lifetime sees the main window set above.
-        base.OnFrameworkInitializationCompleted();
     }
 
     private void InitializeLayout()
@@ -577,4 +559,335 @@ public partial class App : Application
     /// </summary>
     private static Selector RowMenuItem(Selector? previous, string state) =>
         previous.OfType<MenuFlyoutPresenter>().Class("rowmenu").Descendant().OfType<MenuItem>().Class(state);
+
+    /// <summary>
+    /// Classes the views use beyond those in CreateStyles: text sizes, panels, rows, banners,
+    /// coloured badges, the sidebar nav, toasts, the dialog host and the smaller button kinds.
+    /// </summary>
+    private static Styles CreateSharedStyles()
+    {
+        var styles = new Styles();
+        foreach (var style in new[]
+        {
+            CreateStyle(x => x.OfType<TextBlock>().Class("small"), Setting(TextBlock.FontSizeProperty, 12d)),
+            CreateStyle(x => x.OfType<TextBlock>().Class("h3"),
+                Setting(TextBlock.FontSizeProperty, 16d),
+                Setting(TextBlock.FontWeightProperty, FontWeight.SemiBold)),
+            CreateStyle(x => x.OfType<TextBlock>().Class("mono"),
+                Setting(TextBlock.FontFamilyProperty, new FontFamily("Consolas, Menlo, monospace"))),
+            CreateStyle(x => x.OfType<TextBlock>().Class("navgroup"),
+                Setting(TextBlock.FontSizeProperty, 11d),
+                Setting(TextBlock.FontWeightProperty, FontWeight.SemiBold),
+                Setting(Layoutable.MarginProperty, new Thickness(22, 14, 20, 6)),
+                ResourceSetting(TextBlock.ForegroundProperty, "Muted")),
+
+            CreateStyle(x => x.OfType<Border>().Class("sep"),
+                Setting(Layoutable.HeightProperty, 1d),
+                ResourceSetting(Border.BackgroundProperty, "Line")),
+            CreateStyle(x => x.OfType<Border>().Class("panel"),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(14)),
+                Setting(Decorator.PaddingProperty, new Thickness(14)),
+                ResourceSetting(Border.BackgroundProperty, "SurfaceAlt")),
+            CreateStyle(x => x.OfType<Border>().Class("stat"),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(18)),
+                Setting(Decorator.PaddingProperty, new Thickness(18)),
+                ResourceSetting(Border.BackgroundProperty, "Surface")),
+            CreateStyle(x => Selectors.Or(x.OfType<Border>().Class("statchip"), x.OfType<Border>().Class("chip")),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(12)),
+                Setting(Decorator.PaddingProperty, new Thickness(10)),
+                ResourceSetting(Border.BackgroundProperty, "BrandSoft")),
+            CreateStyle(x => x.OfType<Border>().Class("rowhead"),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(10)),
+                Setting(Decorator.PaddingProperty, new Thickness(14, 8)),
+                ResourceSetting(Border.BackgroundProperty, "SurfaceAlt")),
+            CreateStyle(x => x.OfType<Border>().Class("rowhead").Descendant().OfType<TextBlock>(),
+                Setting(TextBlock.FontSizeProperty, 11.5),
+                Setting(TextBlock.FontWeightProperty, FontWeight.SemiBold),
+                ResourceSetting(TextBlock.ForegroundProperty, "Muted")),
+            CreateStyle(x => Selectors.Or(x.OfType<Border>().Class("row"), x.OfType<Border>().Class("orderrow")),
+                Setting(Decorator.PaddingProperty, new Thickness(14, 10)),
+                Setting(Border.BorderThicknessProperty, new Thickness(0, 0, 0, 1)),
+                ResourceSetting(Border.BorderBrushProperty, "Line")),
+            CreateStyle(x => x.OfType<Border>().Class("step"),
+                Setting(Layoutable.WidthProperty, 28d),
+                Setting(Layoutable.HeightProperty, 28d),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(14)),
+                ResourceSetting(Border.BackgroundProperty, "SurfaceAlt")),
+            CreateStyle(x => x.OfType<Border>().Class("step").Child().OfType<TextBlock>(),
+                Setting(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Center),
+                Setting(Layoutable.VerticalAlignmentProperty, VerticalAlignment.Center),
+                Setting(TextBlock.FontWeightProperty, FontWeight.Bold),
+                ResourceSetting(TextBlock.ForegroundProperty, "Muted")),
+            CreateStyle(x => x.OfType<Border>().Class("step").Class("on"), ResourceSetting(Border.BackgroundProperty, "Brand")),
+            CreateStyle(x => x.OfType<Border>().Class("step").Class("done"), ResourceSetting(Border.BackgroundProperty, "Idle")),
+            CreateStyle(x => x.OfType<Border>().Class("step").Class("on").Child().OfType<TextBlock>(),
+                Setting(TextBlock.ForegroundProperty, Brushes.White)),
+
+            CreateStyle(x => x.OfType<Border>().Class("banner"),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(12)),
+                Setting(Decorator.PaddingProperty, new Thickness(14, 10))),
+            Tone("banner", "danger", "DangerSoft", "Danger"),
+            Tone("banner", "warning", "BusySoft", "BusyText"),
+            Tone("banner", "info", "InfoSoft", "InfoText"),
+            Tone("badge", "success", "IdleSoft", "IdleText"),
+            Tone("badge", "danger", "DangerSoft", "Danger"),
+            Tone("badge", "warning", "BusySoft", "BusyText"),
+            Tone("badge", "info", "InfoSoft", "InfoText"),
+            Tone("badge", "neutral", "SurfaceAlt", "Muted"),
+            CreateStyle(x => x.OfType<Border>().Class("badge").Descendant().OfType<TextBlock>(),
+                Setting(TextBlock.FontSizeProperty, 11.5),
+                Setting(TextBlock.FontWeightProperty, FontWeight.SemiBold)),
+
+            CreateStyle(x => x.OfType<Button>().Class("nav"),
+                Setting(TemplatedControl.BackgroundProperty, Brushes.Transparent),
+                Setting(TemplatedControl.CornerRadiusProperty, new CornerRadius(10)),
+                Setting(TemplatedControl.PaddingProperty, new Thickness(12, 9)),
+                Setting(Layoutable.MarginProperty, new Thickness(0, 1)),
+                Setting(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Stretch),
+                Setting(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch),
+                Setting(TemplatedControl.FontWeightProperty, FontWeight.Medium)),
+            CreateStyle(ButtonPresenter("nav", ":pointerover"), ResourceSetting(ContentPresenter.BackgroundProperty, "SurfaceHover")),
+            CreateStyle(ButtonPresenter("nav", "active"), ResourceSetting(ContentPresenter.BackgroundProperty, "BrandSoft")),
+            CreateStyle(x => x.OfType<Button>().Class("nav").Descendant().OfType<Path>().Class("icon"),
+                ResourceSetting(Shape.StrokeProperty, "Muted")),
+            CreateStyle(x => x.OfType<Button>().Class("nav").Class("active").Descendant().OfType<Path>().Class("icon"),
+                ResourceSetting(Shape.StrokeProperty, "BrandText")),
+            CreateStyle(x => x.OfType<Button>().Class("nav").Class("active").Descendant().OfType<TextBlock>(),
+                ResourceSetting(TextBlock.ForegroundProperty, "BrandText")),
+
+            CreateStyle(x => x.OfType<Border>().Class("navbadge"),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(10)),
+                Setting(Decorator.PaddingProperty, new Thickness(7, 1)),
+                ResourceSetting(Border.BackgroundProperty, "DangerSolid")),
+            CreateStyle(x => x.OfType<Border>().Class("navbadge").Child().OfType<TextBlock>(),
+                Setting(TextBlock.FontSizeProperty, 11d),
+                Setting(TextBlock.FontWeightProperty, FontWeight.Bold),
+                Setting(TextBlock.ForegroundProperty, Brushes.White)),
+
+            CreateStyle(x => x.OfType<Button>().Class("soft"),
+                ResourceSetting(TemplatedControl.BackgroundProperty, "SurfaceAlt"),
+                ResourceSetting(TemplatedControl.ForegroundProperty, "Ink"),
+                Setting(TemplatedControl.CornerRadiusProperty, new CornerRadius(12)),
+                Setting(TemplatedControl.PaddingProperty, new Thickness(16, 0)),
+                Setting(Layoutable.MinHeightProperty, 44d),
+                Setting(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
+                Setting(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center)),
+            CreateStyle(ButtonPresenter("soft", ":pointerover"),
+                ResourceSetting(ContentPresenter.BackgroundProperty, "SurfaceHover"),
+                ResourceSetting(ContentPresenter.ForegroundProperty, "Ink")),
+            CreateStyle(x => Selectors.Or(ButtonPresenter("soft", "selected")(x), ButtonPresenter("stat", "on")(x)),
+                ResourceSetting(ContentPresenter.BackgroundProperty, "BrandSoft"),
+                ResourceSetting(ContentPresenter.ForegroundProperty, "BrandText")),
+            CreateStyle(x => x.OfType<Button>().Class("compact"),
+                Setting(Layoutable.MinHeightProperty, 36d),
+                Setting(TemplatedControl.PaddingProperty, new Thickness(14, 0)),
+                Setting(TemplatedControl.FontSizeProperty, 13d),
+                Setting(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Left)),
+            CreateStyle(x => x.OfType<Button>().Class("primary").Class("danger"), ResourceSetting(TemplatedControl.BackgroundProperty, "DangerSolid")),
+            CreateStyle(x => Selectors.Or(ButtonPresenter("primary", "danger", ":pointerover")(x), ButtonPresenter("primary", "danger", ":pressed")(x)),
+                ResourceSetting(ContentPresenter.BackgroundProperty, "DangerSolid")),
+            CreateStyle(x => x.OfType<Button>().Class("dangerghost"),
+                Setting(TemplatedControl.BackgroundProperty, Brushes.Transparent),
+                ResourceSetting(TemplatedControl.ForegroundProperty, "Danger"),
+                Setting(TemplatedControl.CornerRadiusProperty, new CornerRadius(12)),
+                Setting(TemplatedControl.PaddingProperty, new Thickness(16, 0)),
+                Setting(Layoutable.MinHeightProperty, 44d),
+                Setting(TemplatedControl.FontWeightProperty, FontWeight.SemiBold),
+                Setting(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center)),
+            CreateStyle(ButtonPresenter("dangerghost", ":pointerover"),
+                ResourceSetting(ContentPresenter.BackgroundProperty, "DangerSoft"),
+                ResourceSetting(ContentPresenter.ForegroundProperty, "Danger")),
+            CreateStyle(x => Selectors.Or(x.OfType<Button>().Class("iconbtn"), x.OfType<Button>().Class("mapctl")),
+                Setting(TemplatedControl.BackgroundProperty, Brushes.Transparent),
+                Setting(TemplatedControl.CornerRadiusProperty, new CornerRadius(10)),
+                Setting(TemplatedControl.PaddingProperty, new Thickness(7)),
+                Setting(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Center),
+                Setting(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Center)),
+            CreateStyle(x => x.OfType<Button>().Class("mapctl"),
+                Setting(Layoutable.WidthProperty, 38d),
+                Setting(Layoutable.HeightProperty, 38d)),
+            CreateStyle(x => Selectors.Or(ButtonPresenter("iconbtn", ":pointerover")(x), ButtonPresenter("mapctl", ":pointerover")(x)),
+                ResourceSetting(ContentPresenter.BackgroundProperty, "SurfaceHover")),
+            CreateStyle(x => x.OfType<Button>().Class("iconbtn").Descendant().OfType<Path>().Class("icon"),
+                ResourceSetting(Shape.StrokeProperty, "Muted"),
+                Setting(Layoutable.WidthProperty, 16d),
+                Setting(Layoutable.HeightProperty, 16d)),
+            CreateStyle(x => x.OfType<Button>().Class("iconbtn").Class("danger").Descendant().OfType<Path>().Class("icon"),
+                ResourceSetting(Shape.StrokeProperty, "Danger")),
+            CreateStyle(x => x.OfType<Button>().Class("plain"),
+                Setting(TemplatedControl.BackgroundProperty, Brushes.Transparent),
+                Setting(TemplatedControl.PaddingProperty, new Thickness(0)),
+                Setting(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
+                Setting(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch),
+                Setting(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Stretch)),
+            CreateStyle(x => Selectors.Or(ButtonPresenter("plain", ":pointerover")(x), ButtonPresenter("plain", ":pressed")(x)),
+                Setting(ContentPresenter.BackgroundProperty, Brushes.Transparent)),
+            CreateStyle(x => x.OfType<Button>().Class("stat"),
+                Setting(TemplatedControl.BackgroundProperty, Brushes.Transparent),
+                Setting(TemplatedControl.CornerRadiusProperty, new CornerRadius(12)),
+                Setting(TemplatedControl.PaddingProperty, new Thickness(10, 8)),
+                Setting(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Stretch),
+                Setting(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Left)),
+            CreateStyle(ButtonPresenter("stat", ":pointerover"), ResourceSetting(ContentPresenter.BackgroundProperty, "SurfaceHover")),
+
+            CreateStyle(x => Selectors.Or(x.OfType<ComboBox>().Class("field"), x.OfType<CalendarDatePicker>().Class("field")),
+                Setting(Layoutable.MinHeightProperty, 44d),
+                Setting(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Stretch),
+                Setting(TemplatedControl.CornerRadiusProperty, new CornerRadius(12)),
+                ResourceSetting(TemplatedControl.BackgroundProperty, "SurfaceAlt"),
+                Setting(TemplatedControl.BorderBrushProperty, Brushes.Transparent)),
+            CreateStyle(x => x.Is<TextBox>().Class("area"),
+                Setting(TextBox.AcceptsReturnProperty, true),
+                Setting(TextBox.TextWrappingProperty, TextWrapping.Wrap),
+                Setting(Layoutable.MinHeightProperty, 96d),
+                Setting(TemplatedControl.PaddingProperty, new Thickness(14, 10)),
+                Setting(TextBox.VerticalContentAlignmentProperty, VerticalAlignment.Top)),
+            CreateStyle(x => x.OfType<ProgressBar>().Class("bar"),
+                Setting(Layoutable.MinHeightProperty, 6d),
+                Setting(Layoutable.HeightProperty, 6d),
+                Setting(TemplatedControl.CornerRadiusProperty, new CornerRadius(3)),
+                ResourceSetting(TemplatedControl.BackgroundProperty, "SurfaceAlt"),
+                ResourceSetting(TemplatedControl.ForegroundProperty, "Brand")),
+
+            CreateStyle(x => x.OfType<Border>().Class("toast"),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(14)),
+                Setting(Decorator.PaddingProperty, new Thickness(12)),
+                Setting(Border.BorderThicknessProperty, new Thickness(1)),
+                Setting(Border.BoxShadowProperty, BoxShadows.Parse("0 10 32 0 #26142238")),
+                ResourceSetting(Border.BorderBrushProperty, "Line"),
+                ResourceSetting(Border.BackgroundProperty, "Surface")),
+            CreateStyle(x => x.OfType<Border>().Class("toastbar"),
+                Setting(Layoutable.WidthProperty, 4d),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(2))),
+            CreateStyle(x => x.OfType<Border>().Class("scrim"), ResourceSetting(Border.BackgroundProperty, "Scrim")),
+            CreateStyle(x => x.OfType<Border>().Class("dialog"),
+                Setting(Border.CornerRadiusProperty, new CornerRadius(20)),
+                Setting(Border.BoxShadowProperty, BoxShadows.Parse("0 20 60 0 #33142238")),
+                ResourceSetting(Border.BackgroundProperty, "Surface")),
+        })
+            styles.Add(style);
+        return styles;
+    }
+
+    /// <summary>A coloured variant of a banner or badge: its background and the colour of its text.</summary>
+    private static Style Tone(string kind, string tone, string background, string text)
+    {
+        var style = CreateStyle(x => x.OfType<Border>().Class(kind).Class(tone), ResourceSetting(Border.BackgroundProperty, background));
+        style.Children.Add(CreateStyle(x => x.Nesting().Descendant().OfType<TextBlock>(), ResourceSetting(TextBlock.ForegroundProperty, text)));
+        return style;
+    }
+
+    /// <summary>
+    /// Icons the pages and the sidebar use besides the eight in CreateResources, in the same
+    /// 24-unit stroke style as App.3's Icons.
+    /// </summary>
+    private static readonly (string Key, string Data)[] SharedIcons =
+    {
+        ("IconBell", "M18 8a6 6 0 0 0-12 0c0 7-3 9-3 9h18s-3-2-3-9M13.73 21a2 2 0 0 1-3.46 0"),
+        ("IconChart", "M18 20V10M12 20V4M6 20v-6"),
+        ("IconHome", "M3 9l9-7 9 7v11a2 2 0 0 1-2 2H5a2 2 0 0 1-2-2ZM9 22V12h6v10"),
+        ("IconMegaphone", "M3 10v4l14 5V5L3 10ZM7 15.5v3a2 2 0 0 0 4 0v-1.8M20 9v6"),
+        ("IconNavigation", "M3 11l19-9-9 19-2-8-8-2Z"),
+        ("IconStore", "M3 9l2-5h14l2 5M3 9h18M4 9v11h16V9M9 20v-6h6v6"),
+        ("IconClose", "M18 6L6 18M6 6l12 12"),
+        ("IconCloudRain", "M16 13v8M8 13v8M12 15v8M20 16.58A5 5 0 0 0 18 7h-1.26A8 8 0 1 0 4 15.25"),
+        ("IconCopy", "M9 9h13v13H9ZM5 15H4a2 2 0 0 1-2-2V4a2 2 0 0 1 2-2h9a2 2 0 0 1 2 2v1"),
+        ("IconCredit", "M1 4h22v16H1ZM1 10h22M5 15h4"),
+        ("IconDownload", "M21 15v4a2 2 0 0 1-2 2H5a2 2 0 0 1-2-2v-4M7 10l5 5 5-5M12 15V3"),
+        ("IconEdit", "M12 20h9M16.5 3.5a2.12 2.12 0 0 1 3 3L7 19l-4 1 1-4Z"),
+        ("IconEye", "M1 12s4-8 11-8 11 8 11 8-4 8-11 8S1 12 1 12ZM12 15a3 3 0 1 0 0-6 3 3 0 0 0 0 6Z"),
+        ("IconFile", "M14 2H6a2 2 0 0 0-2 2v16a2 2 0 0 0 2 2h12a2 2 0 0 0 2-2V8ZM14 2v6h6M16 13H8M16 17H8"),
+        ("IconImage", "M3 3h18v18H3ZM8.5 10a1.5 1.5 0 1 0 0-3 1.5 1.5 0 0 0 0 3ZM21 15l-5-5L5 21"),
+        ("IconMapPin", "M21 10c0 7-9 13-9 13s-9-6-9-13a9 9 0 0 1 18 0ZM12 13a3 3 0 1 0 0-6 3 3 0 0 0 0 6Z"),
+        ("IconMore", "M12 13a1 1 0 1 0 0-2 1 1 0 0 0 0 2ZM12 6a1 1 0 1 0 0-2 1 1 0 0 0 0 2ZM12 20a1 1 0 1 0 0-2 1 1 0 0 0 0 2Z"),
+        ("IconPackage", "M21 16V8l-9-5-9 5v8l9 5 9-5ZM3.3 7L12 12l8.7-5M12 22V12"),
+        ("IconPlus", "M12 5v14M5 12h14"),
+        ("IconPower", "M18.36 6.64a9 9 0 1 1-12.73 0M12 2v10"),
+        ("IconPrinter", "M6 9V2h12v7M6 18H4a2 2 0 0 1-2-2v-5a2 2 0 0 1 2-2h16a2 2 0 0 1 2 2v5a2 2 0 0 1-2 2h-2M6 14h12v8H6Z"),
+        ("IconTrash", "M3 6h18M19 6l-1 14a2 2 0 0 1-2 2H8a2 2 0 0 1-2-2L5 6M10 11v6M14 11v6M9 6V3h6v3"),
+        ("IconTruck", "M1 3h15v13H1ZM16 8h4l3 3v5h-7ZM5.5 21a2.5 2.5 0 1 0 0-5 2.5 2.5 0 0 0 0 5ZM18.5 21a2.5 2.5 0 1 0 0-5 2.5 2.5 0 0 0 0 5Z"),
+        ("IconUpload", "M21 15v4a2 2 0 0 1-2 2H5a2 2 0 0 1-2-2v-4M17 8l-5-5-5 5M12 3v12"),
+        ("IconUsers", "M17 21v-2a4 4 0 0 0-4-4H5a4 4 0 0 0-4 4v2M9 11a4 4 0 1 0 0-8 4 4 0 0 0 0 8ZM23 21v-2a4 4 0 0 0-3-3.87M16 3.13a4 4 0 0 1 0 7.75"),
+    };
+
+    private static ResourceDictionary CreateSharedResources()
+    {
+        var resources = new ResourceDictionary();
+        foreach (var (key, data) in SharedIcons)
+            resources.AddDeferred(key, _ => StreamGeometry.Parse(data));
+        return resources;
+    }
+
+    // Colours from App.3's ThemeBrushes table (AppBackground → Canvas, Accent → Brand, Warning →
+    // Busy, Success → Idle, Muted → Offline, DangerText → Danger, Danger → DangerSolid,
+    // GlassSurface → MapOverlay, Overlay → Scrim); SurfaceHover takes the Divider colour and
+    // BrandDisabled the AccentSoftBorder colour.
+    private static IBrush Solid(uint argb) => new SolidColorBrush(Color.FromUInt32(argb));
+    private static IBrush CreateLightCanvas() => Solid(0xFFF3F6F9);
+    private static IBrush CreateLightSurface() => Solid(0xFFFFFFFF);
+    private static IBrush CreateLightSurfaceAlt() => Solid(0xFFF1F4F7);
+    private static IBrush CreateLightSurfaceHover() => Solid(0xFFE2E8F0);
+    private static IBrush CreateLightInk() => Solid(0xFF0F172A);
+    private static IBrush CreateLightMuted() => Solid(0xFF64748B);
+    private static IBrush CreateLightLine() => Solid(0xFFE6EBF0);
+    private static IBrush CreateLightBrand() => Solid(0xFF2FA8BD);
+    private static IBrush CreateLightBrandHover() => Solid(0xFF258FA2);
+    private static IBrush CreateLightBrandPressed() => Solid(0xFF1F7C8D);
+    private static IBrush CreateLightBrandDisabled() => Solid(0xFFA9D9E2);
+    private static IBrush CreateLightBrandSoft() => Solid(0xFFE3F4F7);
+    private static IBrush CreateLightBrandText() => Solid(0xFF1F8196);
+    private static IBrush CreateLightBusy() => Solid(0xFFF59E0B);
+    private static IBrush CreateLightBusySoft() => Solid(0xFFFEF3C7);
+    private static IBrush CreateLightBusyText() => Solid(0xFFB45309);
+    private static IBrush CreateLightIdle() => Solid(0xFF22C55E);
+    private static IBrush CreateLightIdleSoft() => Solid(0xFFD1FAE5);
+    private static IBrush CreateLightIdleText() => Solid(0xFF047857);
+    private static IBrush CreateLightOffline() => Solid(0xFF94A3B8);
+    private static IBrush CreateLightDangerSoft() => Solid(0xFFFEE2E2);
+    private static IBrush CreateLightDanger() => Solid(0xFFB91C1C);
+    private static IBrush CreateLightMapOverlay() => Solid(0xF2FFFFFF);
+    private static IBrush CreateLightDangerSolid() => Solid(0xFFDC2626);
+    private static IBrush CreateLightInfo() => Solid(0xFF3B82F6);
+    private static IBrush CreateLightInfoSoft() => Solid(0xFFDBEAFE);
+    private static IBrush CreateLightInfoText() => Solid(0xFF1D4ED8);
+    private static IBrush CreateLightScrim() => Solid(0x660F172A);
+    private static IBrush CreateDarkCanvas() => Solid(0xFF0B1220);
+    private static IBrush CreateDarkSurface() => Solid(0xFF131C2E);
+    private static IBrush CreateDarkSurfaceAlt() => Solid(0xFF1B2740);
+    private static IBrush CreateDarkSurfaceHover() => Solid(0xFF26334F);
+    private static IBrush CreateDarkInk() => Solid(0xFFE7EDF7);
+    private static IBrush CreateDarkMuted() => Solid(0xFF93A1B8);
+    private static IBrush CreateDarkLine() => Solid(0xFF243352);
+    private static IBrush CreateDarkBrand() => Solid(0xFF2FA8BD);
+    private static IBrush CreateDarkBrandHover() => Solid(0xFF3DB9CE);
+    private static IBrush CreateDarkBrandPressed() => Solid(0xFF258FA2);
+    private static IBrush CreateDarkBrandDisabled() => Solid(0xFF27505A);
+    private static IBrush CreateDarkBrandSoft() => Solid(0xFF12343C);
+    private static IBrush CreateDarkBrandText() => Solid(0xFF7FD6E4);
+    private static IBrush CreateDarkBusy() => Solid(0xFFF59E0B);
+    private static IBrush CreateDarkBusySoft() => Solid(0xFF3A2A08);
+    private static IBrush CreateDarkBusyText() => Solid(0xFFFBBF24);
+    private static IBrush CreateDarkIdle() => Solid(0xFF22C55E);
+    private static IBrush CreateDarkIdleSoft() => Solid(0xFF0B3326);
+    private static IBrush CreateDarkIdleText() => Solid(0xFF34D399);
+    private static IBrush CreateDarkOffline() => Solid(0xFF94A3B8);
+    private static IBrush CreateDarkDangerSoft() => Solid(0xFF3B1414);
+    private static IBrush CreateDarkDanger() => Solid(0xFFFCA5A5);
+    private static IBrush CreateDarkMapOverlay() => Solid(0xEB131C2E);
+    private static IBrush CreateDarkDangerSolid() => Solid(0xFFEF4444);
+    private static IBrush CreateDarkInfo() => Solid(0xFF60A5FA);
+    private static IBrush CreateDarkInfoSoft() => Solid(0xFF10233F);
+    private static IBrush CreateDarkInfoText() => Solid(0xFF93C5FD);
+    private static IBrush CreateDarkScrim() => Solid(0x99000000);
+
+    // The eight header icons parse App.3's Icons path data.
+    private static Geometry IconData(string key) => StreamGeometry.Parse(Icons.First(i => i.Key == key).Data);
+    private static Geometry CreateIconSun() => IconData("IconSun");
+    private static Geometry CreateIconMoon() => IconData("IconMoon");
+    private static Geometry CreateIconMonitor() => IconData("IconMonitor");
+    private static Geometry CreateIconWallet() => IconData("IconWallet");
+    private static Geometry CreateIconLogout() => IconData("IconLogout");
+    private static Geometry CreateIconUser() => IconData("IconUser");
+    private static Geometry CreateIconRefresh() => IconData("IconRefresh");
+    private static Geometry CreateIconChevronDown() => IconData("IconChevronDown");
 }

@@ -8,10 +8,12 @@ namespace ObreNia.Desktop;
 
 public partial class App : Application
 {
-    public override void Initialize() => AvaloniaXamlLoader.Load(this);
-
     public override void OnFrameworkInitializationCompleted()
     {
+        // Removes every binding data validator, so bindings report no validation errors from data
+        // annotations, thrown exceptions or INotifyDataErrorInfo unless a validator is added back.
+        Avalonia.Data.Core.Plugins.BindingPlugins.DataValidators.Clear();
+
         // Kaydedilmiş temayı (Açık / Koyu / Sistem) başlangıçta uygula.
         ObreNia.Desktop.Services.ThemeService.LoadAndApply();
 

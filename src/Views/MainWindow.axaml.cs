@@ -28,17 +28,5 @@ namespace ObreNia.Desktop.Views {
             // it runs.
             InitializeComponent(true);
         }
-        /// <summary>
-        /// Passing false leaves the window empty, with no templates to map the current view model
-        /// to sign-in, work area or update screens.
-        /// </summary>
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.12.0")]
-        [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if(loadXaml) {
-                CompiledAvaloniaXaml.XamlLoader.Load(this);
-            }
-        }
     }
 }

@@ -4,11 +4,13 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
+using ObreNia.Desktop.Converters;
 using ObreNia.Desktop.Services;
 using ObreNia.Desktop.ViewModels.Common;
 using ShapePath = Avalonia.Controls.Shapes.Path;
@@ -22,7 +24,7 @@ namespace ObreNia.Desktop.Views
         /// dialog object. When Current is null or lacks a member, that binding falls back: Width
         /// becomes 540 and body MaxHeight becomes 560.
         /// </summary>
-        private const string DialogPath = "Overlay.Dialogs.Current";
+        private const string DialogPath = "Services.Dialogs.Current";
 
         /// <summary>
         /// Children of the root grid share one cell and draw in the order they are added. The page
@@ -100,7 +102,7 @@ namespace ObreNia.Desktop.Views
 
             var footer = new TextBlock { Classes = { "muted", "small" }, Margin = new Thickness(22, 10, 20, 18) };
             Grid.SetRow(footer, 2);
-            BindPath(footer, TextBlock.TextProperty, "SidebarFooterText");
+            BindPath(footer, TextBlock.TextProperty, "VersionText");
             grid.Children.Add(footer);
 
             return sidebar;
@@ -116,20 +118,20 @@ namespace ObreNia.Desktop.Views
             // Row 1 is Auto, so a hidden banner collapses to zero height and the page moves up.
             var banner = new Border { Classes = { "banner", "danger" }, Margin = new Thickness(28, 0, 28, 12) };
             Grid.SetRow(banner, 1);
-            BindPath(banner, Visual.IsVisibleProperty, "IsCreditLow");
+            BindPath(banner, Visual.IsVisibleProperty, "IsCreditWarningVisible");
             main.Children.Add(banner);
 
             var bannerGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), ColumnSpacing = 12 };
             banner.Child = bannerGrid;
 
             var bannerText = new TextBlock { TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center };
-            BindPath(bannerText, TextBlock.TextProperty, "LowCreditMessage");
+            BindPath(bannerText, TextBlock.TextProperty, "CreditWarningText");
             bannerGrid.Children.Add(bannerText);
 
-            // The top-up button shares OpenCreditsCommand with the wallet button in the header.
+            // The top-up button shares OpenWalletCommand with the wallet button in the header.
             var topUp = new Button { Content = "Kontör Yükle", VerticalAlignment = VerticalAlignment.Center };
             Grid.SetColumn(topUp, 1);
-            BindPath(topUp, Button.CommandProperty, "OpenCreditsCommand");
+            BindPath(topUp, Button.CommandProperty, "OpenWalletCommand");
             bannerGrid.Children.Add(topUp);
 
             var page = new ContentControl();
@@ -166,7 +168,7 @@ namespace ObreNia.Desktop.Views
                 Padding = new Thickness(9, 2, 9, 2),
                 Child = new TextBlock { Text = "Demo verisi" }
             };
-            BindPath(demoBadge, Visual.IsVisibleProperty, "IsDemoMode");
+            BindPath(demoBadge, Visual.IsVisibleProperty, "IsDemo");
             titleRow.Children.Add(demoBadge);
 
             // Long subtitles are cut with an ellipsis at 640 wide, so they do not push the header
@@ -178,7 +180,7 @@ namespace ObreNia.Desktop.Views
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 MaxWidth = 640
             };
-            BindPath(subtitle, TextBlock.TextProperty, "PageSubtitle");
+            BindPath(subtitle, TextBlock.TextProperty, "PageDescription");
             titles.Children.Add(subtitle);
 
             var actions = new StackPanel
@@ -191,10 +193,10 @@ namespace ObreNia.Desktop.Views
             header.Children.Add(actions);
 
             var weather = new Button { Classes = { "weather" } };
-            // The "on" class follows IsBadWeather, so the styling reflects the view model state
+            // The "on" class follows BadWeatherActive, so the styling reflects the view model state
             // rather than the last click.
-            weather.BindClass("on", new Binding("IsBadWeather"), null!);
-            BindPath(weather, Button.CommandProperty, "ToggleBadWeatherCommand");
+            weather.BindClass("on", new Binding("BadWeatherActive"), null!);
+            BindPath(weather, Button.CommandProperty, "OpenBadWeatherCommand");
             ToolTip.SetTip(weather, "Kötü hava modunu aç/kapat");
             var weatherContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 7 };
             var weatherIcon = Icon("IconCloudRain");
@@ -208,16 +210,16 @@ namespace ObreNia.Desktop.Views
 
             var wallet = new Button { Classes = { "wallet" } };
             // The wallet can be hidden while the low-credit banner is shown. The two use separate
-            // flags, IsCreditsVisible and IsCreditLow.
-            BindPath(wallet, Visual.IsVisibleProperty, "IsCreditsVisible");
-            BindPath(wallet, Button.CommandProperty, "OpenCreditsCommand");
+            // flags, HasBalance and IsCreditWarningVisible.
+            BindPath(wallet, Visual.IsVisibleProperty, "HasBalance");
+            BindPath(wallet, Button.CommandProperty, "OpenWalletCommand");
             ToolTip.SetTip(wallet, "Kontörlerim");
             var walletContent = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6 };
             var walletIcon = Icon("IconWallet");
             walletIcon.VerticalAlignment = VerticalAlignment.Center;
             walletContent.Children.Add(walletIcon);
             var walletText = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
-            BindPath(walletText, TextBlock.TextProperty, "CreditBalanceText");
+            BindPath(walletText, TextBlock.TextProperty, "BalanceText");
             walletContent.Children.Add(walletText);
             wallet.Content = walletContent;
             actions.Children.Add(wallet);
@@ -225,9 +227,9 @@ namespace ObreNia.Desktop.Views
             var themeSwitch = new Border { CornerRadius = new CornerRadius(13), Padding = new Thickness(3) };
             BindResource(themeSwitch, Border.BackgroundProperty, "SurfaceAlt");
             var themeButtons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 2 };
-            themeButtons.Children.Add(ThemeButton(ThemeMode.Light, "IsLightTheme", "Açık tema", "IconSun"));
-            themeButtons.Children.Add(ThemeButton(ThemeMode.Dark, "IsDarkTheme", "Koyu tema", "IconMoon"));
-            themeButtons.Children.Add(ThemeButton(ThemeMode.System, "IsSystemTheme", "Sistem teması", "IconMonitor"));
+            themeButtons.Children.Add(ThemeButton(ThemeMode.Light, "IsLight", "Açık tema", "IconSun"));
+            themeButtons.Children.Add(ThemeButton(ThemeMode.Dark, "IsDark", "Koyu tema", "IconMoon"));
+            themeButtons.Children.Add(ThemeButton(ThemeMode.System, "IsSystem", "Sistem teması", "IconMonitor"));
             themeSwitch.Child = themeButtons;
             actions.Children.Add(themeSwitch);
 
@@ -268,11 +270,11 @@ namespace ObreNia.Desktop.Views
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 MaxWidth = 190
             };
-            BindPath(name, TextBlock.TextProperty, "UserDisplayName");
+            BindPath(name, TextBlock.TextProperty, "DisplayName");
             cardText.Children.Add(name);
 
             var detail = new TextBlock { Classes = { "muted" }, FontSize = 12.5 };
-            BindPath(detail, TextBlock.TextProperty, "UserDetailText");
+            BindPath(detail, TextBlock.TextProperty, "RoleText");
             cardText.Children.Add(detail);
 
             menuPanel.Children.Add(new Border { Classes = { "sep" }, Margin = new Thickness(0, 2, 0, 6) });
@@ -292,7 +294,7 @@ namespace ObreNia.Desktop.Views
                 TextTrimming = TextTrimming.CharacterEllipsis,
                 MaxWidth = 170
             };
-            BindPath(profileName, TextBlock.TextProperty, "UserDisplayName");
+            BindPath(profileName, TextBlock.TextProperty, "DisplayName");
             profileContent.Children.Add(profileName);
 
             var chevron = Icon("IconChevronDown");
@@ -317,7 +319,7 @@ namespace ObreNia.Desktop.Views
                 Width = 380,
                 ItemTemplate = new FuncDataTemplate<ToastViewModel>((toast, _) => BuildToastItem(toast))
             };
-            BindPath(toasts, ItemsControl.ItemsSourceProperty, "Overlay.Toasts.Items");
+            BindPath(toasts, ItemsControl.ItemsSourceProperty, "Services.Toasts.Items");
             return toasts;
         }
 
@@ -326,7 +328,7 @@ namespace ObreNia.Desktop.Views
             var host = new Grid();
             // Hiding the host hides the scrim and the dialog together. The scrim is added first,
             // so it lies under the dialog in the same cell.
-            BindPath(host, Visual.IsVisibleProperty, "Overlay.Dialogs.IsOpen");
+            BindPath(host, Visual.IsVisibleProperty, "Services.Dialogs.IsOpen");
             host.Children.Add(new Border { Classes = { "scrim" } });
 
             var dialog = new Border
@@ -338,7 +340,7 @@ namespace ObreNia.Desktop.Views
             };
             // The FallbackValue is a double literal (540d) so it matches the type of Width.
             // Without the suffix an int would be handed to a double property.
-            dialog.Bind(Layoutable.WidthProperty, new Binding(DialogPath + ".Width") { FallbackValue = 540d });
+            dialog.Bind(Layoutable.WidthProperty, new Binding(DialogPath + ".DialogWidth") { FallbackValue = 540d });
             dialog.MaxHeight = 760;
             host.Children.Add(dialog);
 
@@ -374,9 +376,9 @@ namespace ObreNia.Desktop.Views
             // The badge is placed in a WrapPanel with the title, so a long title pushes it onto
             // the next line instead of clipping it.
             var badge = new Border { Classes = { "badge", "success" }, VerticalAlignment = VerticalAlignment.Center };
-            BindPath(badge, Visual.IsVisibleProperty, DialogPath + ".HasBadge");
+            BindPath(badge, Visual.IsVisibleProperty, DialogPath + ".HasTitleBadge");
             var badgeText = new TextBlock { FontSize = 11.5, FontWeight = FontWeight.SemiBold };
-            BindPath(badgeText, TextBlock.TextProperty, DialogPath + ".BadgeText");
+            BindPath(badgeText, TextBlock.TextProperty, DialogPath + ".TitleBadge");
             badge.Child = badgeText;
             titleLine.Children.Add(badge);
 
@@ -394,7 +396,7 @@ namespace ObreNia.Desktop.Views
                 Content = Icon("IconClose")
             };
             Grid.SetColumn(close, 1);
-            BindPath(close, Button.CommandProperty, DialogPath + ".CloseCommand");
+            BindPath(close, Button.CommandProperty, DialogPath + ".CancelCommand");
             ToolTip.SetTip(close, "Kapat");
             header.Children.Add(close);
 
@@ -402,7 +404,7 @@ namespace ObreNia.Desktop.Views
             // draws over the header's lower edge instead of taking a row of its own.
             var topSeparator = new Border { Classes = { "sep" }, VerticalAlignment = VerticalAlignment.Bottom };
             Grid.SetRow(topSeparator, 0);
-            BindPath(topSeparator, Visual.IsVisibleProperty, DialogPath + ".ShowDividers");
+            BindPath(topSeparator, Visual.IsVisibleProperty, DialogPath + ".ShowSeparators");
             layout.Children.Add(topSeparator);
 
             var body = new ScrollViewer
@@ -411,10 +413,10 @@ namespace ObreNia.Desktop.Views
                 Margin = new Thickness(26, 6, 26, 6)
             };
             Grid.SetRow(body, 1);
-            // 560 caps the scrolling body when the dialog gives no MaxContentHeight. The dialog
+            // 560 caps the scrolling body when the dialog gives no BodyMaxHeight. The dialog
             // border itself is capped at 760, which leaves room for the header, error banner and
             // footer.
-            body.Bind(Layoutable.MaxHeightProperty, new Binding(DialogPath + ".MaxContentHeight") { FallbackValue = 560d });
+            body.Bind(Layoutable.MaxHeightProperty, new Binding(DialogPath + ".BodyMaxHeight") { FallbackValue = 560d });
             var bodyContent = new ContentControl { Margin = new Thickness(0, 0, 14, 0) };
             // The body's content is the dialog object itself. The body shows whatever data
             // template matches that object's type, so each dialog type needs a template to render
@@ -427,7 +429,7 @@ namespace ObreNia.Desktop.Views
             Grid.SetRow(error, 2);
             BindPath(error, Visual.IsVisibleProperty, DialogPath + ".HasError");
             var errorText = new TextBlock { FontSize = 12.5, TextWrapping = TextWrapping.Wrap };
-            BindPath(errorText, TextBlock.TextProperty, DialogPath + ".ErrorMessage");
+            BindPath(errorText, TextBlock.TextProperty, DialogPath + ".Error");
             error.Child = errorText;
             layout.Children.Add(error);
 
@@ -438,10 +440,10 @@ namespace ObreNia.Desktop.Views
             layout.Children.Add(footer);
 
             var bottomSeparator = new Border { Classes = { "sep" }, VerticalAlignment = VerticalAlignment.Top };
-            BindPath(bottomSeparator, Visual.IsVisibleProperty, DialogPath + ".ShowDividers");
+            BindPath(bottomSeparator, Visual.IsVisibleProperty, DialogPath + ".ShowSeparators");
             footer.Children.Add(bottomSeparator);
 
-            // Column 0 holds both secondary buttons, column 1 takes the remaining width for the
+            // Column 0 holds the secondary button, column 1 takes the remaining width for the
             // footer segments, and the tertiary and primary buttons stay at the right edge.
             var footerBar = new Grid
             {
@@ -450,20 +452,20 @@ namespace ObreNia.Desktop.Views
             };
             footer.Children.Add(footerBar);
 
-            // This button and the plain secondary button below share column 0, the same command
-            // and the same text. The ShowSecondaryAsDanger and ShowSecondary flags decide which
-            // one appears. If both are true, they overlap in that column.
-            var dangerSecondary = new Button { Classes = { "dangerghost" } };
-            BindPath(dangerSecondary, Visual.IsVisibleProperty, DialogPath + ".ShowSecondaryAsDanger");
-            BindPath(dangerSecondary, Button.CommandProperty, DialogPath + ".SecondaryCommand");
-            BindPath(dangerSecondary, ContentControl.ContentProperty, DialogPath + ".SecondaryText");
+            // This button and the plain tertiary button below share column 2, the same command
+            // and the same text. TertiaryIsDanger decides which one appears.
+            var dangerSecondary = new Button { Classes = { "dangerghost" }, Margin = new Thickness(0, 0, 10, 0) };
+            Grid.SetColumn(dangerSecondary, 2);
+            BindPath(dangerSecondary, Visual.IsVisibleProperty, DialogPath + ".HasTertiaryDanger");
+            BindPath(dangerSecondary, Button.CommandProperty, DialogPath + ".TertiaryCommand");
+            BindPath(dangerSecondary, ContentControl.ContentProperty, DialogPath + ".TertiaryText");
             footerBar.Children.Add(dangerSecondary);
 
             var secondary = new Button { Classes = { "soft" } };
-            BindPath(secondary, Visual.IsVisibleProperty, DialogPath + ".ShowSecondary");
-            // IsIdle disables this button and the primary button while the dialog is busy, so a
+            BindPath(secondary, Visual.IsVisibleProperty, DialogPath + ".HasSecondary");
+            // IsNotBusy disables this button and the primary button while the dialog is busy, so a
             // command cannot be started twice.
-            BindPath(secondary, InputElement.IsEnabledProperty, DialogPath + ".IsIdle");
+            BindPath(secondary, InputElement.IsEnabledProperty, DialogPath + ".IsNotBusy");
             BindPath(secondary, Button.CommandProperty, DialogPath + ".SecondaryCommand");
             BindPath(secondary, ContentControl.ContentProperty, DialogPath + ".SecondaryText");
             footerBar.Children.Add(secondary);
@@ -483,20 +485,20 @@ namespace ObreNia.Desktop.Views
 
             var tertiary = new Button { Classes = { "soft" }, Margin = new Thickness(0, 0, 10, 0) };
             Grid.SetColumn(tertiary, 2);
-            BindPath(tertiary, Visual.IsVisibleProperty, DialogPath + ".ShowTertiary");
+            BindPath(tertiary, Visual.IsVisibleProperty, DialogPath + ".HasTertiaryNeutral");
             BindPath(tertiary, Button.CommandProperty, DialogPath + ".TertiaryCommand");
             BindPath(tertiary, ContentControl.ContentProperty, DialogPath + ".TertiaryText");
             footerBar.Children.Add(tertiary);
 
             var primary = new Button { Classes = { "primary" } };
             Grid.SetColumn(primary, 3);
-            // BindClass adds the "danger" style class while IsPrimaryDanger is true and removes it
+            // BindClass adds the "danger" style class while PrimaryIsDanger is true and removes it
             // when it is false. The null anchor is accepted here.
-            primary.BindClass("danger", new Binding(DialogPath + ".IsPrimaryDanger"), null!);
+            primary.BindClass("danger", new Binding(DialogPath + ".PrimaryIsDanger"), null!);
             primary.HorizontalAlignment = HorizontalAlignment.Right;
             primary.Padding = new Thickness(22, 0, 22, 0);
-            BindPath(primary, Visual.IsVisibleProperty, DialogPath + ".ShowPrimary");
-            BindPath(primary, InputElement.IsEnabledProperty, DialogPath + ".IsIdle");
+            BindPath(primary, Visual.IsVisibleProperty, DialogPath + ".HasPrimary");
+            BindPath(primary, InputElement.IsEnabledProperty, DialogPath + ".IsNotBusy");
             BindPath(primary, Button.CommandProperty, DialogPath + ".PrimaryCommand");
             BindPath(primary, ContentControl.ContentProperty, DialogPath + ".PrimaryText");
             footerBar.Children.Add(primary);
@@ -504,10 +506,77 @@ namespace ObreNia.Desktop.Views
             return host;
         }
 
+        /// <summary>
+        /// One sidebar group: its header, then a nav button per item. Each button runs the
+        /// shell's NavigateCommand with the item's key and takes the "active" class from IsActive.
+        /// </summary>
+        private Control BuildNavGroupItem(NavGroup group)
+        {
+            var panel = new StackPanel();
+            var header = new TextBlock { Classes = { "navgroup" } };
+            BindPath(header, TextBlock.TextProperty, "Title");
+            panel.Children.Add(header);
+
+            var items = new ItemsControl
+            {
+                Margin = new Thickness(10, 0, 10, 0),
+                ItemTemplate = new FuncDataTemplate<NavItem>((_, _) => BuildNavItem())
+            };
+            BindPath(items, ItemsControl.ItemsSourceProperty, "Items");
+            panel.Children.Add(items);
+            return panel;
+        }
+
+        private static Control BuildNavItem()
+        {
+            var button = new Button { Classes = { "nav" } };
+            button.BindClass("active", new Binding("IsActive"), null!);
+            button.Bind(Button.CommandProperty, new Binding("DataContext.NavigateCommand")
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ShellView) }
+            });
+            BindPath(button, Button.CommandParameterProperty, "Key");
+
+            var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*,Auto") };
+            var icon = new ShapePath { Classes = { "icon" } };
+            icon.Bind(ShapePath.DataProperty, new Binding("IconKey") { Converter = IconConverter.Instance });
+            grid.Children.Add(icon);
+
+            var label = new TextBlock { Margin = new Thickness(12, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+            Grid.SetColumn(label, 1);
+            BindPath(label, TextBlock.TextProperty, "Title");
+            grid.Children.Add(label);
+
+            var badgeText = new TextBlock();
+            BindPath(badgeText, TextBlock.TextProperty, "BadgeText");
+            var badge = new Border { Classes = { "navbadge" }, VerticalAlignment = VerticalAlignment.Center, Child = badgeText };
+            Grid.SetColumn(badge, 2);
+            BindPath(badge, Visual.IsVisibleProperty, "HasBadge");
+            grid.Children.Add(badge);
+
+            button.Content = grid;
+            return button;
+        }
+
+        /// <summary>The toast card of ShellViewBuilder; its bindings resolve against the toast.</summary>
+        private static Control BuildToastItem(ToastViewModel toast) => (Control)ShellViewBuilder.BuildViewTree(null!);
+
+        private static Panel? BuildFooterItemsPanel() => new WrapPanel { ItemSpacing = 14, VerticalAlignment = VerticalAlignment.Center };
+
+        /// <summary>A footer segment is fixed text: Strong makes it bold, Success and Warning colour it.</summary>
+        private static Control BuildFooterSegmentItem(FooterSegment segment)
+        {
+            var text = new TextBlock { Text = segment?.Text, FontSize = 12.5, VerticalAlignment = VerticalAlignment.Center };
+            if (segment?.Strong == true) text.FontWeight = FontWeight.SemiBold;
+            BindResource(text, TextBlock.ForegroundProperty,
+                segment?.Success == true ? "IdleText" : segment?.Warning == true ? "BusyText" : "Muted");
+            return text;
+        }
+
         private static Button ThemeButton(ThemeMode mode, string activePath, string tip, string iconKey)
         {
             var button = new Button { Classes = { "seg" } };
-            // Each segment highlights itself from its own Is*Theme flag. Exactly one should be
+            // Each segment highlights itself from its own IsLight/IsDark/IsSystem flag. Exactly one should be
             // true for the switch to read as a single choice.
             button.BindClass("on", new Binding(activePath), null!);
             BindPath(button, Button.CommandProperty, "SetThemeCommand");

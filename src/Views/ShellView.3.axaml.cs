@@ -23,8 +23,6 @@ namespace ObreNia.Desktop.Views;
 
 public partial class ShellView : UserControl
 {
-    public ShellView() { InitializeComponent(); }
-
     private class ShellViewBuilder
     {
         /// <summary>
@@ -81,7 +79,7 @@ public partial class ShellView : UserControl
             };
             action.Classes.Add("ghost");
             action.Bind(Visual.IsVisibleProperty, new Binding("HasAction"));
-            action.Bind(Button.CommandProperty, new Binding("ActionCommand"));
+            action.Bind(Button.CommandProperty, new Binding("RunActionCommand"));
             action.Bind(ContentControl.ContentProperty, new Binding("ActionText"));
             textStack.Children.Add(action);
             grid.Children.Add(textStack);
@@ -94,7 +92,7 @@ public partial class ShellView : UserControl
             };
             Grid.SetColumn(close, 2);
             close.Classes.Add("iconbtn");
-            close.Bind(Button.CommandProperty, new Binding("DismissCommand"));
+            close.Bind(Button.CommandProperty, new Binding("CloseCommand"));
 
             var closeIcon = new Avalonia.Controls.Shapes.Path { Width = 13, Height = 13 };
             closeIcon.Classes.Add("icon");

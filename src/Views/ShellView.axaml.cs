@@ -8,7 +8,7 @@ public partial class ShellView : UserControl
 {
     public ShellView()
     {
-        InitializeComponent();
+        BuildLayout();
         AttachedToVisualTree += (_, _) =>
         {
             // Only attaches when the DataContext is a ShellViewModel and a TopLevel exists;

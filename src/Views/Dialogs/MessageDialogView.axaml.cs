@@ -5,7 +5,7 @@ namespace ObreNia.Desktop.Views.Dialogs;
 public partial class MessageDialogView : UserControl
 {
     /// <summary>
-    /// Loads the layout from MessageDialogView.axaml; the Message and HasMessage bindings resolve
+    /// Loads the layout from MessageDialogView.axaml; the Text and HasText bindings resolve
     /// against the DataContext.
     /// </summary>
     public MessageDialogView() => InitializeComponent();

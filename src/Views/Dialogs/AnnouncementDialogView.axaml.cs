@@ -1,0 +1,9 @@
+using Avalonia.Controls;
+
+namespace ObreNia.Desktop.Views.Dialogs;
+
+/// <summary>Bir duyurunun metni ve (varsa) fotoğrafı.</summary>
+public partial class AnnouncementDialogView : UserControl
+{
+    public AnnouncementDialogView() => InitializeComponent();
+}

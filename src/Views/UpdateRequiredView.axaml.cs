@@ -1,0 +1,9 @@
+using Avalonia.Controls;
+
+namespace ObreNia.Desktop.Views;
+
+/// <summary>"Güncelleme gerekli" kilit ekranı.</summary>
+public partial class UpdateRequiredView : UserControl
+{
+    public UpdateRequiredView() => InitializeComponent();
+}
