@@ -56,6 +56,8 @@ public partial class App : Application
         // specificity.
         foreach (var style in CreateStyles())
             Styles.Add(style);
+        foreach (var style in CreateVariantStyles())
+            Styles.Add(style);
 
         // Assigned after the styles, but every colour setter is a DynamicResource, so the brushes
         // resolve when the controls are styled, not when the style is built.
@@ -629,11 +631,6 @@ public partial class App : Application
             Tone("banner", "danger", "DangerSoft", "Danger"),
             Tone("banner", "warning", "BusySoft", "BusyText"),
             Tone("banner", "info", "InfoSoft", "InfoText"),
-            Tone("badge", "success", "IdleSoft", "IdleText"),
-            Tone("badge", "danger", "DangerSoft", "Danger"),
-            Tone("badge", "warning", "BusySoft", "BusyText"),
-            Tone("badge", "info", "InfoSoft", "InfoText"),
-            Tone("badge", "neutral", "SurfaceAlt", "Muted"),
             CreateStyle(x => x.OfType<Border>().Class("badge").Descendant().OfType<TextBlock>(),
                 Setting(TextBlock.FontSizeProperty, 11.5),
                 Setting(TextBlock.FontWeightProperty, FontWeight.SemiBold)),
@@ -648,21 +645,10 @@ public partial class App : Application
                 Setting(TemplatedControl.FontWeightProperty, FontWeight.Medium)),
             CreateStyle(ButtonPresenter("nav", ":pointerover"), ResourceSetting(ContentPresenter.BackgroundProperty, "SurfaceHover")),
             CreateStyle(ButtonPresenter("nav", "active"), ResourceSetting(ContentPresenter.BackgroundProperty, "BrandSoft")),
-            CreateStyle(x => x.OfType<Button>().Class("nav").Descendant().OfType<Path>().Class("icon"),
-                ResourceSetting(Shape.StrokeProperty, "Muted")),
-            CreateStyle(x => x.OfType<Button>().Class("nav").Class("active").Descendant().OfType<Path>().Class("icon"),
-                ResourceSetting(Shape.StrokeProperty, "BrandText")),
-            CreateStyle(x => x.OfType<Button>().Class("nav").Class("active").Descendant().OfType<TextBlock>(),
-                ResourceSetting(TextBlock.ForegroundProperty, "BrandText")),
-
             CreateStyle(x => x.OfType<Border>().Class("navbadge"),
                 Setting(Border.CornerRadiusProperty, new CornerRadius(10)),
                 Setting(Decorator.PaddingProperty, new Thickness(7, 1)),
                 ResourceSetting(Border.BackgroundProperty, "DangerSolid")),
-            CreateStyle(x => x.OfType<Border>().Class("navbadge").Child().OfType<TextBlock>(),
-                Setting(TextBlock.FontSizeProperty, 11d),
-                Setting(TextBlock.FontWeightProperty, FontWeight.Bold),
-                Setting(TextBlock.ForegroundProperty, Brushes.White)),
 
             CreateStyle(x => x.OfType<Button>().Class("soft"),
                 ResourceSetting(TemplatedControl.BackgroundProperty, "SurfaceAlt"),
@@ -678,14 +664,6 @@ public partial class App : Application
             CreateStyle(x => Selectors.Or(ButtonPresenter("soft", "selected")(x), ButtonPresenter("stat", "on")(x)),
                 ResourceSetting(ContentPresenter.BackgroundProperty, "BrandSoft"),
                 ResourceSetting(ContentPresenter.ForegroundProperty, "BrandText")),
-            CreateStyle(x => x.OfType<Button>().Class("compact"),
-                Setting(Layoutable.MinHeightProperty, 36d),
-                Setting(TemplatedControl.PaddingProperty, new Thickness(14, 0)),
-                Setting(TemplatedControl.FontSizeProperty, 13d),
-                Setting(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Left)),
-            CreateStyle(x => x.OfType<Button>().Class("primary").Class("danger"), ResourceSetting(TemplatedControl.BackgroundProperty, "DangerSolid")),
-            CreateStyle(x => Selectors.Or(ButtonPresenter("primary", "danger", ":pointerover")(x), ButtonPresenter("primary", "danger", ":pressed")(x)),
-                ResourceSetting(ContentPresenter.BackgroundProperty, "DangerSolid")),
             CreateStyle(x => x.OfType<Button>().Class("dangerghost"),
                 Setting(TemplatedControl.BackgroundProperty, Brushes.Transparent),
                 ResourceSetting(TemplatedControl.ForegroundProperty, "Danger"),
@@ -708,12 +686,6 @@ public partial class App : Application
                 Setting(Layoutable.HeightProperty, 38d)),
             CreateStyle(x => Selectors.Or(ButtonPresenter("iconbtn", ":pointerover")(x), ButtonPresenter("mapctl", ":pointerover")(x)),
                 ResourceSetting(ContentPresenter.BackgroundProperty, "SurfaceHover")),
-            CreateStyle(x => x.OfType<Button>().Class("iconbtn").Descendant().OfType<Path>().Class("icon"),
-                ResourceSetting(Shape.StrokeProperty, "Muted"),
-                Setting(Layoutable.WidthProperty, 16d),
-                Setting(Layoutable.HeightProperty, 16d)),
-            CreateStyle(x => x.OfType<Button>().Class("iconbtn").Class("danger").Descendant().OfType<Path>().Class("icon"),
-                ResourceSetting(Shape.StrokeProperty, "Danger")),
             CreateStyle(x => x.OfType<Button>().Class("plain"),
                 Setting(TemplatedControl.BackgroundProperty, Brushes.Transparent),
                 Setting(TemplatedControl.PaddingProperty, new Thickness(0)),
@@ -736,12 +708,6 @@ public partial class App : Application
                 Setting(TemplatedControl.CornerRadiusProperty, new CornerRadius(12)),
                 ResourceSetting(TemplatedControl.BackgroundProperty, "SurfaceAlt"),
                 Setting(TemplatedControl.BorderBrushProperty, Brushes.Transparent)),
-            CreateStyle(x => x.Is<TextBox>().Class("area"),
-                Setting(TextBox.AcceptsReturnProperty, true),
-                Setting(TextBox.TextWrappingProperty, TextWrapping.Wrap),
-                Setting(Layoutable.MinHeightProperty, 96d),
-                Setting(TemplatedControl.PaddingProperty, new Thickness(14, 10)),
-                Setting(TextBox.VerticalContentAlignmentProperty, VerticalAlignment.Top)),
             CreateStyle(x => x.OfType<ProgressBar>().Class("bar"),
                 Setting(Layoutable.MinHeightProperty, 6d),
                 Setting(Layoutable.HeightProperty, 6d),
@@ -768,6 +734,50 @@ public partial class App : Application
             styles.Add(style);
         return styles;
     }
+
+    /// <summary>
+    /// Variants of classes that CreateStyles defines (badge tones, a danger or compact primary,
+    /// icons inside nav and icon buttons, a multi-line field). They are added after CreateStyles,
+    /// because a later style wins over an earlier one on the same property.
+    /// </summary>
+    private static Style[] CreateVariantStyles() => new[]
+    {
+        Tone("badge", "success", "IdleSoft", "IdleText"),
+        Tone("badge", "danger", "DangerSoft", "Danger"),
+        Tone("badge", "warning", "BusySoft", "BusyText"),
+        Tone("badge", "info", "InfoSoft", "InfoText"),
+        Tone("badge", "neutral", "SurfaceAlt", "Muted"),
+        CreateStyle(x => x.OfType<Button>().Class("nav").Descendant().OfType<Path>().Class("icon"),
+            ResourceSetting(Shape.StrokeProperty, "Muted")),
+        CreateStyle(x => x.OfType<Button>().Class("nav").Class("active").Descendant().OfType<Path>().Class("icon"),
+            ResourceSetting(Shape.StrokeProperty, "BrandText")),
+        CreateStyle(x => x.OfType<Button>().Class("nav").Class("active").Descendant().OfType<TextBlock>(),
+            ResourceSetting(TextBlock.ForegroundProperty, "BrandText")),
+        CreateStyle(x => x.OfType<Border>().Class("navbadge").Child().OfType<TextBlock>(),
+            Setting(TextBlock.FontSizeProperty, 11d),
+            Setting(TextBlock.FontWeightProperty, FontWeight.Bold),
+            Setting(TextBlock.ForegroundProperty, Brushes.White)),
+        CreateStyle(x => x.OfType<Button>().Class("compact"),
+            Setting(Layoutable.MinHeightProperty, 36d),
+            Setting(TemplatedControl.PaddingProperty, new Thickness(14, 0)),
+            Setting(TemplatedControl.FontSizeProperty, 13d),
+            Setting(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Left)),
+        CreateStyle(x => x.OfType<Button>().Class("primary").Class("danger"), ResourceSetting(TemplatedControl.BackgroundProperty, "DangerSolid")),
+        CreateStyle(x => Selectors.Or(ButtonPresenter("primary", "danger", ":pointerover")(x), ButtonPresenter("primary", "danger", ":pressed")(x)),
+            ResourceSetting(ContentPresenter.BackgroundProperty, "DangerSolid")),
+        CreateStyle(x => x.OfType<Button>().Class("iconbtn").Descendant().OfType<Path>().Class("icon"),
+            ResourceSetting(Shape.StrokeProperty, "Muted"),
+            Setting(Layoutable.WidthProperty, 16d),
+            Setting(Layoutable.HeightProperty, 16d)),
+        CreateStyle(x => x.OfType<Button>().Class("iconbtn").Class("danger").Descendant().OfType<Path>().Class("icon"),
+            ResourceSetting(Shape.StrokeProperty, "Danger")),
+        CreateStyle(x => x.Is<TextBox>().Class("area"),
+            Setting(TextBox.AcceptsReturnProperty, true),
+            Setting(TextBox.TextWrappingProperty, TextWrapping.Wrap),
+            Setting(Layoutable.MinHeightProperty, 96d),
+            Setting(TemplatedControl.PaddingProperty, new Thickness(14, 10)),
+            Setting(TextBox.VerticalContentAlignmentProperty, VerticalAlignment.Top))
+    };
 
     /// <summary>A coloured variant of a banner or badge: its background and the colour of its text.</summary>
     private static Style Tone(string kind, string tone, string background, string text)

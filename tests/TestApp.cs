@@ -6,9 +6,9 @@ using Avalonia.Headless;
 
 namespace ObreNia.Desktop.Tests;
 
-/// <summary>Runs the [AvaloniaFact] tests on a headless UI thread.</summary>
+/// <summary>Runs the [AvaloniaFact] tests on a headless UI thread, with the program's own App (theme, styles, resources).</summary>
 public static class TestApp
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
 }

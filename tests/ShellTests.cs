@@ -1,0 +1,105 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Media;
+using Avalonia.Styling;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using ObreNia.Desktop.Services;
+using ObreNia.Desktop.ViewModels;
+using ObreNia.Desktop.ViewModels.Pages;
+using ObreNia.Desktop.Views;
+
+namespace ObreNia.Desktop.Tests;
+
+public class ShellTests
+{
+    private static (MainWindow Window, MainWindowViewModel Main) Open()
+    {
+        var main = new MainWindowViewModel(a => a());
+        var window = new MainWindow { DataContext = main };
+        window.Show();
+        return (window, main);
+    }
+
+    private static void Settle(Window window)
+    {
+        Dispatcher.UIThread.RunJobs();
+        window.UpdateLayout();
+    }
+
+    private static T Find<T>(Window window) where T : Visual
+    {
+        Settle(window);
+        return window.GetVisualDescendants().OfType<T>().First();
+    }
+
+    private static async Task<ShellViewModel> SignInDemo(Window window, MainWindowViewModel main)
+    {
+        await ((LoginViewModel)main.Current).DemoCommand.ExecuteAsync(null);
+        Find<ShellView>(window);
+        return (ShellViewModel)main.Current;
+    }
+
+    [AvaloniaFact]
+    public void Main_window_opens_on_the_login_view()
+    {
+        var (window, main) = Open();
+        Assert.IsType<LoginViewModel>(Find<LoginView>(window).DataContext);
+        window.Close();
+        main.Dispose();
+    }
+
+    [AvaloniaFact]
+    public async Task Demo_sign_in_builds_the_shell_whose_sidebar_navigates()
+    {
+        var (window, main) = Open();
+        var shell = await SignInDemo(window, main);
+
+        var nav = window.GetVisualDescendants().OfType<Button>().Where(b => b.Classes.Contains("nav")).ToList();
+        Assert.Equal(shell.NavGroups.Sum(g => g.Items.Count), nav.Count);
+        var home = nav.Single(b => Equals(b.CommandParameter, "home"));
+        home.Command!.Execute(home.CommandParameter);
+
+        Assert.IsType<HomeViewModel>(shell.CurrentPage);
+        Assert.Equal("Anasayfa", shell.PageTitle);
+        Settle(window);
+        Assert.Contains("active", home.Classes);
+        window.Close();
+        main.Dispose();
+    }
+
+    [AvaloniaFact]
+    public async Task Theme_switch_recolours_the_window()
+    {
+        var (window, main) = Open();
+        var shell = await SignInDemo(window, main);
+
+        shell.SetThemeCommand.Execute(ThemeMode.Dark);
+        Settle(window);
+        Assert.Equal(ThemeVariant.Dark, window.ActualThemeVariant);
+        Assert.Equal(Color.FromUInt32(0xFF0B1220), ((ISolidColorBrush)window.Background!).Color);
+        Assert.True(shell.IsDark);
+
+        shell.SetThemeCommand.Execute(ThemeMode.Light);
+        Settle(window);
+        Assert.Equal(Color.FromUInt32(0xFFF3F6F9), ((ISolidColorBrush)window.Background!).Color);
+        shell.SetThemeCommand.Execute(ThemeMode.System);
+        window.Close();
+        main.Dispose();
+    }
+
+    [AvaloniaFact]
+    public async Task Logout_returns_to_the_login_view()
+    {
+        var (window, main) = Open();
+        var shell = await SignInDemo(window, main);
+
+        shell.LogoutCommand.Execute(null);
+
+        Assert.True(shell.IsDisposed);
+        Assert.IsType<LoginViewModel>(Find<LoginView>(window).DataContext);
+        window.Close();
+        main.Dispose();
+    }
+}
