@@ -692,7 +692,7 @@ public partial class App : Application
                 Setting(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
                 Setting(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch),
                 Setting(ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Stretch)),
-            CreateStyle(x => Selectors.Or(ButtonPresenter("plain", ":pointerover")(x), ButtonPresenter("plain", ":pressed")(x)),
+            CreateStyle(x => Selectors.Or(ButtonPresenter("plain", ":pointerover")(x), ButtonPresenter("plain", ":pressed")(x), ButtonPresenter("plain", ":disabled")(x)),
                 Setting(ContentPresenter.BackgroundProperty, Brushes.Transparent)),
             CreateStyle(x => x.OfType<Button>().Class("stat"),
                 Setting(TemplatedControl.BackgroundProperty, Brushes.Transparent),
