@@ -124,13 +124,18 @@ public class CouriersTests
     }
 
     [AvaloniaFact]
-    public async Task A_criminal_record_is_downloaded_to_a_temporary_file_to_open()
+    public async Task A_criminal_record_is_downloaded_to_a_temporary_file_and_opened()
     {
         var services = PickedFiles.Services();
         var page = await Page(services);
         var before = DateTime.UtcNow;
+        // With no opener on PATH nothing is launched: the file is written and the user told it did not open.
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", "");
+        try { await page.OpenCriminalRecordCommand.ExecuteAsync(Row(page, "Emre Kaya")); }
+        finally { Environment.SetEnvironmentVariable("PATH", path); }
 
-        await page.OpenCriminalRecordCommand.ExecuteAsync(Row(page, "Emre Kaya"));
+        Assert.Equal("Belge açılamadı", Assert.Single(services.Toasts.Items).Title);
 
         var written = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "ObreNia"), "Emre Kaya-criminal-record.pdf", SearchOption.AllDirectories)
             .Single(f => File.GetLastWriteTimeUtc(f) >= before.AddSeconds(-1));

@@ -293,7 +293,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         int i = _couriers.FindIndex(x => x.Id == id);
         if (i < 0) return Fail<Guid>("Kurye bulunamadı.");
-        // Like the server, a file left out of the form keeps the one on record, and so does the status.
+        // A file left out of the form keeps the one on record, and the status stays as it was.
         var old = _couriers[i];
         _couriers[i] = ToDto(id, form) with
         {
