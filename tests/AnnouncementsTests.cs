@@ -41,7 +41,7 @@ public class AnnouncementsTests
     }
 
     [AvaloniaFact]
-    public async Task A_removed_image_is_not_sent_and_a_wrong_type_is_refused()
+    public async Task A_wrong_image_type_is_refused_and_a_picked_image_is_removed()
     {
         var dialog = new AnnouncementCreateDialogViewModel(PickedFiles.Services());
         PickedFiles.Next = ("notlar.txt", [1]);
