@@ -5,7 +5,7 @@ using Avalonia.Controls;
 public partial class RestaurantExportDialogView : UserControl
 {
     /// <summary>
-    /// Leaving SelectedRestaurant null in the bound context means the report covers all stores.
+    /// Leaving Selected null in the bound context means the report covers all stores.
     /// </summary>
     public RestaurantExportDialogView()
     {
