@@ -33,9 +33,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             "image/jpeg", "image/jpeg", i % 2 == 0 ? "application/pdf" : null, 4, false)).ToList();
         _restaurants =
         [
-            new(Guid.NewGuid(), "Lezzet Durağı", "+905321110011", "Bursa", "Nilüfer", "Özlüce", 4, true, false, null, true),
+            new(Guid.NewGuid(), "Lezzet Durağı", "+905321110011", "Bursa", "Nilüfer", "Özlüce", 4, true, true, null, true),
             new(Guid.NewGuid(), "Kebapçı Mahir", "+905321110022", "Bursa", "Osmangazi", "Çekirge", 4, true, false, null, true),
-            new(Guid.NewGuid(), "Pizza Atölyesi", "+905321110033", "Bursa", "Nilüfer", "Görükle", 4, false, false, null, true),
+            new(Guid.NewGuid(), "Pizza Atölyesi", "+905321110033", "Bursa", "Nilüfer", "Görükle", 4, false, true, null, true),
             new(Guid.NewGuid(), "Ev Yemekleri Sofra", "+905321110044", "Bursa", "Yıldırım", "Mimar Sinan", 2, true, false, null, true),
             new(Guid.NewGuid(), "Burger Dükkanı", "+905321110055", "Bursa", "Mudanya", "Halitpaşa", 4, true, false, null, true),
         ];
@@ -349,7 +349,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             ContactLastName = "Kişi",
             ContactEmail = "yetkili@ornek.com",
             ContactPhone = r.ContactPhone ?? "",
-            ActivityIds = [],
+            ActivityIds = [Activities[0].Id],
             Address = new AddressDto
             {
                 City = r.City ?? "",
@@ -360,8 +360,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
                 Longitude = 29.06m,
             },
         };
-        return Ok(new RestaurantEditDto(edit, [], true, "TR12 **** **** **** **** **12",
-                                        "TR120001000000000000000012"));
+        return Ok(new RestaurantEditDto(edit, [], true, "TR36 **** **** **** **** **12",
+                                        "TR360001000000000000000012"));
     }
 
     public Task<ApiOutcome<Guid>> CreateRestaurantAsync(RestaurantRequest request, CancellationToken ct = default)
@@ -393,7 +393,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         CompanyRestaurantDto? r = _restaurants.FirstOrDefault(x => x.Id == id);
         return r is null
             ? Fail<OverdraftDto>("Mağaza bulunamadı.")
-            : Ok(new OverdraftDto(r.BusinessName, 320, 500, OverdraftDebt: 0m));
+            : Ok(new OverdraftDto(r.BusinessName, 320, _overdrafts.TryGetValue(id, out var o) ? o.Limit : 500,
+                OverdraftDebt: 0m, o.Free));
     }
 
     public Task<ApiOutcome<decimal?>> SetRestaurantFeeAsync(Guid id, decimal? amount, CancellationToken ct = default)
@@ -407,10 +408,15 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     }
 
     public Task<ApiOutcome<bool>> SetOverdraftAsync(Guid id, decimal limit, bool freeService,
-        CancellationToken ct = default) =>
-        Ok(true, freeService
+        CancellationToken ct = default)
+    {
+        _overdrafts[id] = (limit, freeService);
+        return Ok(true, freeService
             ? "Veresiye ayarları güncellendi. Bu mağaza için ücretsiz hizmet etkin; paket bedeli tahsil edilmez."
             : "Veresiye ayarları güncellendi.");
+    }
+
+    private readonly Dictionary<Guid, (decimal Limit, bool Free)> _overdrafts = [];
 
     public Task<ApiOutcome<bool>> SetAutoDispatchAsync(Guid id, bool enabled, CancellationToken ct = default)
     {
@@ -432,7 +438,13 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     }
 
     public Task<ApiOutcome<DownloadedFile>> DownloadLogoAsync(Guid id, CancellationToken ct = default) =>
-        Fail<DownloadedFile>("Logo yok.");
+        _restaurants.Any(x => x.Id == id && x.HasLogo)
+            ? Ok(new DownloadedFile(Convert.FromBase64String(DemoLogoPng), "image/png", "logo.png"))
+            : Fail<DownloadedFile>("Logo yok.");
+
+    /// <summary>A 32x32 placeholder logo (an orange disc in a white ring) for the demo's stores.</summary>
+    private const string DemoLogoPng =
+        "iVBORw0KGgoAAAANSUhEUgAAACAAAAAgCAMAAABEpIrGAAAACVBMVEX/9OboXQT///9kNU/GAAAAT0lEQVR42mNgGGyACQzwy+JWw8SEXwVYmBEMsKpASMOU4JPHVIEuj6ECQx6sggQFWORRVQwJBZSHA+GgJhhZhKObcIIhnOQIJ1rCyX7AAAAsawKB/nx58QAAAABJRU5ErkJggg==";
 
     private static readonly List<LocationOptionDto> Provinces =
     [
@@ -488,13 +500,15 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     }
 
     public Task<ApiOutcome<List<ActivityOptionDto>>> GetActivitiesAsync(CancellationToken ct = default) =>
-        Ok(new List<ActivityOptionDto>
+        Ok(Activities.ToList());
+
+    private static readonly List<ActivityOptionDto> Activities = new()
         {
             new(Guid.NewGuid(), "Restoran"),
             new(Guid.NewGuid(), "Pastane"),
             new(Guid.NewGuid(), "Kafe"),
             new(Guid.NewGuid(), "Market"),
-        });
+        };
 
     public Task<ApiOutcome<List<OrderListItemDto>>> ListOrdersAsync(DateOnly? from, DateOnly? to, int limit,
         CancellationToken ct = default) =>
