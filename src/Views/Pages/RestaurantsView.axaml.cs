@@ -10,4 +10,11 @@ public partial class RestaurantsView : UserControl
     /// RestaurantsViewModel.
     /// </summary>
     public RestaurantsView() => InitializeComponent();
+
+    /// <summary>
+    /// Closes the pool menu when one of its entries is chosen. Posted, so the entry's command runs
+    /// first: hiding at once would detach the entry from its DataContext before Click reaches it.
+    /// </summary>
+    private void OnPoolMenuClick(object? sender, Avalonia.Interactivity.RoutedEventArgs e) =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() => PoolMenuButton.Flyout?.Hide());
 }
