@@ -1,4 +1,9 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.Input;
 using ObreNia.Desktop.Models;
 using ObreNia.Desktop.Models.Api;
@@ -7,6 +12,7 @@ using ObreNia.Desktop.Services.Api;
 using ObreNia.Desktop.ViewModels.Common;
 using ObreNia.Desktop.ViewModels.Dialogs;
 using ObreNia.Desktop.ViewModels.Pages;
+using ObreNia.Desktop.Views.Dialogs;
 
 namespace ObreNia.Desktop.Tests;
 
@@ -81,6 +87,23 @@ public class RestaurantsTests
         await adding;
 
         Assert.Equal("Bursa / Mudanya", Row(page, "Yeni Döner").LocationText);
+    }
+
+    [AvaloniaFact]
+    public void A_click_on_the_map_in_step_three_picks_the_location()
+    {
+        var form = new RestaurantFormDialogViewModel(_services, null) { Step = 3 };
+        var window = new Window { Width = 800, Height = 900, Content = new RestaurantFormDialogView { DataContext = form } };
+        window.Show();
+        var map = window.GetVisualDescendants().OfType<Mapsui.UI.Avalonia.MapControl>().Single();
+
+        var centre = map.TranslatePoint(new Point(map.Bounds.Width / 2, map.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(centre, MouseButton.Left);
+        window.MouseUp(centre, MouseButton.Left);
+
+        Assert.True(form.HasLocation);
+        Assert.Equal((40.19, 29.06), (Math.Round(form.Latitude, 2), Math.Round(form.Longitude, 2)));
+        window.Close();
     }
 
     [Fact]
