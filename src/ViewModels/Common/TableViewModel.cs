@@ -20,10 +20,11 @@ public sealed partial class TableViewModel<T> : ViewModelBase, ITablePager
         System.Globalization.CompareOptions.IgnoreNonSpace;
 
     /// <summary>
-    /// Turkish comparison rules, so dotted and dotless i fold the way a Turkish user expects.
+    /// Invariant rules, which fold ö, ü, ç, ş and ğ onto their base letters (Turkish rules keep them
+    /// apart); dotless ı is folded to i before comparing, so "isik" finds "Işık".
     /// </summary>
     private static readonly System.Globalization.CompareInfo Compare =
-        System.Globalization.CultureInfo.GetCultureInfo("tr-TR").CompareInfo;
+        System.Globalization.CultureInfo.InvariantCulture.CompareInfo;
 
     private readonly Func<T, string> _searchText;
 
@@ -110,7 +111,7 @@ public sealed partial class TableViewModel<T> : ViewModelBase, ITablePager
         var term = Search.Trim();
         var filtered = term.Length == 0
             ? _all
-            : _all.Where(item => Compare.IndexOf(_searchText(item), term, Loose) >= 0).ToList();
+            : _all.Where(item => Compare.IndexOf(_searchText(item).Replace('ı', 'i'), term.Replace('ı', 'i'), Loose) >= 0).ToList();
 
         FilteredCount = filtered.Count;
 
