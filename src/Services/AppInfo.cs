@@ -16,6 +16,9 @@ public static class AppInfo
 
     public static string UpdateUrl { get; } = ReadUpdateUrl();
 
+    /// <summary>Where the address search goes, from the environment or the build; empty for the public geocoder.</summary>
+    public static string GeocoderUrl { get; } = ReadMetadata("OBRENIA_GEOCODER_URL", "ObreNiaGeocoderUrl");
+
     public static string MachineName { get; } = System.Environment.MachineName;
 
     private static string ReadVersion()

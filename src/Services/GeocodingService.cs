@@ -7,7 +7,8 @@ namespace ObreNia.Desktop.Services;
 
 public sealed record GeoResult(string DisplayName, double Latitude, double Longitude);
 
-/// <summary>OpenStreetMap Nominatim — demo amaçlı; Nominatim'in kullanım politikasına uyar (User-Agent, saniyede 1).</summary>
+/// <summary>OpenStreetMap Nominatim — demo amaçlı; Nominatim'in kullanım politikasına uyar (User-Agent, saniyede 1).
+/// <see cref="AppInfo.GeocoderUrl"/> points it at another server of the same shape.</summary>
 public sealed class GeocodingService
 {
     /// <summary>
@@ -39,7 +40,8 @@ public sealed class GeocodingService
         // Stamped before the request, so a slow or failed request still counts toward the spacing.
         _last = DateTimeOffset.UtcNow;
 
-        var url = "https://nominatim.openstreetmap.org/search?format=jsonv2&limit=6&countrycodes=tr&accept-language=tr&q="
+        var geocoder = AppInfo.GeocoderUrl.Length > 0 ? AppInfo.GeocoderUrl.TrimEnd('/') : "https://nominatim.openstreetmap.org";
+        var url = geocoder + "/search?format=jsonv2&limit=6&countrycodes=tr&accept-language=tr&q="
             + Uri.EscapeDataString(query.Trim());
         try
         {

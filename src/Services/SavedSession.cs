@@ -3,7 +3,8 @@ using ObreNia.Desktop.Models;
 
 namespace ObreNia.Desktop.Services;
 
-/// <summary>Windows kullanıcı anahtarıyla (DPAPI) şifrelenen oturum dosyası.</summary>
+/// <summary>Windows kullanıcı anahtarıyla (DPAPI) şifrelenen oturum dosyası; Linux ve macOS'ta yalnız sahibinin
+/// okuyup yazabildiği (0600) bir dosya.</summary>
 public static class SavedSession
 {
     public static string FilePath { get; set; } = Path.Combine(
@@ -15,9 +16,10 @@ public static class SavedSession
     static readonly byte[] Entropy = Encoding.UTF8.GetBytes("ObreNia.Desktop.Session.v1");
 
     /// <summary>
-    /// DPAPI exists only on Windows; on other systems saving does nothing and loading returns null.
+    /// DPAPI exists only on Windows; Linux and macOS keep the file to its owner through its mode instead,
+    /// as ssh keys are kept. On other systems saving does nothing and loading returns null.
     /// </summary>
-    public static bool IsSupported => OperatingSystem.IsWindows();
+    public static bool IsSupported => OperatingSystem.IsWindows() || OperatingSystem.IsLinux() || OperatingSystem.IsMacOS();
 
     public static void Save(string token, DateTimeOffset expiresAtUtc, LoginSession session)
     {
@@ -26,6 +28,14 @@ public static class SavedSession
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
             var data=JsonSerializer.SerializeToUtf8Bytes(new Data(token,expiresAtUtc,session));
+            if(!OperatingSystem.IsWindows())
+            {
+                // Made anew, so the owner-only mode applies even where an older file had another.
+                File.Delete(FilePath);
+                using var file=new FileStream(FilePath,new FileStreamOptions{Mode=FileMode.CreateNew,Access=FileAccess.Write,UnixCreateMode=UnixFileMode.UserRead|UnixFileMode.UserWrite});
+                file.Write(data);
+                return;
+            }
             // The file can be decrypted only by the same Windows user. Write failures are silently
             // ignored, so the login is just not remembered.
             File.WriteAllBytes(FilePath,ProtectedData.Protect(data,Entropy,DataProtectionScope.CurrentUser));
@@ -41,7 +51,7 @@ public static class SavedSession
         try
         {
             if(!File.Exists(FilePath))return null;
-            var plain=ProtectedData.Unprotect(File.ReadAllBytes(FilePath),Entropy,DataProtectionScope.CurrentUser);
+            var plain=OperatingSystem.IsWindows()?ProtectedData.Unprotect(File.ReadAllBytes(FilePath),Entropy,DataProtectionScope.CurrentUser):File.ReadAllBytes(FilePath);
             var data=JsonSerializer.Deserialize<Data>(plain);
             // An expired session counts as no session, but the file stays until Clear runs.
             return data is null||data.ExpiresAtUtc<=DateTimeOffset.UtcNow?null:data;
