@@ -25,6 +25,7 @@ static class CompanyRoutes
             return Send(await api.UploadPhotoAsync(file));
         });
         c.MapDelete("photo", async () => { files.Remove("photo"); return Send(await api.RemovePhotoAsync()); });
+        // Files sent up earlier (photo, courier documents, receipts), by the path that gives them back.
         c.MapGet("{**path}", (string path) => Download(path));
         c.MapGet("wallet/balance", async () => Get(await api.GetBalanceAsync()));
         c.MapGet("restaurants/metrics", async (int days) => Get(await api.GetRestaurantMetricsAsync(days)));

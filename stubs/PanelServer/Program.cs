@@ -120,7 +120,6 @@ foreach (var reset in new[] { "api/internal/auth/courier-companies/password-rese
     app.MapPost(reset + "/reset", (Body b) =>
     {
         if (resetToken is null || b.ResetToken != resetToken) return Message(400, "Parola sıfırlama oturumu geçersiz.");
-        if (b.NewPassword != b.ConfirmPassword) return Message(400, "Girdiğiniz parolalar birbiriyle eşleşmiyor.");
         (password, resetCode, resetToken) = (b.NewPassword!, null, null);
         return Env(null, "Parolanız değiştirildi. Yeni parolanızla giriş yapabilirsiniz.");
     });
