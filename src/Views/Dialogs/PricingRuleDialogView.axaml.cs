@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
+using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
@@ -11,14 +12,9 @@ namespace ObreNia.Desktop.Views.Dialogs;
 
 public partial class PricingRuleDialogView : UserControl
 {
-    public PricingRuleDialogView()
-    {
-        InitializeComponent();
-    }
-
     /// <summary>
     /// Builds one fee-tier row; every binding path is relative, so the row's DataContext must be
-    /// the tier item exposing UpperLimitKm, HasUpperLimit, IsOpenEnded, Fee and RemoveCommand.
+    /// the tier item (TierRowViewModel: UpToText, HasUpperBound, IsLast, FeeText and RemoveCommand).
     /// </summary>
     private static Control BuildTierRow()
     {
@@ -30,7 +26,7 @@ public partial class PricingRuleDialogView : UserControl
         };
 
         // The limit box and the open-ended label share this single-cell panel, so only one should
-        // be visible at a time; HasUpperLimit and IsOpenEnded are expected to be opposites.
+        // be visible at a time; HasUpperBound is the opposite of IsLast.
         var limitPanel = new Panel();
         grid.Children.Add(limitPanel);
 
@@ -45,8 +41,8 @@ public partial class PricingRuleDialogView : UserControl
         limitBox.Classes.Add("field");
         // Default binding mode for TextBox.Text is two-way, so typed limits flow back to the tier
         // item.
-        limitBox.Bind(TextBox.TextProperty, new Binding("UpperLimitKm"));
-        limitBox.Bind(Visual.IsVisibleProperty, new Binding("HasUpperLimit"));
+        limitBox.Bind(TextBox.TextProperty, new Binding("UpToText"));
+        limitBox.Bind(Visual.IsVisibleProperty, new Binding("HasUpperBound"));
         limitPanel.Children.Add(limitBox);
 
         var openEndedText = new TextBlock
@@ -56,7 +52,7 @@ public partial class PricingRuleDialogView : UserControl
             VerticalAlignment = VerticalAlignment.Center,
             Margin = new Thickness(12, 0, 12, 0)
         };
-        openEndedText.Bind(Visual.IsVisibleProperty, new Binding("IsOpenEnded"));
+        openEndedText.Bind(Visual.IsVisibleProperty, new Binding("IsLast"));
         limitPanel.Children.Add(openEndedText);
 
         var unitText = new TextBlock
@@ -68,7 +64,7 @@ public partial class PricingRuleDialogView : UserControl
         unitText.Classes.Add("muted");
         unitText.Classes.Add("small");
         // Hidden together with the limit box so an open-ended tier shows no unit text.
-        unitText.Bind(Visual.IsVisibleProperty, new Binding("HasUpperLimit"));
+        unitText.Bind(Visual.IsVisibleProperty, new Binding("HasUpperBound"));
         grid.Children.Add(unitText);
 
         var feeBox = new TextBox
@@ -81,7 +77,7 @@ public partial class PricingRuleDialogView : UserControl
         };
         Grid.SetColumn(feeBox, 2);
         feeBox.Classes.Add("field");
-        feeBox.Bind(TextBox.TextProperty, new Binding("Fee"));
+        feeBox.Bind(TextBox.TextProperty, new Binding("FeeText"));
         grid.Children.Add(feeBox);
 
         var removeButton = new Button

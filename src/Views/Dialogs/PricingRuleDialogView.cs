@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using CommunityToolkit.Mvvm.Messaging;
 using ObreNia.Desktop.Services;
 using ObreNia.Desktop.ViewModels.Dialogs;
@@ -14,5 +15,8 @@ public partial class PricingRuleDialogView : UserControl
     {
         // Must run first, or the layout's named controls are never created.
         InitializeComponent();
+        // Every tier list in the body (the rule's tiers and each district row's tiers) is drawn
+        // with BuildTierRow.
+        DataTemplates.Add(new FuncDataTemplate<TierRowViewModel>((_, _) => BuildTierRow()));
     }
 }

@@ -1,18 +1,18 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Data.Core;
+using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
-using CompiledAvaloniaXaml;
 using ObreNia.Desktop.ViewModels.Pages;
 
 namespace ObreNia.Desktop.Views.Pages;
 
 public partial class RegionsView : UserControl
 {
+    private static Control BuildFeeRow(DistrictRowViewModel row) => (Control)RegionsViewXamlBuilder.BuildRegionsView(null!);
+
     private partial class RegionsViewXamlBuilder
     {
         public static object BuildRegionsView(IServiceProvider serviceProvider)
@@ -51,13 +51,13 @@ public partial class RegionsView : UserControl
                 FontWeight = FontWeight.SemiBold,
                 FontSize = 15
             };
-            nameText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gnr()));
+            nameText.Bind(TextBlock.TextProperty, ItemBinding("District"));
             titlePanel.Children.Add(nameText);
 
             var subtitleText = new TextBlock();
             subtitleText.Classes.Add("muted");
             subtitleText.Classes.Add("small");
-            subtitleText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gnt()));
+            subtitleText.Bind(TextBlock.TextProperty, ItemBinding("Province"));
             titlePanel.Children.Add(subtitleText);
 
             // Column 1: status badge and note
@@ -73,8 +73,8 @@ public partial class RegionsView : UserControl
             badge.Classes.Add("badge");
             // The success and warning classes are bound separately. If both flags are true, both
             // classes apply at once.
-            badge.BindClass("success", ItemBinding(XamlIlHelpers.gox()), null);
-            badge.BindClass("warning", ItemBinding(XamlIlHelpers.goz()), null);
+            badge.BindClass("success", ItemBinding("HasRule"), null);
+            badge.BindClass("warning", ItemBinding("NoRule"), null);
             badge.HorizontalAlignment = HorizontalAlignment.Left;
             statusPanel.Children.Add(badge);
 
@@ -82,7 +82,7 @@ public partial class RegionsView : UserControl
             {
                 TextWrapping = TextWrapping.Wrap
             };
-            badgeText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gpb()));
+            badgeText.Bind(TextBlock.TextProperty, ItemBinding("RuleText"));
             badge.Child = badgeText;
 
             var noteText = new TextBlock
@@ -91,10 +91,10 @@ public partial class RegionsView : UserControl
             };
             noteText.Classes.Add("muted");
             noteText.Classes.Add("small");
-            noteText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gpd()));
+            noteText.Bind(TextBlock.TextProperty, ItemBinding("RuleHint"));
             // Whether the note shows comes from its own flag, not from whether the note text is
             // empty.
-            noteText.Bind(Visual.IsVisibleProperty, ItemBinding(XamlIlHelpers.gpf()));
+            noteText.Bind(Visual.IsVisibleProperty, ItemBinding("HasRuleHint"));
             statusPanel.Children.Add(noteText);
 
             // Columns 2 and 3: figures
@@ -104,7 +104,7 @@ public partial class RegionsView : UserControl
                 FontSize = 13
             };
             Grid.SetColumn(firstValueText, 2);
-            firstValueText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gph()));
+            firstValueText.Bind(TextBlock.TextProperty, ItemBinding("RestaurantFeeText"));
             grid.Children.Add(firstValueText);
 
             var secondValueText = new TextBlock
@@ -113,7 +113,7 @@ public partial class RegionsView : UserControl
                 FontSize = 13
             };
             Grid.SetColumn(secondValueText, 3);
-            secondValueText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gpj()));
+            secondValueText.Bind(TextBlock.TextProperty, ItemBinding("SurchargeText"));
             grid.Children.Add(secondValueText);
 
             // Column 4: actions
@@ -133,19 +133,19 @@ public partial class RegionsView : UserControl
             editFeesButton.Classes.Add("compact");
             // Only the fees button has an explicit enabled binding. The bad-weather button is
             // enabled or disabled by its command alone.
-            editFeesButton.Bind(InputElement.IsEnabledProperty, ViewModelBinding(XamlIlHelpers.gpl()));
-            editFeesButton.Bind(Button.CommandProperty, ViewModelBinding(XamlIlHelpers.gpn()));
+            editFeesButton.Bind(InputElement.IsEnabledProperty, ViewModelBinding("CanEditDistrictPrices"));
+            editFeesButton.Bind(Button.CommandProperty, ViewModelBinding("EditPricesCommand"));
             // A binding with no path passes the row's own DataContext, so the command receives the
             // region item for this row.
-            editFeesButton.Bind(Button.CommandParameterProperty, new CompiledBindingExtension());
+            editFeesButton.Bind(Button.CommandParameterProperty, new Binding());
             editFeesButton.Content = "Ücretleri Düzenle";
             actionsPanel.Children.Add(editFeesButton);
 
             var badWeatherButton = new Button();
             badWeatherButton.Classes.Add("iconbtn");
             ToolTip.SetTip(badWeatherButton, "Kötü hava ilavesi");
-            badWeatherButton.Bind(Button.CommandProperty, ViewModelBinding(XamlIlHelpers.gpp()));
-            badWeatherButton.Bind(Button.CommandParameterProperty, new CompiledBindingExtension());
+            badWeatherButton.Bind(Button.CommandProperty, ViewModelBinding("EditSurchargeCommand"));
+            badWeatherButton.Bind(Button.CommandParameterProperty, new Binding());
             actionsPanel.Children.Add(badWeatherButton);
 
             var icon = new Avalonia.Controls.Shapes.Path();
@@ -162,22 +162,17 @@ public partial class RegionsView : UserControl
         /// Item bindings resolve against the row's DataContext and listen for property-change
         /// notifications, so an edited region refreshes in place.
         /// </summary>
-        private static CompiledBindingExtension ItemBinding(IPropertyInfo property) =>
-            new(new CompiledBindingPathBuilder(1)
-                .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
+        private static Binding ItemBinding(string property) => new(property);
 
         /// <summary>
         /// Command bindings climb to the nearest UserControl and read its DataContext as
         /// RegionsViewModel, because the row's own DataContext is the region item. If that
         /// ancestor's DataContext is not a RegionsViewModel, these bindings produce no value.
         /// </summary>
-        private static CompiledBindingExtension ViewModelBinding(IPropertyInfo property) =>
-            new(new CompiledBindingPathBuilder(1)
-                .Ancestor(typeof(UserControl), 0)
-                .Property(StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
-                .TypeCast<RegionsViewModel>()
-                .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                .Build());
+        private static Binding ViewModelBinding(string property) =>
+            new("DataContext." + property)
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
+            };
     }
 }

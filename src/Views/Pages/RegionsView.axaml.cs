@@ -1,17 +1,15 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Data.Core;
+using Avalonia.Data;
 using Avalonia.Layout;
-using Avalonia.Markup.Xaml.MarkupExtensions;
-using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
-using CompiledAvaloniaXaml;
-using ObreNia.Desktop.Models.Operations;
 using ObreNia.Desktop.ViewModels.Pages;
 namespace ObreNia.Desktop.Views.Pages;
 public partial class RegionsView : UserControl
 {
+    private static Control BuildRegionRow(DistrictRowViewModel row) => (Control)RegionsViewXamlBuilder.BuildVisualTree(null!);
+
     private partial class RegionsViewXamlBuilder
     {
         /// <summary>
@@ -51,13 +49,13 @@ public partial class RegionsView : UserControl
                 FontWeight = FontWeight.SemiBold,
                 FontSize = 15
             };
-            titleText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gnr()));
+            titleText.Bind(TextBlock.TextProperty, ItemBinding("District"));
             titlePanel.Children.Add(titleText);
 
             var subtitleText = new TextBlock();
             subtitleText.Classes.Add("muted");
             subtitleText.Classes.Add("small");
-            subtitleText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gnt()));
+            subtitleText.Bind(TextBlock.TextProperty, ItemBinding("Province"));
             titlePanel.Children.Add(subtitleText);
 
             // Details and optional note
@@ -74,7 +72,7 @@ public partial class RegionsView : UserControl
                 FontWeight = FontWeight.SemiBold,
                 FontSize = 13
             };
-            detailText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gnv()));
+            detailText.Bind(TextBlock.TextProperty, ItemBinding("ScopeText"));
             detailPanel.Children.Add(detailText);
 
             var noteText = new TextBlock
@@ -83,9 +81,9 @@ public partial class RegionsView : UserControl
             };
             noteText.Classes.Add("muted");
             noteText.Classes.Add("small");
-            noteText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gnx()));
+            noteText.Bind(TextBlock.TextProperty, ItemBinding("ScopeHint"));
             // When this flag is false the note takes no space, leaving only the detail line.
-            noteText.Bind(Visual.IsVisibleProperty, ItemBinding(XamlIlHelpers.gnz()));
+            noteText.Bind(Visual.IsVisibleProperty, ItemBinding("HasScopeHint"));
             detailPanel.Children.Add(noteText);
 
             // Status badge
@@ -98,12 +96,12 @@ public partial class RegionsView : UserControl
             badge.Classes.Add("badge");
             // Each class is applied only while its bound value is true; with both false the badge
             // keeps only the base "badge" style.
-            badge.BindClass("success", ItemBinding(XamlIlHelpers.gob()), null);
-            badge.BindClass("danger", ItemBinding(XamlIlHelpers.god()), null);
+            badge.BindClass("success", ItemBinding("IsOpen"), null);
+            badge.BindClass("danger", ItemBinding("IsClosed"), null);
             grid.Children.Add(badge);
 
             var badgeText = new TextBlock();
-            badgeText.Bind(TextBlock.TextProperty, ItemBinding(XamlIlHelpers.gof()));
+            badgeText.Bind(TextBlock.TextProperty, ItemBinding("PoolText"));
             badge.Child = badgeText;
 
             // Actions
@@ -118,22 +116,22 @@ public partial class RegionsView : UserControl
             Grid.SetColumn(actionPanel, 3);
             grid.Children.Add(actionPanel);
 
-            var selectNeighborhoodsButton = CreateActionButton(XamlIlHelpers.goh());
+            var selectNeighborhoodsButton = CreateActionButton("SelectNeighborhoodsCommand");
             selectNeighborhoodsButton.Content = "Mahalleleri Seç";
             actionPanel.Children.Add(selectNeighborhoodsButton);
 
-            var toggleButton = CreateActionButton(XamlIlHelpers.goj());
-            toggleButton.Bind(ContentControl.ContentProperty, ItemBinding(XamlIlHelpers.gol()));
+            var toggleButton = CreateActionButton("ToggleIntakeCommand");
+            toggleButton.Bind(ContentControl.ContentProperty, ItemBinding("IntakeActionText"));
             actionPanel.Children.Add(toggleButton);
 
-            var removeButton = CreateActionButton(XamlIlHelpers.gon());
+            var removeButton = CreateActionButton("RemoveCommand");
             removeButton.Content = "Çıkar";
             actionPanel.Children.Add(removeButton);
 
             return row;
         }
 
-        private static Button CreateActionButton(IPropertyInfo commandProperty)
+        private static Button CreateActionButton(string commandProperty)
         {
             var button = new Button();
             button.Classes.Add("soft");
@@ -141,32 +139,19 @@ public partial class RegionsView : UserControl
             button.Bind(Button.CommandProperty, CommandBinding(commandProperty));
             // A path-less binding targets the row's DataContext, so each command receives the
             // region item whose button was clicked.
-            button.Bind(Button.CommandParameterProperty, new CompiledBindingExtension());
+            button.Bind(Button.CommandParameterProperty, new Binding());
             return button;
         }
 
-        private static CompiledBindingExtension ItemBinding(IPropertyInfo property)
+        private static Binding CommandBinding(string commandProperty)
         {
-            // The INPC accessor lets the bound text and flags follow PropertyChanged raised by the
-            // row item.
-            return new CompiledBindingExtension(
-                new CompiledBindingPathBuilder(1)
-                    .Property(property, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                    .Build());
-        }
-
-        private static CompiledBindingExtension CommandBinding(IPropertyInfo commandProperty)
-        {
-            // Commands are read from the nearest UserControl ancestor's DataContext cast to
-            // RegionsViewModel, not from the row item, so the row's own DataContext never has to
+            // Commands are read from the nearest UserControl ancestor's DataContext (the page's
+            // RegionsViewModel), not from the row item, so the row's own DataContext never has to
             // expose them.
-            return new CompiledBindingExtension(
-                new CompiledBindingPathBuilder(1)
-                    .Ancestor(typeof(UserControl), 0)
-                    .Property((IPropertyInfo)StyledElement.DataContextProperty, PropertyInfoAccessorFactory.CreateAvaloniaPropertyAccessor)
-                    .TypeCast<RegionsViewModel>()
-                    .Property(commandProperty, PropertyInfoAccessorFactory.CreateInpcPropertyAccessor)
-                    .Build());
+            return new Binding("DataContext." + commandProperty)
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(UserControl) }
+            };
         }
     }
 }

@@ -2,6 +2,8 @@ using Avalonia;
 using Avalonia.Automation;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
+using Avalonia.Input;
+using Path = Avalonia.Controls.Shapes.Path;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
@@ -54,7 +56,7 @@ public partial class RegionsView : UserControl
     private static Control BuildBadWeatherBanner()
     {
         var banner = WithClasses(new Border(), "banner", "warning");
-        Bound(banner, Visual.IsVisibleProperty, "IsBadWeatherActive");
+        Bound(banner, Visual.IsVisibleProperty, "BadWeatherActive");
         banner.Child = new TextBlock
         {
             TextWrapping = TextWrapping.Wrap,
@@ -72,7 +74,7 @@ public partial class RegionsView : UserControl
 
         var hint = WithClasses(new TextBlock { TextWrapping = TextWrapping.Wrap }, "muted", "small");
         Bound(hint, TextBlock.TextProperty, "CapacityHint");
-        Bound(hint, Visual.IsVisibleProperty, "IsCapacityLoaded");
+        Bound(hint, Visual.IsVisibleProperty, "CapacityLoaded");
         info.Children.Add(hint);
 
         // Shown instead of the hint when loading fails; the two are driven by separate flags, so
@@ -83,7 +85,7 @@ public partial class RegionsView : UserControl
             Text = "Kurye kapasitesi okunamadı. Sayfayı yenileyin."
         }, "small");
         WithResource(loadFailed, TextBlock.ForegroundProperty, "Danger");
-        Bound(loadFailed, Visual.IsVisibleProperty, "IsCapacityLoadFailed");
+        Bound(loadFailed, Visual.IsVisibleProperty, "CapacityLoadFailed");
         info.Children.Add(loadFailed);
         grid.Children.Add(info);
 
@@ -105,10 +107,10 @@ public partial class RegionsView : UserControl
             FormatString = "0",
             ParsingNumberStyle = System.Globalization.NumberStyles.Integer
         };
-        Bound(capacity, NumericUpDown.ValueProperty, "CourierCapacity");
+        Bound(capacity, NumericUpDown.ValueProperty, "CapacityInput");
         // The editor stays disabled until capacity has loaded, so a default value is never shown
         // as editable or saved by mistake.
-        Bound(capacity, InputElement.IsEnabledProperty, "IsCapacityLoaded");
+        Bound(capacity, InputElement.IsEnabledProperty, "CapacityLoaded");
         AutomationProperties.SetName(capacity, "Kurye kapasitesi");
         editor.Children.Add(capacity);
 
@@ -137,8 +139,8 @@ public partial class RegionsView : UserControl
     private static Control BuildTabBar()
     {
         var tabs = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 24 };
-        tabs.Children.Add(BuildTab("Bölgeler", "IsRegionsTab", "ShowRegionsTabCommand"));
-        tabs.Children.Add(BuildTab("Ücretler", "IsFeesTab", "ShowFeesTabCommand"));
+        tabs.Children.Add(BuildTab("Bölgeler", "RegionsTab", "ShowRegionsCommand"));
+        tabs.Children.Add(BuildTab("Ücretler", "PricesTab", "ShowPricesCommand"));
 
         var bar = new Border { BorderThickness = new Thickness(0, 0, 0, 1), Child = tabs };
         WithResource(bar, Border.BorderBrushProperty, "Line");
@@ -166,14 +168,14 @@ public partial class RegionsView : UserControl
                 Text = "Henüz çalışma planınızda ilçe yok. Bölgeler sekmesindeki Yeni Bölge düğmesiyle il ve ilçe seçerek başlayın."
             }, "muted")
         }, "card");
-        Bound(card, Visual.IsVisibleProperty, "IsPlanEmpty");
+        Bound(card, Visual.IsVisibleProperty, "IsEmpty");
         return card;
     }
 
     private Control BuildRegionsPanel()
     {
         var panel = new StackPanel { Spacing = 16 };
-        Bound(panel, Visual.IsVisibleProperty, "IsRegionsTab");
+        Bound(panel, Visual.IsVisibleProperty, "RegionsTab");
 
         var header = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), ColumnSpacing = 10 };
         header.Children.Add(WithClasses(new TextBlock
@@ -208,7 +210,7 @@ public partial class RegionsView : UserControl
     private Control BuildFeesPanel()
     {
         var panel = new StackPanel { Spacing = 16 };
-        Bound(panel, Visual.IsVisibleProperty, "IsFeesTab");
+        Bound(panel, Visual.IsVisibleProperty, "PricesTab");
 
         var header = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto"), ColumnSpacing = 10 };
         header.Children.Add(WithClasses(new TextBlock
@@ -224,33 +226,33 @@ public partial class RegionsView : UserControl
         {
             Content = BuildIconLabel("IconPlus", new TextBlock { Text = "Toplu Fiyat Kuralı", Foreground = Brushes.White })
         }, "primary", "compact");
-        Bound(bulkPricing, Button.CommandProperty, "BulkPricingCommand");
+        Bound(bulkPricing, Button.CommandProperty, "GeneralRuleCommand");
         // Bulk pricing is disabled with an empty plan, since there are no districts for a rule to
         // apply to.
-        Bound(bulkPricing, InputElement.IsEnabledProperty, "HasDistricts");
+        Bound(bulkPricing, InputElement.IsEnabledProperty, "HasRows");
         actions.Children.Add(bulkPricing);
 
         var badge = WithClasses(new Border
         {
             Padding = new Thickness(8, 1, 8, 1),
-            Child = Bound(new TextBlock(), TextBlock.TextProperty, "BadWeatherStatus")
+            Child = Bound(new TextBlock(), TextBlock.TextProperty, "BadWeatherBadge")
         }, "badge");
         // The badge turns red through the "danger" class only while bad-weather mode is active;
-        // its text comes separately from BadWeatherStatus.
-        badge.BindClass("danger", new Binding("IsBadWeatherActive"), null);
+        // its text comes separately from BadWeatherBadge.
+        badge.BindClass("danger", new Binding("BadWeatherActive"), null);
 
         var badWeatherContent = BuildIconLabel("IconCloudRain", new TextBlock { Text = "Kötü Hava Modu" });
         badWeatherContent.Children.Add(badge);
         var badWeather = WithClasses(new Button { Content = badWeatherContent }, "soft");
-        Bound(badWeather, Button.CommandProperty, "BadWeatherCommand");
+        Bound(badWeather, Button.CommandProperty, "OpenBadWeatherCommand");
         actions.Children.Add(badWeather);
 
         header.Children.Add(actions);
         panel.Children.Add(header);
 
         var infoBanner = WithClasses(new Border(), "banner", "info");
-        Bound(infoBanner, Visual.IsVisibleProperty, "HasDistricts");
-        infoBanner.Child = Bound(new TextBlock { TextWrapping = TextWrapping.Wrap }, TextBlock.TextProperty, "FeeInfo");
+        Bound(infoBanner, Visual.IsVisibleProperty, "HasRows");
+        infoBanner.Child = Bound(new TextBlock { TextWrapping = TextWrapping.Wrap }, TextBlock.TextProperty, "FirmRuleText");
         panel.Children.Add(infoBanner);
 
         panel.Children.Add(BuildPlanWarningBanner());
@@ -267,8 +269,8 @@ public partial class RegionsView : UserControl
     private static Control BuildPlanWarningBanner()
     {
         var banner = WithClasses(new Border(), "banner", "warning");
-        Bound(banner, Visual.IsVisibleProperty, "HasPlanWarning");
-        banner.Child = Bound(new TextBlock { TextWrapping = TextWrapping.Wrap }, TextBlock.TextProperty, "PlanWarning");
+        Bound(banner, Visual.IsVisibleProperty, "HasMissingRules");
+        banner.Child = Bound(new TextBlock { TextWrapping = TextWrapping.Wrap }, TextBlock.TextProperty, "MissingRulesText");
         return banner;
     }
 
@@ -291,9 +293,9 @@ public partial class RegionsView : UserControl
         }
 
         var head = WithClasses(new Border { Child = headGrid }, "rowhead");
-        // The header row also binds HasDistricts, so it stays hidden even if the card were shown
+        // The header row also binds HasRows, so it stays hidden even if the card were shown
         // some other way.
-        Bound(head, Visual.IsVisibleProperty, "HasDistricts");
+        Bound(head, Visual.IsVisibleProperty, "HasRows");
 
         var rows = new ItemsControl { ItemTemplate = rowTemplate };
         Bound(rows, ItemsControl.ItemsSourceProperty, "Districts");
@@ -305,7 +307,7 @@ public partial class RegionsView : UserControl
         var card = WithClasses(new Border { Padding = new Thickness(8, 8, 8, 12), Child = body }, "card");
         // The whole card, header included, hides when there are no districts; the separate
         // empty-plan card covers that case instead.
-        Bound(card, Visual.IsVisibleProperty, "HasDistricts");
+        Bound(card, Visual.IsVisibleProperty, "HasRows");
         return card;
     }
 
