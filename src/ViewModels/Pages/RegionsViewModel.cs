@@ -82,7 +82,11 @@ public sealed partial class RegionsViewModel : PageViewModel
     public override string Title => "Çalışma Planım";
     public override string Description => "Hizmet verdiğiniz ilçeleri ve bu ilçelerdeki ücretleri yönetin";
 
-    public RegionsViewModel(AppServices services) : base(services) { }
+    public RegionsViewModel(AppServices services) : base(services)
+    {
+        // IsEmpty also reads IsLoading, which turns false only after a load has returned.
+        PropertyChanged += (_, e) => { if (e.PropertyName == nameof(IsLoading)) OnPropertyChanged(nameof(IsEmpty)); };
+    }
 
     [RelayCommand]
     private void ShowRegions() => PricesTab = false;

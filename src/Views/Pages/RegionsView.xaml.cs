@@ -97,12 +97,11 @@ public partial class RegionsView : UserControl
             Margin = new Thickness(0, 4, 0, 0)
         };
         // Capacity is limited to whole numbers from 1 to 12; integer parsing and the "0" format
-        // keep fractional input out of the editor.
+        // keep fractional input out of the editor. The range is left to the save command, which
+        // names it: a Minimum/Maximum here would keep a typed 15 in the box while saving the old value.
         var capacity = new NumericUpDown
         {
             Width = 130,
-            Minimum = 1,
-            Maximum = 12,
             Increment = 1,
             FormatString = "0",
             ParsingNumberStyle = System.Globalization.NumberStyles.Integer
