@@ -55,21 +55,21 @@ namespace ObreNia.Desktop.Views.Pages
             });
 
             var chips = new WrapPanel { ItemSpacing = 8, LineSpacing = 8, VerticalAlignment = VerticalAlignment.Center };
-            chips.Children.Add(CreateRangeChip("IsRangeToday", "today", "Bugün"));
-            chips.Children.Add(CreateRangeChip("IsRange7Days", "7d", "Son 7 gün"));
-            chips.Children.Add(CreateRangeChip("IsRange30Days", "30d", "Son 30 gün"));
-            chips.Children.Add(CreateRangeChip("IsRangeCustom", "custom", "Özel aralık"));
+            chips.Children.Add(CreateRangeChip("IsToday", "today", "Bugün"));
+            chips.Children.Add(CreateRangeChip("Is7Days", "7d", "Son 7 gün"));
+            chips.Children.Add(CreateRangeChip("Is30Days", "30d", "Son 30 gün"));
+            chips.Children.Add(CreateRangeChip("IsCustom", "custom", "Özel aralık"));
             filterGrid.Children.Add(chips);
 
             var customRange = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 10 };
             Grid.SetColumn(customRange, 1);
             // The custom date pickers and the apply button only appear while the custom range is
-            // active, so StartDate and EndDate are edited only in that mode.
-            customRange.Bind(Visual.IsVisibleProperty, new Binding("IsRangeCustom"));
-            customRange.Children.Add(CreateDatePicker("StartDate", "Başlangıç"));
-            customRange.Children.Add(CreateDatePicker("EndDate", "Bitiş"));
+            // active, so FromDate and ToDate are edited only in that mode.
+            customRange.Bind(Visual.IsVisibleProperty, new Binding("IsCustom"));
+            customRange.Children.Add(CreateDatePicker("FromDate", "Başlangıç"));
+            customRange.Children.Add(CreateDatePicker("ToDate", "Bitiş"));
             var applyFilter = new Button { Classes = { "primary", "compact" }, Content = "Filtrele" };
-            applyFilter.Bind(Button.CommandProperty, new Binding("ApplyFilterCommand"));
+            applyFilter.Bind(Button.CommandProperty, new Binding("ApplyCustomCommand"));
             customRange.Children.Add(applyFilter);
             filterGrid.Children.Add(customRange);
 
@@ -88,7 +88,7 @@ namespace ObreNia.Desktop.Views.Pages
             };
             // The overdue card is hidden as a whole when there are no overdue orders, unlike the
             // other sections, which stay visible and show an empty text instead.
-            overdueCard.Bind(Visual.IsVisibleProperty, new Binding("HasOverdueOrders"));
+            overdueCard.Bind(Visual.IsVisibleProperty, new Binding("HasOverdue"));
             page.Children.Add(overdueCard);
 
             var overdueHeader = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto"), ColumnSpacing = 10 };
@@ -98,7 +98,7 @@ namespace ObreNia.Desktop.Views.Pages
             var overdueTitleRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 10 };
             overdueTitleRow.Children.Add(new TextBlock { Classes = { "h3" }, Text = "Geciken Siparişler" });
             var overdueCount = new TextBlock();
-            overdueCount.Bind(TextBlock.TextProperty, new Binding("OverdueOrders.Count"));
+            overdueCount.Bind(TextBlock.TextProperty, new Binding("Overdue.Count"));
             overdueTitleRow.Children.Add(new Border
             {
                 Classes = { "badge", "danger" },
@@ -107,13 +107,13 @@ namespace ObreNia.Desktop.Views.Pages
             });
             overdueTitle.Children.Add(overdueTitleRow);
             var overdueSummary = new TextBlock { Classes = { "muted", "small" } };
-            overdueSummary.Bind(TextBlock.TextProperty, new Binding("OverdueSummary"));
+            overdueSummary.Bind(TextBlock.TextProperty, new Binding("OverdueSubtitle"));
             overdueTitle.Children.Add(overdueSummary);
             overdueHeader.Children.Add(overdueTitle);
 
             var selectAllOverdue = new Button { Classes = { "soft" }, Content = "Tümünü Seç" };
             Grid.SetColumn(selectAllOverdue, 1);
-            selectAllOverdue.Bind(Button.CommandProperty, new Binding("SelectAllOverdueCommand"));
+            selectAllOverdue.Bind(Button.CommandProperty, new Binding("ToggleAllOverdueCommand"));
             overdueHeader.Children.Add(selectAllOverdue);
 
             var overdueActions = new Button { Classes = { "primary", "compact" } };
@@ -122,14 +122,14 @@ namespace ObreNia.Desktop.Views.Pages
             // overdue row is selected, so the menu commands are not reachable with an empty
             // selection.
             overdueActions.Bind(InputElement.IsEnabledProperty, new Binding("HasOverdueSelection"));
-            overdueActions.Bind(ContentControl.ContentProperty, new Binding("OverdueActionsText"));
+            overdueActions.Bind(ContentControl.ContentProperty, new Binding("BulkOverdueText"));
 
             var overdueMenu = new StackPanel { Width = 290, Margin = new Thickness(8) };
             var markDelivered = new Button { Classes = { "menuitem" }, Content = "Seçilenleri Teslim Edildi İşaretle" };
-            markDelivered.Bind(Button.CommandProperty, new Binding("MarkOverdueDeliveredCommand"));
+            markDelivered.Bind(Button.CommandProperty, new Binding("BulkDeliverOverdueCommand"));
             overdueMenu.Children.Add(markDelivered);
             var assignCourier = new Button { Classes = { "menuitem" }, Content = "Seçilenlere Kurye Ata / Değiştir" };
-            assignCourier.Bind(Button.CommandProperty, new Binding("AssignOverdueCourierCommand"));
+            assignCourier.Bind(Button.CommandProperty, new Binding("BulkAssignOverdueCommand"));
             overdueMenu.Children.Add(assignCourier);
 
             var overdueFlyout = new Flyout { Placement = PlacementMode.BottomEdgeAlignedRight, Content = overdueMenu };
@@ -141,7 +141,7 @@ namespace ObreNia.Desktop.Views.Pages
             {
                 ItemTemplate = new FuncDataTemplate<OverdueRowViewModel>((row, _) => CreateOverdueRow(row))
             };
-            overdueList.Bind(ItemsControl.ItemsSourceProperty, new Binding("OverdueOrders"));
+            overdueList.Bind(ItemsControl.ItemsSourceProperty, new Binding("Overdue"));
             overduePanel.Children.Add(overdueList);
 
             // New orders
@@ -155,15 +155,15 @@ namespace ObreNia.Desktop.Views.Pages
             Grid.SetColumn(bulkCreate, 2);
             // Both IsEnabled and Command are bound; a command's CanExecute also affects enabled
             // state, so the button is usable only when both allow it.
-            bulkCreate.Bind(InputElement.IsEnabledProperty, new Binding("CanCreateBulkOrders"));
-            bulkCreate.Bind(Button.CommandProperty, new Binding("CreateBulkOrdersCommand"));
+            bulkCreate.Bind(InputElement.IsEnabledProperty, new Binding("HasMultiSelection"));
+            bulkCreate.Bind(Button.CommandProperty, new Binding("BulkMultiOrderCommand"));
             newHeader.Children.Add(bulkCreate);
 
             var createOrder = new Button { Classes = { "primary", "compact" } };
             Grid.SetColumn(createOrder, 3);
-            createOrder.Bind(InputElement.IsEnabledProperty, new Binding("CanCreateOrder"));
-            createOrder.Bind(Button.CommandProperty, new Binding("CreateOrderCommand"));
-            createOrder.Bind(ContentControl.ContentProperty, new Binding("CreateOrderButtonText"));
+            createOrder.Bind(InputElement.IsEnabledProperty, new Binding("HasNewSelection"));
+            createOrder.Bind(Button.CommandProperty, new Binding("BulkAssignNewCommand"));
+            createOrder.Bind(ContentControl.ContentProperty, new Binding("BulkNewText"));
             newHeader.Children.Add(createOrder);
 
             AddPagedList(newPanel, "NewOrders", "Bu dönemde kurye bekleyen sipariş yok.", orderHead, orderRow);
@@ -172,17 +172,17 @@ namespace ObreNia.Desktop.Views.Pages
             var assignedPanel = AddCard(page);
             var assignedHeader = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
             assignedPanel.Children.Add(assignedHeader);
-            assignedHeader.Children.Add(CreateSectionTitle("Kurye Atanan Siparişler", "AssignedOrders"));
-            assignedHeader.Children.Add(CreateSearchBox("AssignedOrders"));
-            AddPagedList(assignedPanel, "AssignedOrders", "Bu dönemde kurye atanmış aktif sipariş yok.", orderHead, orderRow);
+            assignedHeader.Children.Add(CreateSectionTitle("Kurye Atanan Siparişler", "Assigned"));
+            assignedHeader.Children.Add(CreateSearchBox("Assigned"));
+            AddPagedList(assignedPanel, "Assigned", "Bu dönemde kurye atanmış aktif sipariş yok.", orderHead, orderRow);
 
             // Delivered orders
             var deliveredPanel = AddCard(page);
             var deliveredHeader = new Grid { ColumnDefinitions = new ColumnDefinitions("*,Auto") };
             deliveredPanel.Children.Add(deliveredHeader);
-            deliveredHeader.Children.Add(CreateSectionTitle("Teslim Edilenler", "DeliveredOrders"));
-            deliveredHeader.Children.Add(CreateSearchBox("DeliveredOrders"));
-            AddPagedList(deliveredPanel, "DeliveredOrders", "Bu dönemde teslim edilmiş sipariş yok.", orderHead, orderRow);
+            deliveredHeader.Children.Add(CreateSectionTitle("Teslim Edilenler", "Delivered"));
+            deliveredHeader.Children.Add(CreateSearchBox("Delivered"));
+            AddPagedList(deliveredPanel, "Delivered", "Bu dönemde teslim edilmiş sipariş yok.", orderHead, orderRow);
         }
 
         private static Button CreateRangeChip(string isOnPath, string parameter, string text)
@@ -191,8 +191,8 @@ namespace ObreNia.Desktop.Views.Pages
             // The "on" class follows the bound flag, so the highlighted chip comes from the view
             // model's range state and not from which chip was last clicked.
             chip.BindClass("on", new Binding(isOnPath), null);
-            chip.Bind(Button.CommandProperty, new Binding("SetRangeCommand"));
-            // The parameter string is the only thing that tells SetRangeCommand which range was
+            chip.Bind(Button.CommandProperty, new Binding("SetPeriodCommand"));
+            // The parameter string is the only thing that tells SetPeriodCommand which range was
             // chosen; the four chips differ only here and in the flag they watch.
             chip.CommandParameter = parameter;
             chip.Content = text;
@@ -232,7 +232,7 @@ namespace ObreNia.Desktop.Views.Pages
             var panel = new StackPanel { Spacing = 2 };
             panel.Children.Add(new TextBlock { Classes = { "h3" }, Text = title });
             var summary = new TextBlock { Classes = { "muted", "small" } };
-            summary.Bind(TextBlock.TextProperty, new Binding(listPath + ".Summary"));
+            summary.Bind(TextBlock.TextProperty, new Binding(listPath + ".CountText"));
             panel.Children.Add(summary);
             return panel;
         }
@@ -243,14 +243,14 @@ namespace ObreNia.Desktop.Views.Pages
             // Every search box goes into column 1 of its header grid; the new orders header adds
             // the create buttons in columns 2 and 3 after it.
             Grid.SetColumn(search, 1);
-            search.Bind(TextBox.TextProperty, new Binding(listPath + ".SearchText"));
+            search.Bind(TextBox.TextProperty, new Binding(listPath + ".Search"));
             search.Watermark = "Ara";
             return search;
         }
 
         private static void AddPagedList(StackPanel panel, string listPath, string emptyText, IDataTemplate orderHead, IDataTemplate orderRow)
         {
-            // The empty text and the header row bind to IsEmpty and HasItems respectively, so at
+            // The empty text and the header row bind to IsEmpty and HasRows respectively, so at
             // most one of them shows when the list keeps those flags consistent.
             var empty = new TextBlock { Classes = { "muted" }, FontSize = 13 };
             empty.Bind(Visual.IsVisibleProperty, new Binding(listPath + ".IsEmpty"));
@@ -262,11 +262,11 @@ namespace ObreNia.Desktop.Views.Pages
             // template receives the page view model rather than one list. Without it the header
             // template would have no data.
             head.Bind(ContentControl.ContentProperty, new Binding());
-            head.Bind(Visual.IsVisibleProperty, new Binding(listPath + ".HasItems"));
+            head.Bind(Visual.IsVisibleProperty, new Binding(listPath + ".HasRows"));
             panel.Children.Add(head);
 
             var list = new ItemsControl();
-            list.Bind(ItemsControl.ItemsSourceProperty, new Binding(listPath + ".Items"));
+            list.Bind(ItemsControl.ItemsSourceProperty, new Binding(listPath + ".Rows"));
             list.ItemTemplate = orderRow;
             panel.Children.Add(list);
 

@@ -9,6 +9,9 @@ using Avalonia.Controls.Documents;
 using Avalonia.Controls.Primitives;
 
 using Avalonia.Controls.Shapes;
+using Path = Avalonia.Controls.Shapes.Path;
+
+using Avalonia.Controls.Templates;
 
 using Avalonia.Data;
 
@@ -21,6 +24,10 @@ namespace ObreNia.Desktop.Views.Pages;
 
 public partial class OrdersView : UserControl
 {
+    /// <summary>The row of the three order lists, over an <see cref="ViewModels.Common.OrderRowViewModel"/>.</summary>
+    private static IDataTemplate CreateOrderRowTemplate() =>
+        new FuncDataTemplate<ViewModels.Common.OrderRowViewModel>((_, _) => (Control)DataTemplateClosure.Build_2(null!));
+
     private partial class DataTemplateClosure
     {
         // Views/Pages/OrdersView.axaml: order row template
@@ -39,18 +46,20 @@ public partial class OrdersView : UserControl
             };
             row.Child = grid;
 
-            // Seen checkbox
+            // Selection checkbox, only on rows that can still get a courier (the new orders)
             var seenBox = new CheckBox { VerticalAlignment = VerticalAlignment.Center, MinWidth = 0 };
-            // IsChecked binds two-way by default, so ticking the box writes back to Seen.
-            seenBox.Bind(ToggleButton.IsCheckedProperty, new Binding("Seen"));
-            seenBox.Bind(Visual.IsVisibleProperty, new Binding("IsNew"));
+            // IsChecked binds two-way by default, so ticking the box writes back to IsSelected.
+            seenBox.Bind(ToggleButton.IsCheckedProperty, new Binding("IsSelected"));
+            seenBox.Bind(Visual.IsVisibleProperty, new Binding("CanAssign"));
             // No Grid.SetColumn here, so the checkbox sits in column 0 by default.
             grid.Children.Add(seenBox);
 
-            // Order number and details
+            // Order number and details; a click on them opens the order's detail
             var titlePanel = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Spacing = 1 };
-            Grid.SetColumn(titlePanel, 1);
-            grid.Children.Add(titlePanel);
+            var titleButton = new Button { Classes = { "plain" }, Content = titlePanel, HorizontalAlignment = HorizontalAlignment.Stretch, HorizontalContentAlignment = HorizontalAlignment.Left };
+            titleButton.Bind(Button.CommandProperty, new Binding("DetailCommand"));
+            Grid.SetColumn(titleButton, 1);
+            grid.Children.Add(titleButton);
 
             // Trimming works here because the star column limits the width of the vertical
             // StackPanel.
@@ -60,21 +69,21 @@ public partial class OrdersView : UserControl
                 FontWeight = FontWeight.SemiBold,
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
-            shortNo.Bind(TextBlock.TextProperty, new Binding("Order.ShortNo"));
+            shortNo.Bind(TextBlock.TextProperty, new Binding("Order.OrderNumber"));
             titlePanel.Children.Add(shortNo);
 
             var details = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
             details.Classes.Add("muted");
             details.Classes.Add("small");
-            // The runs are joined with " · ". DurationDays is shown as a bare number with no unit.
-            details.Inlines!.Add(BoundRun("Order.Username"));
+            // The runs are joined with " · ": address, customer, marketplace.
+            details.Inlines!.Add(BoundRun("Order.DeliveryAddressText"));
             details.Inlines.Add(new Run(" · "));
-            details.Inlines.Add(BoundRun("PlanName"));
+            details.Inlines.Add(BoundRun("Order.CustomerName"));
             details.Inlines.Add(new Run(" · "));
-            details.Inlines.Add(BoundRun("Order.DurationDays"));
+            details.Inlines.Add(BoundRun("ProviderText"));
             titlePanel.Children.Add(details);
 
-            // Customer
+            // Store
             var customerPanel = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
@@ -97,7 +106,7 @@ public partial class OrdersView : UserControl
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            initial.Bind(TextBlock.TextProperty, new Binding("Initial"));
+            initial.Bind(TextBlock.TextProperty, new Binding("RestaurantInitial"));
             initial.Bind(TextBlock.ForegroundProperty, initial.GetResourceObservable("BrandText"));
             avatar.Child = initial;
 
@@ -110,7 +119,7 @@ public partial class OrdersView : UserControl
             };
             // The horizontal StackPanel gives its children unlimited width, so without this
             // MaxWidth the name would never be trimmed and could push past column 2.
-            customerName.Bind(TextBlock.TextProperty, new Binding("Order.CustomerName"));
+            customerName.Bind(TextBlock.TextProperty, new Binding("Order.RestaurantName"));
             customerPanel.Children.Add(customerName);
 
             // Status badges
@@ -127,47 +136,47 @@ public partial class OrdersView : UserControl
             statusBadge.Classes.Add("badge");
             // Each flag switches its class on its own. If more than one is true, several colour
             // classes apply at once and the styles decide the result.
-            statusBadge.BindClass("success", new Binding("IsReceived"), null);
-            statusBadge.BindClass("danger", new Binding("IsCanceled"), null);
-            statusBadge.BindClass("warning", new Binding("IsPending"), null);
-            statusBadge.BindClass("info", new Binding("IsConfirmed"), null);
+            statusBadge.BindClass("success", new Binding("IsSuccess"), null);
+            statusBadge.BindClass("danger", new Binding("IsDanger"), null);
+            statusBadge.BindClass("warning", new Binding("IsWarning"), null);
+            statusBadge.BindClass("info", new Binding("IsInfo"), null);
             var statusLabel = new TextBlock();
-            statusLabel.Bind(TextBlock.TextProperty, new Binding("StatusLabel"));
+            statusLabel.Bind(TextBlock.TextProperty, new Binding("StatusText"));
             statusBadge.Child = statusLabel;
             statusPanel.Children.Add(statusBadge);
 
             var slowBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
             slowBadge.Classes.Add("badge");
             slowBadge.Classes.Add("danger");
-            slowBadge.Bind(Visual.IsVisibleProperty, new Binding("IsSlowWarning"));
+            slowBadge.Bind(Visual.IsVisibleProperty, new Binding("AwaitingCredit"));
             slowBadge.Child = new TextBlock { Text = "Kontör bekliyor" };
             statusPanel.Children.Add(slowBadge);
 
             var editBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
             editBadge.Classes.Add("badge");
             editBadge.Classes.Add("info");
-            editBadge.Bind(Visual.IsVisibleProperty, new Binding("CanEditOrder"));
-            // The tooltip shows the same text as the dimmed second line of the badge.
-            editBadge.Bind(ToolTip.TipProperty, new Binding("EditSubText"));
+            editBadge.Bind(Visual.IsVisibleProperty, new Binding("HasGroupBadge"));
+            // The multi-order badge; the tooltip shows the same text as its dimmed group label.
+            editBadge.Bind(ToolTip.TipProperty, new Binding("GroupLabel"));
             var editPanel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 5 };
             var editClaim = new TextBlock();
-            editClaim.Bind(TextBlock.TextProperty, new Binding("EditClaimText"));
+            editClaim.Bind(TextBlock.TextProperty, new Binding("GroupBadgeText"));
             editPanel.Children.Add(editClaim);
             var editSub = new TextBlock { Opacity = 0.7 };
-            editSub.Bind(TextBlock.TextProperty, new Binding("EditSubText"));
+            editSub.Bind(TextBlock.TextProperty, new Binding("GroupLabel"));
             editPanel.Children.Add(editSub);
             editBadge.Child = editPanel;
             statusPanel.Children.Add(editBadge);
 
-            // Price and remaining
+            // Price and courier
             var price = new TextBlock { FontWeight = FontWeight.SemiBold, VerticalAlignment = VerticalAlignment.Center };
             Grid.SetColumn(price, 4);
-            price.Bind(TextBlock.TextProperty, new Binding("PriceText"));
+            price.Bind(TextBlock.TextProperty, new Binding("TotalText"));
             grid.Children.Add(price);
 
             var remaining = new TextBlock { FontSize = 13, VerticalAlignment = VerticalAlignment.Center };
             Grid.SetColumn(remaining, 5);
-            remaining.Bind(TextBlock.TextProperty, new Binding("RemainingText"));
+            remaining.Bind(TextBlock.TextProperty, new Binding("CourierShort"));
             grid.Children.Add(remaining);
 
             // Created time
@@ -176,13 +185,13 @@ public partial class OrdersView : UserControl
             grid.Children.Add(createdPanel);
 
             var created = new TextBlock { FontSize = 13 };
-            created.Bind(TextBlock.TextProperty, new Binding("CreatedLocalText"));
+            created.Bind(TextBlock.TextProperty, new Binding("DateText"));
             createdPanel.Children.Add(created);
 
             var createdAgo = new TextBlock();
             createdAgo.Classes.Add("muted");
             createdAgo.Classes.Add("small");
-            createdAgo.Bind(TextBlock.TextProperty, new Binding("CreatedAgoText"));
+            createdAgo.Bind(TextBlock.TextProperty, new Binding("TimeText"));
             createdPanel.Children.Add(createdAgo);
 
             // Actions
@@ -192,12 +201,12 @@ public partial class OrdersView : UserControl
 
             var noAction = new TextBlock { Text = "—", HorizontalAlignment = HorizontalAlignment.Center };
             noAction.Classes.Add("muted");
-            noAction.Bind(Visual.IsVisibleProperty, new Binding("HasNoAction"));
+            noAction.Bind(Visual.IsVisibleProperty, new Binding("NoActions"));
             actionsPanel.Children.Add(noAction);
 
             var actionsButton = new Button();
             actionsButton.Classes.Add("iconbtn");
-            actionsButton.Bind(Visual.IsVisibleProperty, new Binding("HasAnyAction"));
+            actionsButton.Bind(Visual.IsVisibleProperty, new Binding("HasActions"));
             ToolTip.SetTip(actionsButton, "İşlemler");
             actionsPanel.Children.Add(actionsButton);
 
@@ -207,27 +216,27 @@ public partial class OrdersView : UserControl
             flyout.Content = menu;
 
             // The label of this entry is bound, while the other entries use fixed text.
-            var editItem = MenuItem("ClaimEditCommand", "CanClaimEdit");
-            editItem.Bind(ContentControl.ContentProperty, new Binding("EditMenuText"));
+            var editItem = MenuItem("AssignCommand", "ShowAssign");
+            editItem.Bind(ContentControl.ContentProperty, new Binding("AssignText"));
             menu.Children.Add(editItem);
 
-            var preparedItem = MenuItem("MarkPreparedCommand", "CanConfirm");
+            var preparedItem = MenuItem("MarkPreparedCommand", "CanMarkPrepared");
             preparedItem.Content = "Hazırlandı";
             menu.Children.Add(preparedItem);
 
-            var deliveredItem = MenuItem("MarkDeliveredCommand", "CanDeliver");
+            var deliveredItem = MenuItem("ArrivedCommand", "CanArrive");
             deliveredItem.Content = "Mağazaya Vardım";
             menu.Children.Add(deliveredItem);
 
-            var receivedItem = MenuItem("MarkReceivedCommand", "CanReceive");
+            var receivedItem = MenuItem("PickedUpCommand", "CanPickUp");
             receivedItem.Content = "Teslim Aldım";
             menu.Children.Add(receivedItem);
 
-            var paidItem = MenuItem("MarkPaidCommand", "CanMarkPaid");
+            var paidItem = MenuItem("DeliveredCommand", "CanDeliver");
             paidItem.Content = "Teslim Edildi";
             menu.Children.Add(paidItem);
 
-            var bulkItem = MenuItem("OpenBulkAssignCommand", "CanBulkAssign");
+            var bulkItem = MenuItem("DissolveGroupCommand", "ShowDissolveGroup");
             bulkItem.Content = "Çoklu siparişi çöz";
             menu.Children.Add(bulkItem);
 

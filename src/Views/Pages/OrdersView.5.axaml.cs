@@ -4,14 +4,13 @@ using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using System.Text.Json;
-using ObreNia.Desktop.Helpers;
 using ObreNia.Desktop.ViewModels.Pages;
 
 namespace ObreNia.Desktop.Views.Pages
 {
     public partial class OrdersView : UserControl
     {
-        private static IDataTemplate CreateRowHeaderTemplate()
+        private static IDataTemplate CreateOrderHeadTemplate()
         {
             // Both template parameters are ignored, so every use builds a fresh, identical header.
             return new FuncDataTemplate<object>((_, _) => BuildRowHeader());

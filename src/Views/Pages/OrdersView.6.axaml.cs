@@ -3,6 +3,7 @@ namespace ObreNia.Desktop.Views.Pages
     using System;
     using Avalonia;
     using Avalonia.Controls;
+    using Avalonia.Controls.Documents;
     using Avalonia.Controls.Primitives;
     using Avalonia.Data;
     using Avalonia.Data.Converters;
@@ -13,10 +14,14 @@ namespace ObreNia.Desktop.Views.Pages
     public partial class OrdersView : 
         global::Avalonia.Controls.UserControl
     {
+        /// <summary>A row of the overdue card; the row's own view model is its DataContext.</summary>
+        private static Control CreateOverdueRow(ViewModels.Common.OverdueRowViewModel row) =>
+            (Control)DataTemplateClosure.Build_5(null!);
+
         private partial class DataTemplateClosure
         {
             /// <summary>
-            /// Builds the visual tree for one orders-list row. Every binding resolves against the
+            /// Builds the visual tree for one overdue-order row. Every binding resolves against the
             /// row's DataContext, and nothing here sets it.
             /// </summary>
             public static object Build_5(IServiceProvider serviceProvider)
@@ -55,7 +60,7 @@ namespace ObreNia.Desktop.Views.Pages
                 // With no Grid.SetColumn call, the checkbox sits in column 0.
                 grid.Children.Add(selection);
 
-                // Avatar, care section and patient
+                // Avatar, order number, store and customer
                 var patientPanel = new StackPanel
                 {
                     Orientation = Orientation.Horizontal,
@@ -76,7 +81,7 @@ namespace ObreNia.Desktop.Views.Pages
                     [!Border.BackgroundProperty] = new DynamicResourceExtension("BrandSoft"),
                     Child = new TextBlock
                     {
-                        [!TextBlock.TextProperty] = new Binding("AvatarInitial"),
+                        [!TextBlock.TextProperty] = new Binding("RestaurantInitial"),
                         FontWeight = FontWeight.Bold,
                         FontSize = 12,
                         [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("BrandText"),
@@ -93,7 +98,7 @@ namespace ObreNia.Desktop.Views.Pages
                 // overflowing into the next column.
                 patientTexts.Children.Add(new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("Order.CareSectionLabel"),
+                    [!TextBlock.TextProperty] = new Binding("Order.OrderNumber"),
                     FontWeight = FontWeight.SemiBold,
                     FontSize = 13,
                     TextTrimming = TextTrimming.CharacterEllipsis
@@ -101,9 +106,11 @@ namespace ObreNia.Desktop.Views.Pages
 
                 var patientName = new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("Order.PatientName"),
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
+                patientName.Inlines!.Add(new Run { [!Run.TextProperty] = new Binding("Order.RestaurantName") });
+                patientName.Inlines.Add(new Run(" · "));
+                patientName.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Order.CustomerName") });
                 patientName.Classes.Add("muted");
                 patientName.Classes.Add("small");
                 patientTexts.Children.Add(patientName);
@@ -125,7 +132,7 @@ namespace ObreNia.Desktop.Views.Pages
                 statusBadge.Classes.Add("danger");
                 grid.Children.Add(statusBadge);
 
-                // Care and service
+                // Address and time over the limit
                 var carePanel = new StackPanel
                 {
                     VerticalAlignment = VerticalAlignment.Center,
@@ -136,14 +143,14 @@ namespace ObreNia.Desktop.Views.Pages
 
                 carePanel.Children.Add(new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("Order.CareName"),
+                    [!TextBlock.TextProperty] = new Binding("Order.DeliveryAddressText"),
                     FontSize = 12.5,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 });
 
                 var serviceLabel = new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("ServiceLabel")
+                    [!TextBlock.TextProperty] = new Binding("DurationText")
                 };
                 serviceLabel.Classes.Add("muted");
                 serviceLabel.Classes.Add("small");
@@ -152,41 +159,12 @@ namespace ObreNia.Desktop.Views.Pages
                 var creditBadge = new Border
                 {
                     HorizontalAlignment = HorizontalAlignment.Left,
-                    [!Visual.IsVisibleProperty] = new Binding("IsSosOrder"),
+                    [!Visual.IsVisibleProperty] = new Binding("AwaitingCredit"),
                     Child = new TextBlock { Text = "Kontör bekliyor" }
                 };
                 creditBadge.Classes.Add("badge");
                 creditBadge.Classes.Add("danger");
                 carePanel.Children.Add(creditBadge);
-
-                // The full Detail also goes into the tooltip, because the inline copy is dimmed
-                // and can be crowded out by the column width.
-                var sosBadge = new Border
-                {
-                    HorizontalAlignment = HorizontalAlignment.Left,
-                    [!Visual.IsVisibleProperty] = new Binding("SosBadge.IsVisible"),
-                    [!ToolTip.TipProperty] = new Binding("SosBadge.Detail"),
-                    Child = new StackPanel
-                    {
-                        Orientation = Orientation.Horizontal,
-                        Spacing = 5,
-                        Children =
-                        {
-                            new TextBlock
-                            {
-                                [!TextBlock.TextProperty] = new Binding("SosBadge.Title")
-                            },
-                            new TextBlock
-                            {
-                                [!TextBlock.TextProperty] = new Binding("SosBadge.Detail"),
-                                Opacity = 0.7
-                            }
-                        }
-                    }
-                };
-                sosBadge.Classes.Add("badge");
-                sosBadge.Classes.Add("info");
-                carePanel.Children.Add(sosBadge);
 
                 // Courier
                 var courierPanel = new StackPanel
@@ -197,20 +175,20 @@ namespace ObreNia.Desktop.Views.Pages
                 Grid.SetColumn(courierPanel, 4);
                 grid.Children.Add(courierPanel);
 
-                // Name and plate follow IsShowingCourier, but the missing-courier badge follows a
-                // separate flag. If both flags agree, both parts show or neither does.
+                // Name and phone follow HasCourier, the missing-courier badge NoCourier, its
+                // opposite, so exactly one of the two parts shows.
                 courierPanel.Children.Add(new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("CourierName"),
                     FontWeight = FontWeight.SemiBold,
                     FontSize = 13,
-                    [!Visual.IsVisibleProperty] = new Binding("IsShowingCourier")
+                    [!Visual.IsVisibleProperty] = new Binding("HasCourier")
                 });
 
                 var courierPlate = new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("CourierPlate"),
-                    [!Visual.IsVisibleProperty] = new Binding("IsShowingCourier")
+                    [!TextBlock.TextProperty] = new Binding("CourierPhone"),
+                    [!Visual.IsVisibleProperty] = new Binding("HasCourier")
                 };
                 courierPlate.Classes.Add("muted");
                 courierPlate.Classes.Add("small");
@@ -219,47 +197,46 @@ namespace ObreNia.Desktop.Views.Pages
                 var noCourierBadge = new Border
                 {
                     HorizontalAlignment = HorizontalAlignment.Left,
-                    [!Visual.IsVisibleProperty] = new Binding("IsCourierMissing"),
+                    [!Visual.IsVisibleProperty] = new Binding("NoCourier"),
                     Child = new TextBlock { Text = "Kurye atanmadı" }
                 };
                 noCourierBadge.Classes.Add("badge");
                 noCourierBadge.Classes.Add("warning");
                 courierPanel.Children.Add(noCourierBadge);
 
-                // Address and delivery time
+                // Courier location and its age
                 var addressPanel = new StackPanel
                 {
                     VerticalAlignment = VerticalAlignment.Center,
                     Spacing = 1,
-                    [!Visual.IsVisibleProperty] = new Binding("IsShowingCourier")
+                    [!Visual.IsVisibleProperty] = new Binding("HasCourier")
                 };
                 Grid.SetColumn(addressPanel, 5);
                 grid.Children.Add(addressPanel);
 
                 addressPanel.Children.Add(new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("Address"),
+                    [!TextBlock.TextProperty] = new Binding("LocationText"),
                     FontSize = 12.5,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 });
 
-                // This and the next TextBlock share DeliveryText and use opposite IsScheduled
-                // conditions, so exactly one shows: muted when unscheduled, danger-coloured when
-                // scheduled.
+                // This and the next TextBlock share LocationAge and use opposite LocationStale
+                // conditions, so exactly one shows: muted when fresh, danger-coloured when stale.
                 var unscheduledDelivery = new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("DeliveryText"),
+                    [!TextBlock.TextProperty] = new Binding("LocationAge"),
                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Muted"),
-                    [!Visual.IsVisibleProperty] = new Binding("IsScheduled") { Converter = BoolConverters.Not }
+                    [!Visual.IsVisibleProperty] = new Binding("LocationStale") { Converter = BoolConverters.Not }
                 };
                 unscheduledDelivery.Classes.Add("small");
                 addressPanel.Children.Add(unscheduledDelivery);
 
                 var scheduledDelivery = new TextBlock
                 {
-                    [!TextBlock.TextProperty] = new Binding("DeliveryText"),
+                    [!TextBlock.TextProperty] = new Binding("LocationAge"),
                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Danger"),
-                    [!Visual.IsVisibleProperty] = new Binding("IsScheduled")
+                    [!Visual.IsVisibleProperty] = new Binding("LocationStale")
                 };
                 scheduledDelivery.Classes.Add("small");
                 addressPanel.Children.Add(scheduledDelivery);
@@ -278,8 +255,8 @@ namespace ObreNia.Desktop.Views.Pages
                 // the Auto column for the row.
                 var deliveredButton = new Button
                 {
-                    [!Button.CommandProperty] = new Binding("MarkDeliveredCommand"),
-                    [!Visual.IsVisibleProperty] = new Binding("IsShowingCourier"),
+                    [!Button.CommandProperty] = new Binding("DeliverCommand"),
+                    [!Visual.IsVisibleProperty] = new Binding("HasCourier"),
                     Content = "Teslim Edildi"
                 };
                 deliveredButton.Classes.Add("chip");
@@ -289,8 +266,8 @@ namespace ObreNia.Desktop.Views.Pages
                 // changing this template.
                 var openButton = new Button
                 {
-                    [!Button.CommandProperty] = new Binding("OpenOrderCommand"),
-                    [!ContentControl.ContentProperty] = new Binding("FileRecordButtonContent")
+                    [!Button.CommandProperty] = new Binding("AssignCommand"),
+                    [!ContentControl.ContentProperty] = new Binding("AssignText")
                 };
                 openButton.Classes.Add("chip");
                 actionsPanel.Children.Add(openButton);

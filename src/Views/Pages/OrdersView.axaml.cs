@@ -7,11 +7,10 @@ namespace ObreNia.Desktop.Views.Pages;
 public partial class OrdersView : UserControl
 {
     /// <summary>
-    /// Markup loading happens only here, when the page is created.
+    /// The page has no markup: it is built in code here, when the page is created.
     /// </summary>
     public OrdersView()
     {
-        // Must run first, or named controls from the markup stay null.
-        InitializeComponent();
+        Build(null!, this);
     }
 }
