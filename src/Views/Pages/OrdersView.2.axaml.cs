@@ -135,6 +135,9 @@ namespace ObreNia.Desktop.Views.Pages
             var overdueFlyout = new Flyout { Placement = PlacementMode.BottomEdgeAlignedRight, Content = overdueMenu };
             overdueFlyout.FlyoutPresenterClasses.Add("menu");
             overdueActions.Flyout = overdueFlyout;
+            // A chosen entry closes the menu once its command has run, so the menu does not stay
+            // open over the dialog it starts (hiding it first would unbind the command).
+            overdueMenu.AddHandler(Button.ClickEvent, (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(overdueFlyout.Hide));
             overdueHeader.Children.Add(overdueActions);
 
             var overdueList = new ItemsControl

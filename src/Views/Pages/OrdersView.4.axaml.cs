@@ -214,6 +214,11 @@ public partial class OrdersView : UserControl
             flyout.FlyoutPresenterClasses.Add("menu");
             var menu = new StackPanel { Width = 230, Margin = new Thickness(8) };
             flyout.Content = menu;
+            // A chosen entry closes the menu before the row is rebuilt, so it does not stay open
+            // over the dialog it starts. The menu takes the row from the button, not from the
+            // popup, so its commands stay bound while the popup closes.
+            menu.Bind(StyledElement.DataContextProperty, new Binding("DataContext") { Source = actionsButton });
+            menu.AddHandler(Button.ClickEvent, (_, _) => flyout.Hide());
 
             // The label of this entry is bound, while the other entries use fixed text.
             var editItem = MenuItem("AssignCommand", "ShowAssign");

@@ -60,11 +60,11 @@ namespace ObreNia.Desktop.Views.Pages
                 // With no Grid.SetColumn call, the checkbox sits in column 0.
                 grid.Children.Add(selection);
 
-                // Avatar, order number, store and customer
-                var patientPanel = new StackPanel
+                // Avatar, order number, store and customer; the texts fill the rest of the column,
+                // so they are trimmed there instead of running under the status badge.
+                var patientPanel = new DockPanel
                 {
-                    Orientation = Orientation.Horizontal,
-                    Spacing = 10,
+                    HorizontalSpacing = 10,
                     VerticalAlignment = VerticalAlignment.Center
                 };
                 // Column indices must follow the ColumnDefinitions order. Adding or removing a
