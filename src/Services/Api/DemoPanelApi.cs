@@ -512,7 +512,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
 
     public Task<ApiOutcome<List<OrderListItemDto>>> ListOrdersAsync(DateOnly? from, DateOnly? to, int limit,
         CancellationToken ct = default) =>
-        Ok(_orders.OrderByDescending(x => x.CreatedAtUtc).Take(limit)
+        Ok(_orders.Where(o => DateOnly.FromDateTime(Clock.ToIstanbul(o.CreatedAtUtc).DateTime) is var day
+                              && (from is null || day >= from) && (to is null || day <= to))
+            .OrderByDescending(x => x.CreatedAtUtc).Take(limit)
             .Select(o => IsAwaitingCredit(o) ? o with { AwaitingCredit = true } : o)
             .ToList());
 
