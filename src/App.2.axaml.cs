@@ -622,7 +622,8 @@ public partial class App : Application
                 ResourceSetting(TextBlock.ForegroundProperty, "Muted")),
             CreateStyle(x => x.OfType<Border>().Class("step").Class("on"), ResourceSetting(Border.BackgroundProperty, "Brand")),
             CreateStyle(x => x.OfType<Border>().Class("step").Class("done"), ResourceSetting(Border.BackgroundProperty, "Idle")),
-            CreateStyle(x => x.OfType<Border>().Class("step").Class("on").Child().OfType<TextBlock>(),
+            CreateStyle(x => Selectors.Or(x.OfType<Border>().Class("step").Class("on").Child().OfType<TextBlock>(),
+                    x.OfType<Border>().Class("step").Class("done").Child().OfType<TextBlock>()),
                 Setting(TextBlock.ForegroundProperty, Brushes.White)),
 
             CreateStyle(x => x.OfType<Border>().Class("banner"),
