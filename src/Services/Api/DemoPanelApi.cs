@@ -33,9 +33,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             "image/jpeg", "image/jpeg", i % 2 == 0 ? "application/pdf" : null, 4, false)).ToList();
         _restaurants =
         [
-            new(Guid.NewGuid(), "Lezzet Durağı", "+905321110011", "Bursa", "Nilüfer", "Özlüce", 4, true, false, null, true),
+            new(Guid.NewGuid(), "Lezzet Durağı", "+905321110011", "Bursa", "Nilüfer", "Özlüce", 4, true, true, null, true),
             new(Guid.NewGuid(), "Kebapçı Mahir", "+905321110022", "Bursa", "Osmangazi", "Çekirge", 4, true, false, null, true),
-            new(Guid.NewGuid(), "Pizza Atölyesi", "+905321110033", "Bursa", "Nilüfer", "Görükle", 4, false, false, null, true),
+            new(Guid.NewGuid(), "Pizza Atölyesi", "+905321110033", "Bursa", "Nilüfer", "Görükle", 4, false, true, null, true),
             new(Guid.NewGuid(), "Ev Yemekleri Sofra", "+905321110044", "Bursa", "Yıldırım", "Mimar Sinan", 2, true, false, null, true),
             new(Guid.NewGuid(), "Burger Dükkanı", "+905321110055", "Bursa", "Mudanya", "Halitpaşa", 4, true, false, null, true),
         ];
@@ -119,6 +119,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     private readonly Dictionary<Guid, CourierSalaryPlanDto> _salaryPlans = [];
     private string? _supportPhone;
     private bool _hasPhoto;
+    private byte[]? _photo;
+    /// <summary>Files uploaded through the courier form, by courier and document kind.</summary>
+    private readonly Dictionary<(Guid, string), UploadFile> _documents = [];
     private bool _badWeatherActive;
     private DateTimeOffset? _badWeatherStarted;
     private const int DemoLowCreditThreshold = 50;
@@ -167,17 +170,19 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
                           _couriers.Count, new List<RegionDto>(), _hasPhoto, _supportPhone));
 
     public Task<ApiOutcome<byte[]>> GetPhotoAsync(CancellationToken ct = default) =>
-        Task.FromResult(ApiOutcome<byte[]>.Fail("Fotoğraf yok."));
+        _photo is { } photo ? Ok(photo) : Task.FromResult(ApiOutcome<byte[]>.Fail("Fotoğraf yok."));
 
     public Task<ApiOutcome<bool>> UploadPhotoAsync(UploadFile file, CancellationToken ct = default)
     {
         _hasPhoto = true;
+        _photo = file.Bytes;
         return Ok(true, "Firma fotoğrafı güncellendi.");
     }
 
     public Task<ApiOutcome<bool>> RemovePhotoAsync(CancellationToken ct = default)
     {
         _hasPhoto = false;
+        _photo = null;
         return Ok(true, "Firma fotoğrafı kaldırıldı.");
     }
 
@@ -270,8 +275,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         var courier = _couriers.FirstOrDefault(x => x.Id == id);
         return courier is null
             ? Fail<CourierDetailDto>("Kurye bulunamadı.")
-            : Ok(new CourierDetailDto(courier, "123*****45", "TR12 **** **** **** **** **12",
-                "TR120001000000000000000012"));
+            : Ok(new CourierDetailDto(courier, "123*****45", "TR36 **** **** **** **** **12",
+                "TR360001000000000000000012"));
     }
 
     private static CourierDto ToDto(Guid id, CourierForm f) => new(id,
@@ -284,6 +289,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         var dto = ToDto(Guid.NewGuid(), form);
         _couriers.Add(dto);
+        KeepDocuments(dto.Id, form);
         return Ok(dto.Id, "Kurye kaydedildi. Mobil uygulama girişine hazır.");
     }
 
@@ -291,7 +297,17 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         int i = _couriers.FindIndex(x => x.Id == id);
         if (i < 0) return Fail<Guid>("Kurye bulunamadı.");
-        _couriers[i] = ToDto(id, form);
+        // A file left out of the form keeps the one on record, and the status stays as it was.
+        var old = _couriers[i];
+        _couriers[i] = ToDto(id, form) with
+        {
+            PhotoContentType = form.Photo?.ContentType ?? old.PhotoContentType,
+            DriverLicenseFrontContentType = form.DriverLicenseFront?.ContentType ?? old.DriverLicenseFrontContentType,
+            DriverLicenseBackContentType = form.DriverLicenseBack?.ContentType ?? old.DriverLicenseBackContentType,
+            CriminalRecordContentType = form.CriminalRecord?.ContentType ?? old.CriminalRecordContentType,
+            Status = old.Status,
+        };
+        KeepDocuments(id, form);
         return Ok(id, "Kurye bilgileri güncellendi.");
     }
 
@@ -333,8 +349,58 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         return Ok(true, "Kurye silindi.");
     }
 
-    public Task<ApiOutcome<DownloadedFile>> DownloadDocumentAsync(Guid id, string kind, CancellationToken ct = default) =>
-        Fail<DownloadedFile>("Örnek veride belge dosyası yok.");
+    private void KeepDocuments(Guid id, CourierForm form)
+    {
+        foreach (var (kind, file) in new[] { ("photo", form.Photo), ("license-front", form.DriverLicenseFront),
+                     ("license-back", form.DriverLicenseBack), ("criminal-record", form.CriminalRecord) })
+            if (file is not null) _documents[(id, kind)] = file;
+    }
+
+    /// <summary>
+    /// An uploaded file comes back as it was sent. The sample couriers' documents come back as a one-page
+    /// sample PDF; their photos have no file.
+    /// </summary>
+    public Task<ApiOutcome<DownloadedFile>> DownloadDocumentAsync(Guid id, string kind, CancellationToken ct = default)
+    {
+        if (_documents.TryGetValue((id, kind), out var file))
+            return Ok(new DownloadedFile(file.Bytes, file.ContentType, file.FileName));
+        var courier = _couriers.FirstOrDefault(x => x.Id == id);
+        bool has = kind switch
+        {
+            "license-front" => courier?.HasLicenseFront == true,
+            "license-back" => courier?.HasLicenseBack == true,
+            "criminal-record" => courier?.HasCriminalRecord == true,
+            _ => false,
+        };
+        return has
+            ? Ok(new DownloadedFile(SamplePdf($"Demo document: {kind}"), "application/pdf", kind + ".pdf"))
+            : Fail<DownloadedFile>("Örnek veride belge dosyası yok.");
+    }
+
+    private static byte[] SamplePdf(string text)
+    {
+        string content = $"BT /F1 18 Tf 40 100 Td ({text}) Tj ET";
+        string[] objects =
+        [
+            "<</Type/Catalog/Pages 2 0 R>>",
+            "<</Type/Pages/Kids[3 0 R]/Count 1>>",
+            "<</Type/Page/Parent 2 0 R/MediaBox[0 0 420 200]/Contents 4 0 R/Resources<</Font<</F1 5 0 R>>>>>>",
+            $"<</Length {content.Length}>>stream\n{content}\nendstream",
+            "<</Type/Font/Subtype/Type1/BaseFont/Helvetica>>",
+        ];
+        var pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+        var offsets = new List<int>();
+        for (int i = 0; i < objects.Length; i++)
+        {
+            offsets.Add(pdf.Length);
+            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
+        }
+        int xref = pdf.Length;
+        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
+        foreach (int offset in offsets) pdf.Append($"{offset:D10} 00000 n \n");
+        pdf.Append($"trailer\n<</Size {objects.Length + 1}/Root 1 0 R>>\nstartxref\n{xref}\n%%EOF\n");
+        return System.Text.Encoding.ASCII.GetBytes(pdf.ToString());
+    }
 
     public Task<ApiOutcome<List<CompanyRestaurantDto>>> ListRestaurantsAsync(CancellationToken ct = default) =>
         Ok(_restaurants.ToList());
@@ -353,7 +419,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             ContactLastName = "Kişi",
             ContactEmail = "yetkili@ornek.com",
             ContactPhone = r.ContactPhone ?? "",
-            ActivityIds = [],
+            ActivityIds = [Activities[0].Id],
             Address = new AddressDto
             {
                 City = r.City ?? "",
@@ -364,8 +430,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
                 Longitude = 29.06m,
             },
         };
-        return Ok(new RestaurantEditDto(edit, [], true, "TR12 **** **** **** **** **12",
-                                        "TR120001000000000000000012"));
+        return Ok(new RestaurantEditDto(edit, [], true, "TR36 **** **** **** **** **12",
+                                        "TR360001000000000000000012"));
     }
 
     public Task<ApiOutcome<Guid>> CreateRestaurantAsync(RestaurantRequest request, CancellationToken ct = default)
@@ -397,7 +463,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         CompanyRestaurantDto? r = _restaurants.FirstOrDefault(x => x.Id == id);
         return r is null
             ? Fail<OverdraftDto>("Mağaza bulunamadı.")
-            : Ok(new OverdraftDto(r.BusinessName, 320, 500, OverdraftDebt: 0m));
+            : Ok(new OverdraftDto(r.BusinessName, 320, _overdrafts.TryGetValue(id, out var o) ? o.Limit : 500,
+                OverdraftDebt: 0m, o.Free));
     }
 
     public Task<ApiOutcome<decimal?>> SetRestaurantFeeAsync(Guid id, decimal? amount, CancellationToken ct = default)
@@ -411,10 +478,15 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     }
 
     public Task<ApiOutcome<bool>> SetOverdraftAsync(Guid id, decimal limit, bool freeService,
-        CancellationToken ct = default) =>
-        Ok(true, freeService
+        CancellationToken ct = default)
+    {
+        _overdrafts[id] = (limit, freeService);
+        return Ok(true, freeService
             ? "Veresiye ayarları güncellendi. Bu mağaza için ücretsiz hizmet etkin; paket bedeli tahsil edilmez."
             : "Veresiye ayarları güncellendi.");
+    }
+
+    private readonly Dictionary<Guid, (decimal Limit, bool Free)> _overdrafts = [];
 
     public Task<ApiOutcome<bool>> SetAutoDispatchAsync(Guid id, bool enabled, CancellationToken ct = default)
     {
@@ -436,7 +508,13 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     }
 
     public Task<ApiOutcome<DownloadedFile>> DownloadLogoAsync(Guid id, CancellationToken ct = default) =>
-        Fail<DownloadedFile>("Logo yok.");
+        _restaurants.Any(x => x.Id == id && x.HasLogo)
+            ? Ok(new DownloadedFile(Convert.FromBase64String(DemoLogoPng), "image/png", "logo.png"))
+            : Fail<DownloadedFile>("Logo yok.");
+
+    /// <summary>A 32x32 placeholder logo (an orange disc in a white ring) for the demo's stores.</summary>
+    private const string DemoLogoPng =
+        "iVBORw0KGgoAAAANSUhEUgAAACAAAAAgCAMAAABEpIrGAAAACVBMVEX/9OboXQT///9kNU/GAAAAT0lEQVR42mNgGGyACQzwy+JWw8SEXwVYmBEMsKpASMOU4JPHVIEuj6ECQx6sggQFWORRVQwJBZSHA+GgJhhZhKObcIIhnOQIJ1rCyX7AAAAsawKB/nx58QAAAABJRU5ErkJggg==";
 
     private static readonly List<LocationOptionDto> Provinces =
     [
@@ -492,17 +570,21 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     }
 
     public Task<ApiOutcome<List<ActivityOptionDto>>> GetActivitiesAsync(CancellationToken ct = default) =>
-        Ok(new List<ActivityOptionDto>
+        Ok(Activities.ToList());
+
+    private static readonly List<ActivityOptionDto> Activities = new()
         {
             new(Guid.NewGuid(), "Restoran"),
             new(Guid.NewGuid(), "Pastane"),
             new(Guid.NewGuid(), "Kafe"),
             new(Guid.NewGuid(), "Market"),
-        });
+        };
 
     public Task<ApiOutcome<List<OrderListItemDto>>> ListOrdersAsync(DateOnly? from, DateOnly? to, int limit,
         CancellationToken ct = default) =>
-        Ok(_orders.OrderByDescending(x => x.CreatedAtUtc).Take(limit)
+        Ok(_orders.Where(o => DateOnly.FromDateTime(Clock.ToIstanbul(o.CreatedAtUtc).DateTime) is var day
+                              && (from is null || day >= from) && (to is null || day <= to))
+            .OrderByDescending(x => x.CreatedAtUtc).Take(limit)
             .Select(o => IsAwaitingCredit(o) ? o with { AwaitingCredit = true } : o)
             .ToList());
 
