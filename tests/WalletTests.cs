@@ -1,11 +1,12 @@
 using Avalonia.Controls;
 using Avalonia.Input.Platform;
+using System.Reflection;
 using Avalonia.Headless.XUnit;
-using CommunityToolkit.Mvvm.Input;
+using Avalonia.Threading;
 using ObreNia.Desktop.Models;
-using ObreNia.Desktop.Models.Api;
 using ObreNia.Desktop.Services.Api;
 using ObreNia.Desktop.ViewModels;
+using ObreNia.Desktop.Models.Api;
 using ObreNia.Desktop.ViewModels.Common;
 using ObreNia.Desktop.ViewModels.Dialogs;
 using ObreNia.Desktop.ViewModels.Pages;
@@ -16,22 +17,18 @@ public class WalletTests
 {
     private static async Task<(AppServices Services, WalletViewModel Page)> OpenAsync()
     {
-        var services = new AppServices
-        {
-            Api = new DemoPanelApi(1248.50m),
-            Session = new LoginSession(Guid.NewGuid(), "Demo Kurye Firması", "CourierCompany", Guid.NewGuid()),
-        };
+        var services = PickedFiles.Services();
         var page = Assert.IsType<WalletViewModel>(PageFactory.Create("wallet", services));
         await page.ActivateAsync();
         return (services, page);
     }
 
-    private static Task Primary(DialogViewModel dialog) => ((IAsyncRelayCommand)dialog.PrimaryCommand!).ExecuteAsync(null);
+    private static Task Primary(DialogViewModel dialog) => PickedFiles.RunAsync(dialog.PrimaryCommand!);
 
     private static TopUpRowViewModel Row(WalletViewModel page, string reference) =>
         page.Table.All.Single(r => r.Reference == reference);
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Wallet_shows_balance_bank_and_pages_the_history()
     {
         var (_, page) = await OpenAsync();
@@ -68,7 +65,7 @@ public class WalletTests
         Assert.Equal(TopUpStatuses.WaitingBankTransfer, Row(page, page.Highlight.ReferenceCode!).TopUp.Status);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Start_top_up_refuses_counts_outside_1_to_100000_and_a_missing_bank()
     {
         var (services, _) = await OpenAsync();
@@ -90,12 +87,16 @@ public class WalletTests
     }
 
     [AvaloniaFact]
-    public async Task Notify_transfer_after_its_confirm_sends_the_request_for_review()
+    public async Task Notify_transfer_with_a_receipt_after_its_confirm_and_open_the_receipt()
     {
         var (services, page) = await OpenAsync();
 
         var notified = page.NotifyCommand.ExecuteAsync(null);
         var dialog = Assert.IsType<NotifyTransferDialogViewModel>(services.Dialogs.Current);
+        Assert.Equal("15.000,00 ₺ · 3.000 kontör", dialog.AmountText);
+        PickedFiles.Next = ("dekont.png", PickedFiles.Png);
+        await dialog.PickReceiptCommand.ExecuteAsync(null);
+        Assert.Equal("dekont.png", dialog.ReceiptName);
         dialog.TransferTime = "14:30";
         var submitted = Primary(dialog);
         Assert.IsType<ConfirmDialogViewModel>(services.Dialogs.Current).PrimaryCommand!.Execute(null);
@@ -104,10 +105,22 @@ public class WalletTests
 
         var row = Row(page, "KC-J9K0L1M2");
         Assert.True(row.IsPending);
-        Assert.Equal("Demo Kurye Firması", row.TopUp.SenderName);
+        Assert.True(row.HasReceipt);
+
+        // With no opener on PATH nothing is launched: the file is written and the user told it did not open.
+        var before = DateTime.UtcNow.AddSeconds(-1);
+        var path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", "");
+        try { await page.OpenReceiptCommand.ExecuteAsync(row); }
+        finally { Environment.SetEnvironmentVariable("PATH", path); }
+
+        Assert.Contains(services.Toasts.Items, t => t.Title == "Dekont açılamadı");
+        var written = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "ObreNia"), "dekont-KC-J9K0L1M2.png",
+            SearchOption.AllDirectories).Where(f => File.GetLastWriteTimeUtc(f) >= before);
+        Assert.Equal(PickedFiles.Png, File.ReadAllBytes(Assert.Single(written)));
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task Notify_transfer_needs_a_sender_and_refuses_a_future_date_or_a_bad_time()
     {
         var (services, page) = await OpenAsync();
@@ -161,29 +174,6 @@ public class WalletTests
     }
 
     [AvaloniaFact]
-    public async Task Open_receipt_writes_the_uploaded_file_to_a_temp_file()
-    {
-        var (services, page) = await OpenAsync();
-        byte[] bytes = [0x25, 0x50, 0x44, 0x46];
-        await services.Api.NotifyTransferAsync(page.Highlight!.Id, new TransferNotifyForm
-        {
-            SenderName = "Demo", TransferDate = DateOnly.FromDateTime(DateTime.Today),
-            Receipt = new UploadFile("dekont.pdf", "application/pdf", bytes),
-        });
-        await page.ActivateAsync();
-        var row = Row(page, "KC-J9K0L1M2");
-        Assert.True(row.HasReceipt);
-        var before = DateTime.UtcNow.AddSeconds(-1);
-
-        await page.OpenReceiptCommand.ExecuteAsync(row);
-
-        Assert.DoesNotContain(services.Toasts.Items, t => t.Kind == ToastKind.Error);
-        var written = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "ObreNia"), "dekont-KC-J9K0L1M2.pdf",
-            SearchOption.AllDirectories).Where(f => File.GetLastWriteTimeUtc(f) >= before);
-        Assert.Equal(bytes, File.ReadAllBytes(Assert.Single(written)));
-    }
-
-    [Fact]
     public async Task Highlight_moves_only_to_a_waiting_or_rejected_row_from_the_list()
     {
         var (_, page) = await OpenAsync();
@@ -196,5 +186,41 @@ public class WalletTests
         page.OpenDetailCommand.Execute(rejected);
         Assert.Same(rejected.TopUp, page.Highlight);
         Assert.True(page.HighlightRejected);
+    }
+
+    /// <summary>The demo, except that the balance answers with <see cref="Balance"/>.</summary>
+    public class BalanceOverDemo : DispatchProxy
+    {
+        public DemoPanelApi Demo = null!;
+        public CreditBalanceDto Balance = null!;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+            method!.Name == nameof(IPanelApi.GetBalanceAsync)
+                ? Task.FromResult(ApiOutcome<CreditBalanceDto>.Ok(Balance))
+                : method.Invoke(Demo, args);
+    }
+
+    [AvaloniaFact]
+    public async Task Low_credit_popup_and_decided_top_up_toast_lead_to_the_wallet()
+    {
+        var api = DispatchProxy.Create<IPanelApi, BalanceOverDemo>();
+        var over = (BalanceOverDemo)(object)api;
+        // Without the demo's pending announcement, whose dialog would open over the credit popup.
+        Environment.SetEnvironmentVariable("OBRENIA_DEMO_NO_ANNOUNCEMENT", "1");
+        try { over.Demo = new DemoPanelApi(10m); }
+        finally { Environment.SetEnvironmentVariable("OBRENIA_DEMO_NO_ANNOUNCEMENT", null); }
+        over.Balance = new CreditBalanceDto(10m, null, null, null, "", LowCreditThreshold: 50, IsLow: true);
+        using var shell = new ShellViewModel(api, new LoginSession(Guid.NewGuid(), "Demo", "CourierCompany", null), () => { });
+
+        Assert.True(shell.IsCreditWarningVisible);
+        Assert.IsType<ConfirmDialogViewModel>(shell.Services.Dialogs.Current).PrimaryCommand!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+        Assert.IsType<WalletViewModel>(shell.CurrentPage);
+
+        shell.NavigateCommand.Execute("tracking");
+        over.Balance = over.Balance with { LastDecidedTopUpId = Guid.NewGuid(), LastDecidedStatus = TopUpStatuses.Approved };
+        await shell.RefreshBalanceCommand.ExecuteAsync(null);
+        shell.Services.Toasts.Items.Single(t => t.Title == "Havaleniz onaylandı!").RunActionCommand.Execute(null);
+        Assert.IsType<WalletViewModel>(shell.CurrentPage);
     }
 }

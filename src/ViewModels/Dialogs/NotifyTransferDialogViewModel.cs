@@ -38,7 +38,7 @@ public sealed partial class NotifyTransferDialogViewModel : DialogViewModel
     public override double DialogWidth => 600;
 
     public string ReferenceCode => _topUp.ReferenceCode;
-    public string AmountText => $"{Format.Money(_topUp.TotalPrice)} · {_topUp.CreditCount:N0} kontör".Replace(',', '.');
+    public string AmountText => $"{Format.Money(_topUp.TotalPrice)} · {Format.Number(_topUp.CreditCount)} kontör";
     public DateTime MaxDate => DateTime.Today;
 
     [ObservableProperty]
