@@ -739,15 +739,16 @@ public partial class App : Application
     /// <summary>
     /// Variants of classes that CreateStyles defines (badge tones, a danger or compact primary,
     /// icons inside nav and icon buttons, a multi-line field). They are added after CreateStyles,
-    /// because a later style wins over an earlier one on the same property.
+    /// because a later style wins over an earlier one on the same property; for the same reason the
+    /// neutral badge comes before the tones that a binding adds on top of it.
     /// </summary>
     private static Style[] CreateVariantStyles() => new[]
     {
+        Tone("badge", "neutral", "SurfaceAlt", "Muted"),
         Tone("badge", "success", "IdleSoft", "IdleText"),
         Tone("badge", "danger", "DangerSoft", "Danger"),
         Tone("badge", "warning", "BusySoft", "BusyText"),
         Tone("badge", "info", "InfoSoft", "InfoText"),
-        Tone("badge", "neutral", "SurfaceAlt", "Muted"),
         CreateStyle(x => x.OfType<Button>().Class("nav").Descendant().OfType<Path>().Class("icon"),
             ResourceSetting(Shape.StrokeProperty, "Muted")),
         CreateStyle(x => x.OfType<Button>().Class("nav").Class("active").Descendant().OfType<Path>().Class("icon"),
