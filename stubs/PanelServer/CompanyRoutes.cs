@@ -25,8 +25,10 @@ static class CompanyRoutes
             return Send(await api.UploadPhotoAsync(file));
         });
         c.MapDelete("photo", async () => { files.Remove("photo"); return Send(await api.RemovePhotoAsync()); });
-        // Files sent up earlier (photo, courier documents, receipts), by the path that gives them back.
+        // Files sent up earlier (photo, receipts), by the path that gives them back; the data's own files below.
         c.MapGet("{**path}", (string path) => Download(path));
+        c.MapGet("restaurants/{id:guid}/logo", async (Guid id) => Served(await api.DownloadLogoAsync(id)));
+        c.MapGet("couriers/{id:guid}/documents/{kind}", async (Guid id, string kind) => Served(await api.DownloadDocumentAsync(id, kind)));
         c.MapGet("wallet/balance", async () => Get(await api.GetBalanceAsync()));
         c.MapGet("restaurants/metrics", async (int days) => Get(await api.GetRestaurantMetricsAsync(days)));
         c.MapGet("tracking", async () => Get(await api.GetTrackingAsync()));
@@ -75,12 +77,7 @@ static class CompanyRoutes
                 Photo = Upload(f, "photo"), DriverLicenseFront = Upload(f, "driverLicenseFront"),
                 DriverLicenseBack = Upload(f, "driverLicenseBack"), CriminalRecord = Upload(f, "criminalRecord"),
             };
-            var o = id is { } existing ? await api.UpdateCourierAsync(existing, form) : await api.CreateCourierAsync(form);
-            foreach (var (part, kind) in new[] { ("photo", "photo"), ("driverLicenseFront", "license-front"),
-                         ("driverLicenseBack", "license-back"), ("criminalRecord", "criminal-record") })
-                if (o.IsSuccess && Upload(f, part) is { } file)
-                    files[$"couriers/{o.Value}/documents/{kind}"] = file;
-            return Send(o);
+            return Send(id is { } existing ? await api.UpdateCourierAsync(existing, form) : await api.CreateCourierAsync(form));
         }
         c.MapPost("couriers", (HttpRequest r) => SaveCourier(r, null));
         c.MapPut("couriers/{id:guid}", (HttpRequest r, Guid id) => SaveCourier(r, id));
@@ -162,6 +159,7 @@ static class Wire
 {
     public static IResult Get<T>(ApiOutcome<T> o) => o.IsSuccess ? Results.Json(o.Value) : Fail(o);
     public static IResult Send<T>(ApiOutcome<T> o) => o.IsSuccess ? Env(o.Value, o.Message) : Fail(o);
+    public static IResult Served(ApiOutcome<DownloadedFile> o) => o.IsSuccess ? Results.File(o.Value!.Bytes, o.Value.ContentType, o.Value.FileName) : Fail(o);
     public static IResult Env(object? data, string? message = null) => Results.Json(new { success = true, data, message });
     public static IResult Message(int status, string message) => Results.Json(new { message }, statusCode: status);
     static IResult Fail<T>(ApiOutcome<T> o) => Results.Json(new { message = o.Error,
