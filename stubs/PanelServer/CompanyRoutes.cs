@@ -25,7 +25,7 @@ static class CompanyRoutes
             return Send(await api.UploadPhotoAsync(file));
         });
         c.MapDelete("photo", async () => { files.Remove("photo"); return Send(await api.RemovePhotoAsync()); });
-        // Files sent up earlier (photo, receipts), by the path that gives them back; the data's own files below.
+        // Files sent up earlier (photo), by the path that gives them back; the data's own files below.
         c.MapGet("{**path}", (string path) => Download(path));
         c.MapGet("restaurants/{id:guid}/logo", async (Guid id) => Served(await api.DownloadLogoAsync(id)));
         c.MapGet("couriers/{id:guid}/documents/{kind}", async (Guid id, string kind) => Served(await api.DownloadDocumentAsync(id, kind)));
@@ -133,16 +133,14 @@ static class CompanyRoutes
         c.MapPost("wallet/topups/{id:guid}/notify", async (Guid id, HttpRequest r) =>
         {
             var f = await r.ReadFormAsync();
-            var receipt = Upload(f, "receipt");
-            var o = await api.NotifyTransferAsync(id, new TransferNotifyForm
+            return Send(await api.NotifyTransferAsync(id, new TransferNotifyForm
             {
                 SenderName = f["SenderName"]!, TransferDate = DateOnly.Parse(f["TransferDate"]!, CultureInfo.InvariantCulture),
                 TransferTime = f["TransferTime"], UserNote = f["UserNote"], BankTransactionRef = f["BankTransactionRef"],
-                Receipt = receipt,
-            });
-            if (o.IsSuccess && receipt is not null) files[$"wallet/topups/{id}/receipt"] = receipt;
-            return Send(o);
+                Receipt = Upload(f, "receipt"),
+            }));
         });
+        c.MapGet("wallet/topups/{id:guid}/receipt", async (Guid id) => Served(await api.DownloadReceiptAsync(id)));
         c.MapPost("wallet/topups/{id:guid}/cancel", async (Guid id) => Send(await api.CancelTopUpAsync(id)));
 
         c.MapGet("reports/couriers", async (DateOnly from, DateOnly to) => Get(await api.GetCouriersAsync(from, to)));
