@@ -280,6 +280,9 @@ namespace ObreNia.Desktop.Views
             menuPanel.Children.Add(new Border { Classes = { "sep" }, Margin = new Thickness(0, 2, 0, 6) });
             menuPanel.Children.Add(ProfileMenuButton("IconUser", "Profilim", "OpenProfileCommand"));
             menuPanel.Children.Add(ProfileMenuButton("IconLogout", "Çıkış yap", "LogoutCommand"));
+            // The menu closes once a choice is made; posted, so the command still runs first.
+            foreach (var item in menuPanel.Children.OfType<Button>())
+                item.Click += (_, _) => Avalonia.Threading.Dispatcher.UIThread.Post(menu.Hide);
 
             profile.Flyout = menu;
 
