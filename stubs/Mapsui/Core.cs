@@ -48,19 +48,12 @@ namespace Mapsui
         public MRect Grow(double amount) => new(MinX - amount, MinY - amount, MaxX + amount, MaxY + amount);
     }
 
+    /// <summary>A tile image's place; the image itself is not kept, since tiles are never drawn.</summary>
     public class MRaster : MRect
     {
-        public MRaster(byte[] data, MRect rect) : base(rect.MinX, rect.MinY, rect.MaxX, rect.MaxY) => Data = data;
-
-        public byte[] Data { get; }
-    }
-
-    public enum MBoxFit
-    {
-        /// <summary>The whole box is visible.</summary>
-        Fit,
-        /// <summary>The box fills the view; part of it may be cut off.</summary>
-        Fill,
+        public MRaster(byte[] data, MRect rect) : base(rect.MinX, rect.MinY, rect.MaxX, rect.MaxY)
+        {
+        }
     }
 
     /// <summary>What the map shows: centre (map units), resolution (map units per pixel) and
@@ -118,19 +111,16 @@ namespace Mapsui
 
         public void ZoomOut(long duration = -1, Easing? easing = default) => ZoomTo(Viewport.Resolution * 2);
 
-        /// <summary>Centres on the box and picks the resolution that fits (or fills) it. Does nothing
+        /// <summary>Centres on the box and picks the resolution that shows all of it. Does nothing
         /// while the viewport has no size, or for a null or empty box.</summary>
-        public void ZoomToBox(MRect? box, MBoxFit boxFit = MBoxFit.Fit, long duration = -1, Easing? easing = default)
+        public void ZoomToBox(MRect? box, long duration = -1, Easing? easing = default)
         {
             var v = Viewport;
             if (box is null || v.Width <= 0 || v.Height <= 0)
             {
                 return;
             }
-            var byWidth = box.Width / v.Width;
-            var byHeight = box.Height / v.Height;
-            var resolution = boxFit == MBoxFit.Fit ? Math.Max(byWidth, byHeight) : Math.Min(byWidth, byHeight);
-            CenterOnAndZoomTo(box.Centroid, resolution);
+            CenterOnAndZoomTo(box.Centroid, Math.Max(box.Width / v.Width, box.Height / v.Height));
         }
 
         private void Set(Viewport viewport)

@@ -127,12 +127,12 @@ namespace Mapsui.Layers
         public MPoint Point { get; }
     }
 
-    /// <summary>Holds a raster (a tile image). Never drawn by the stand-in control.</summary>
+    /// <summary>A tile image as a feature. Never drawn by the stand-in control.</summary>
     public class RasterFeature : BaseFeature
     {
-        public RasterFeature(MRaster? raster) => Raster = raster;
-
-        public MRaster? Raster { get; }
+        public RasterFeature(MRaster? raster)
+        {
+        }
     }
 }
 

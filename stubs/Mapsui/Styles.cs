@@ -39,7 +39,6 @@ namespace Mapsui.Styles
     {
         Butt,
         Round,
-        Square,
     }
 
     public class Pen
@@ -149,11 +148,10 @@ namespace Mapsui.Styles
     /// <summary>The text of field <see cref="LabelColumn"/>, on <see cref="BackColor"/>.</summary>
     public class LabelStyle : IStyle
     {
+        /// <summary>Labels are drawn centred on their feature (plus the offset).</summary>
         public enum HorizontalAlignmentEnum
         {
-            Left,
             Center,
-            Right,
         }
 
         public string? LabelColumn { get; set; }

@@ -25,8 +25,8 @@ static class CompanyRoutes
             return Send(await api.UploadPhotoAsync(file));
         });
         c.MapDelete("photo", async () => { files.Remove("photo"); return Send(await api.RemovePhotoAsync()); });
-        // Files sent up earlier (photo), by the path that gives them back; the data's own files below.
-        c.MapGet("{**path}", (string path) => Download(path));
+        // The photo sent up earlier; the data's own files below.
+        c.MapGet("photo", () => Download("photo"));
         c.MapGet("restaurants/{id:guid}/logo", async (Guid id) => Served(await api.DownloadLogoAsync(id)));
         c.MapGet("couriers/{id:guid}/documents/{kind}", async (Guid id, string kind) => Served(await api.DownloadDocumentAsync(id, kind)));
         c.MapGet("wallet/balance", async () => Get(await api.GetBalanceAsync()));
@@ -174,7 +174,7 @@ static class Wire
 
 /// <summary>Every JSON body the program sends, in one shape; each route reads its own fields.</summary>
 sealed record Body(string? Phone, string? Password, string? Code, string? ResetToken, string? NewPassword,
-    string? ConfirmPassword, int Status, bool AllowOwnCourier, decimal Limit, bool FreeService, decimal? Amount,
+    int Status, bool AllowOwnCourier, decimal Limit, bool FreeService, decimal? Amount,
     bool Enabled, Guid CourierId, List<Guid>? OrderIds, bool AllowOverCapacity, bool Force, int CancelReasonId,
     string? Step, int MaxActivePackages, string? Province, string? District, List<string>? Neighborhoods,
     int? PricingModel, decimal FeeAmount, int KilometerPricing, List<PricingTierDto>? Tiers, decimal BaseFeeAmount,

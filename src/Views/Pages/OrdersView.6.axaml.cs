@@ -166,6 +166,35 @@ namespace ObreNia.Desktop.Views.Pages
                 creditBadge.Classes.Add("danger");
                 carePanel.Children.Add(creditBadge);
 
+                // The multi-order badge of the order list's row. The group label also goes into the
+                // tooltip, because the inline copy is dimmed and can be crowded out by the column width.
+                var sosBadge = new Border
+                {
+                    HorizontalAlignment = HorizontalAlignment.Left,
+                    [!Visual.IsVisibleProperty] = new Binding("AsRow.HasGroupBadge"),
+                    [!ToolTip.TipProperty] = new Binding("AsRow.GroupLabel"),
+                    Child = new StackPanel
+                    {
+                        Orientation = Orientation.Horizontal,
+                        Spacing = 5,
+                        Children =
+                        {
+                            new TextBlock
+                            {
+                                [!TextBlock.TextProperty] = new Binding("AsRow.GroupBadgeText")
+                            },
+                            new TextBlock
+                            {
+                                [!TextBlock.TextProperty] = new Binding("AsRow.GroupLabel"),
+                                Opacity = 0.7
+                            }
+                        }
+                    }
+                };
+                sosBadge.Classes.Add("badge");
+                sosBadge.Classes.Add("info");
+                carePanel.Children.Add(sosBadge);
+
                 // Courier
                 var courierPanel = new StackPanel
                 {
