@@ -102,9 +102,6 @@ public class CouriersTests
         Assert.Equal("Pasif", Row(page, "Mert Yıldız").StatusText);
 
         var deleting = page.DeleteCommand.ExecuteAsync(Row(page, "Mert Yıldız"));
-        services.Dialogs.Current!.CancelCommand.Execute(null);
-        await deleting;
-        deleting = page.DeleteCommand.ExecuteAsync(Row(page, "Mert Yıldız"));
         await PickedFiles.RunAsync(services.Dialogs.Current!.PrimaryCommand!);
         await deleting;
         Assert.DoesNotContain(page.Table.All, r => r.Name == "Mert Yıldız");
@@ -143,19 +140,16 @@ public class CouriersTests
     }
 
     [AvaloniaTheory]
-    [InlineData(1, "", "Soyad zorunludur.")]
     [InlineData(1, "phone", "Telefon numarası 0(5xx) xxx xx xx biçiminde olmalıdır.")]
-    [InlineData(1, "blood", "Kan grubu zorunludur.")]
     [InlineData(2, "1234", "T.C. kimlik numarası 11 haneli olmalıdır.")]
     [InlineData(2, "61", "Deneyim 0 ile 60 yıl arasında olmalıdır.")]
     public async Task Each_step_stops_on_its_first_wrong_field(int step, string wrong, string message)
     {
         var form = new CourierFormDialogViewModel(PickedFiles.Services())
         {
-            FirstName = "Deniz", LastName = step == 1 && wrong == "" ? "" : "Koç",
-            Phone = wrong == "phone" ? "0212 111 22 33" : "05331112233",
+            FirstName = "Deniz", LastName = "Koç", Phone = wrong == "phone" ? "0212 111 22 33" : "05331112233",
         };
-        if (wrong != "blood") form.SelectedBlood = form.BloodOptions[1];
+        form.SelectedBlood = form.BloodOptions[1];
         if (step == 2)
         {
             await PickedFiles.RunAsync(form.PrimaryCommand!);

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Text;
 using ObreNia.Desktop.Services;
 using ObreNia.Desktop.Services.Api;
 
@@ -19,30 +17,7 @@ public class HttpPanelApiTests : IDisposable
         SavedSession.FilePath = _savedPath;
     }
 
-    /// <summary>Answers each request by its path and keeps what was sent: the body text, or the
-    /// multipart parts as name → value or file name and content type.</summary>
-    private sealed class Server(Func<string, string> answer) : HttpMessageHandler
-    {
-        public List<(HttpRequestMessage Request, string Body, Dictionary<string, string> Parts)> Seen { get; } = [];
-
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
-        {
-            var parts = new Dictionary<string, string>();
-            if (request.Content is MultipartFormDataContent multipart)
-                foreach (var part in multipart)
-                    parts[part.Headers.ContentDisposition!.Name!.Trim('"')] = part.Headers.ContentDisposition.FileName is { } file
-                        ? $"{file.Trim('"')} {part.Headers.ContentType}"
-                        : await part.ReadAsStringAsync(ct);
-            var body = request.Content is null or MultipartFormDataContent ? "" : await request.Content.ReadAsStringAsync(ct);
-            Seen.Add((request, body, parts));
-            return new HttpResponseMessage(HttpStatusCode.OK)
-            {
-                Content = new StringContent(answer(request.RequestUri!.AbsolutePath), Encoding.UTF8, "application/json"),
-            };
-        }
-    }
-
-    private static HttpPanelApi Api(Server server, bool token) =>
+    private static HttpPanelApi Api(RecordingServer server, bool token) =>
         new(new ApiClient(new Uri("http://localhost:5156/"), token ? null : "key", token ? new AuthTokenStore() : null, server));
 
     private static string Token(string token) =>
@@ -51,7 +26,7 @@ public class HttpPanelApiTests : IDisposable
     [Fact]
     public async Task Cookie_sign_in_posts_the_phone_and_password_and_scopes_later_calls_to_the_company()
     {
-        var server = new Server(path => path.EndsWith("courier-companies") ? Session : """{"id":"6f1c2a1e-0000-4000-8000-0000000000cc"}""");
+        var server = new RecordingServer(path => path.EndsWith("courier-companies") ? Session : """{"id":"6f1c2a1e-0000-4000-8000-0000000000cc"}""");
         using var api = Api(server, token: false);
 
         var login = await api.LoginAsync("05320000000", "Parola123", remember: true);
@@ -60,6 +35,8 @@ public class HttpPanelApiTests : IDisposable
         Assert.Equal("Kuzey Kurye", login.Value!.DisplayName);
         Assert.Equal("/api/internal/auth/courier-companies", server.Seen[0].Request.RequestUri!.AbsolutePath);
         Assert.Equal("""{"phone":"05320000000","password":"Parola123"}""", server.Seen[0].Body);
+        Assert.Equal("key", server.Seen[0].Request.Headers.GetValues("X-Internal-Api-Key").Single());
+        Assert.True(server.Seen[0].Request.Headers.Contains(ApiClient.VersionHeader));
         Assert.Equal($"/api/internal/courier-companies/{CompanyId}", server.Seen[1].Request.RequestUri!.AbsolutePath);
         Assert.Null(SavedSession.Load());
     }
@@ -67,7 +44,7 @@ public class HttpPanelApiTests : IDisposable
     [Fact]
     public async Task A_session_without_a_company_id_is_refused()
     {
-        var server = new Server(_ => """{"userId":"6f1c2a1e-0000-4000-8000-000000000001","displayName":"Yönetici","role":"Admin"}""");
+        var server = new RecordingServer(_ => """{"userId":"6f1c2a1e-0000-4000-8000-000000000001","displayName":"Yönetici","role":"Admin"}""");
         using var api = Api(server, token: false);
 
         var login = await api.LoginAsync("05320000000", "Parola123", remember: false);
@@ -79,7 +56,7 @@ public class HttpPanelApiTests : IDisposable
     [Fact]
     public async Task Token_sign_in_with_remember_saves_the_session_and_a_restore_refreshes_it()
     {
-        var server = new Server(path => Token(path.EndsWith("login") ? "ilk" : "yeni"));
+        var server = new RecordingServer(path => Token(path.EndsWith("login") ? "ilk" : "yeni"));
         var login = await Api(server, token: true).LoginAsync("05320000000", "Parola123", remember: true);
 
         Assert.Equal(CompanyId, login.Value!.CourierCompanyId);
@@ -103,7 +80,7 @@ public class HttpPanelApiTests : IDisposable
     [Fact]
     public async Task Courier_form_goes_as_named_parts_with_indexed_classes_and_files()
     {
-        var server = new Server(path => path.EndsWith("courier-companies")
+        var server = new RecordingServer(path => path.EndsWith("courier-companies")
             ? Session
             : """{"success":true,"data":"6f1c2a1e-0000-4000-8000-0000000000aa","message":"Kaydedildi."}""");
         using var api = Api(server, token: false);
@@ -132,7 +109,7 @@ public class HttpPanelApiTests : IDisposable
     [Fact]
     public async Task Announcement_form_names_the_couriers_only_when_targeted_and_carries_the_image()
     {
-        var server = new Server(path => path.EndsWith("courier-companies") ? Session : """{"success":true,"message":"Gönderildi."}""");
+        var server = new RecordingServer(path => path.EndsWith("courier-companies") ? Session : """{"success":true,"message":"Gönderildi."}""");
         using var api = Api(server, token: false);
         await api.LoginAsync("05320000000", "Parola123", remember: false);
         Guid[] couriers = [Guid.NewGuid(), Guid.NewGuid()];

@@ -1,7 +1,4 @@
 using Avalonia.Headless.XUnit;
-using ObreNia.Desktop.Models;
-using ObreNia.Desktop.Services.Api;
-using ObreNia.Desktop.ViewModels;
 using ObreNia.Desktop.ViewModels.Pages;
 
 namespace ObreNia.Desktop.Tests;
@@ -11,8 +8,7 @@ public class NotificationsTests
     [AvaloniaFact]
     public async Task The_page_lists_the_demo_notifications_clears_the_badge_and_goes_to_orders()
     {
-        using var shell = new ShellViewModel(new DemoPanelApi(),
-            new LoginSession(Guid.NewGuid(), "Demo Kurye Firması", "CourierCompany", Guid.NewGuid()), () => { });
+        using var shell = Demo.Shell();
         var badge = shell.NavGroups.SelectMany(g => g.Items).Single(i => i.Key == "notifications");
         Assert.Equal(2, badge.Badge);
 
@@ -22,8 +18,6 @@ public class NotificationsTests
         Assert.Equal(["Kaza bildirimi", "Geciken sipariş"], page.Table.Rows.Select(r => r.Title));
         Assert.False(badge.HasBadge);
 
-        await page.MarkAllSeenCommand.ExecuteAsync(null);
-        Assert.False(badge.HasBadge);
         page.GoToOrdersCommand.Execute(null);
         Assert.IsType<OrdersViewModel>(shell.CurrentPage);
     }

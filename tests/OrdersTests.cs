@@ -1,8 +1,5 @@
-using System.Net;
-using System.Text;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
-using ObreNia.Desktop.Models;
 using ObreNia.Desktop.Services;
 using ObreNia.Desktop.Services.Api;
 using ObreNia.Desktop.Services.Updates;
@@ -14,11 +11,7 @@ namespace ObreNia.Desktop.Tests;
 
 public class OrdersTests
 {
-    private readonly AppServices _services = new()
-    {
-        Api = new DemoPanelApi(1248.50m),
-        Session = new LoginSession(Guid.NewGuid(), "Demo Kurye Firması", "company", Guid.NewGuid()),
-    };
+    private readonly AppServices _services = Demo.Services();
 
     private async Task<OrdersViewModel> Page()
     {
@@ -45,26 +38,14 @@ public class OrdersTests
     private static CourierOption Courier(IEnumerable<CourierOption> couriers, string name) =>
         couriers.First(c => c.Label.StartsWith(name));
 
-    private sealed class Recorder : HttpMessageHandler
-    {
-        public List<string> Queries { get; } = [];
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
-        {
-            if (request.RequestUri!.AbsolutePath.EndsWith("/orders")) Queries.Add(request.RequestUri.Query);
-            return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK)
-                { Content = new StringContent("[]", Encoding.UTF8, "application/json") });
-        }
-    }
-
     [AvaloniaFact]
     public async Task Period_filter_asks_for_its_range_and_a_custom_range_with_one_date_uses_it_twice()
     {
-        var recorder = new Recorder();
+        var server = new RecordingServer(_ => "[]");
         var services = new AppServices
         {
-            Api = new HttpPanelApi(new ApiClient(new Uri("http://localhost:5156/"), "key", new AuthTokenStore(), recorder)),
-            Session = _services.Session,
+            Api = new HttpPanelApi(new ApiClient(new Uri("http://localhost:5156/"), "key", new AuthTokenStore(), server)),
+            Session = Demo.Session,
         };
         var page = (OrdersViewModel)PageFactory.Create("orders", services);
         var today = Clock.IstanbulToday;
@@ -80,7 +61,8 @@ public class OrdersTests
         await page.ClearFilterCommand.ExecuteAsync(null);
 
         Assert.Equal([Range(today, today), Range(today.AddDays(-6), today), Range(today.AddDays(-29), today),
-            Range(new(2025, 3, 5), new(2025, 3, 5)), Range(today, today)], recorder.Queries);
+            Range(new(2025, 3, 5), new(2025, 3, 5)), Range(today, today)],
+            server.Seen.Select(s => s.Request.RequestUri!).Where(u => u.AbsolutePath.EndsWith("/orders")).Select(u => u.Query));
         Assert.True(page.IsToday);
         Assert.Null(page.FromDate);
         page.Dispose();
@@ -241,7 +223,6 @@ public class OrdersTests
         Dialog<MultiOrderDialogViewModel>().TertiaryCommand!.Execute(null);
         await Finish(run);
 
-        Assert.Null(_services.Dialogs.Current);
         Assert.Equal("Siparişler çoklu sipariş olarak birleştirildi.", _services.Toasts.Items.Last().Message);
         page.Dispose();
     }

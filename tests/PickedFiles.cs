@@ -3,18 +3,20 @@ using System.Windows.Input;
 using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.Input;
-using ObreNia.Desktop.Models;
 using ObreNia.Desktop.Services.Api;
 
 namespace ObreNia.Desktop.Tests;
 
 /// <summary>
-/// Test stand-in for the window's file dialog: the next pick returns <see cref="Next"/> (null: cancelled).
-/// The proxy serves both the storage provider and the picked file.
+/// Test stand-in for the window's file dialogs: the next pick returns <see cref="Next"/> (null: cancelled);
+/// each save goes to a fresh temporary file, <see cref="SavedPath"/>.
+/// The proxy serves the storage provider, the picked file and the saved file.
 /// </summary>
 public class PickedFiles : DispatchProxy
 {
     public static (string Name, byte[] Bytes)? Next;
+    public static string? SuggestedName;
+    public static string SavedPath = "";
     private (string Name, byte[] Bytes) _file;
 
     /// <summary>A 1x1 PNG.</summary>
@@ -24,11 +26,7 @@ public class PickedFiles : DispatchProxy
     /// <summary>Services over a fresh demo whose file dialogs answer from <see cref="Next"/>.</summary>
     public static AppServices Services(DemoPanelApi? api = null)
     {
-        var services = new AppServices
-        {
-            Api = api ?? new DemoPanelApi(),
-            Session = new LoginSession(Guid.NewGuid(), "Demo Kurye Firması", "CourierCompany", Guid.NewGuid()),
-        };
+        var services = Demo.Services(api);
         Attach(services);
         return services;
     }
@@ -55,9 +53,19 @@ public class PickedFiles : DispatchProxy
         "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>(Next is { } next ? [File(next)] : []),
         "get_Name" => _file.Name,
         "OpenReadAsync" => Task.FromResult<Stream>(new MemoryStream(_file.Bytes)),
+        "SaveFilePickerAsync" => Task.FromResult<IStorageFile?>(Saved((FilePickerSaveOptions)args![0]!)),
+        "OpenWriteAsync" => Task.FromResult<Stream>(System.IO.File.Create(SavedPath)),
+        "get_Path" => new Uri(SavedPath),
         "Dispose" => null,
         _ => throw new NotSupportedException(method.Name),
     };
+
+    private static IStorageFile Saved(FilePickerSaveOptions options)
+    {
+        SuggestedName = options.SuggestedFileName;
+        SavedPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
+        return Create<IStorageFile, PickedFiles>();
+    }
 
     private static IStorageFile File((string, byte[]) file)
     {

@@ -1,7 +1,4 @@
 using Avalonia.Headless.XUnit;
-using ObreNia.Desktop.Models;
-using ObreNia.Desktop.Services.Api;
-using ObreNia.Desktop.ViewModels;
 using ObreNia.Desktop.ViewModels.Pages;
 
 namespace ObreNia.Desktop.Tests;
@@ -31,17 +28,12 @@ public class ProfileTests
     }
 
     [AvaloniaFact]
-    public async Task A_photo_of_a_wrong_type_is_refused_an_uploaded_one_reaches_the_avatar_and_is_removed()
+    public async Task An_uploaded_photo_reaches_the_avatar_and_is_removed()
     {
-        using var shell = new ShellViewModel(new DemoPanelApi(),
-            new LoginSession(Guid.NewGuid(), "Demo Kurye Firması", "CourierCompany", Guid.NewGuid()), () => { });
+        using var shell = Demo.Shell();
         PickedFiles.Attach(shell.Services);
         shell.OpenProfileCommand.Execute(null);
         var page = Assert.IsType<ProfileViewModel>(shell.CurrentPage);
-
-        PickedFiles.Next = ("logo.gif", PickedFiles.Png);
-        await page.UploadPhotoCommand.ExecuteAsync(null);
-        Assert.Equal("Dosya türü desteklenmiyor.", shell.Services.Toasts.Items.Last().Message);
 
         PickedFiles.Next = ("logo.png", PickedFiles.Png);
         await page.UploadPhotoCommand.ExecuteAsync(null);

@@ -1,7 +1,4 @@
 using Avalonia.Headless.XUnit;
-using ObreNia.Desktop.Models;
-using ObreNia.Desktop.Services.Api;
-using ObreNia.Desktop.ViewModels;
 using ObreNia.Desktop.ViewModels.Common;
 using ObreNia.Desktop.ViewModels.Dialogs;
 using ObreNia.Desktop.ViewModels.Pages;
@@ -11,11 +8,7 @@ namespace ObreNia.Desktop.Tests;
 /// <summary>Work plan page (Çalışma Planım), its pricing, surcharge and bad-weather dialogs.</summary>
 public class RegionsTests
 {
-    private readonly AppServices _services = new()
-    {
-        Api = new DemoPanelApi(),
-        Session = new LoginSession(Guid.NewGuid(), "Demo", "Yetkili", null)
-    };
+    private readonly AppServices _services = Demo.Services();
 
     private async Task<RegionsViewModel> OpenAsync()
     {
@@ -196,7 +189,7 @@ public class RegionsTests
     [AvaloniaFact]
     public async Task Bad_weather_mode_goes_on_from_the_page_and_off_from_the_header_and_both_follow()
     {
-        using var shell = new ShellViewModel(new DemoPanelApi(1248.50m), _services.Session, () => { });
+        using var shell = Demo.Shell();
         shell.NavigateCommand.Execute("regions");
         var page = Assert.IsType<RegionsViewModel>(shell.CurrentPage);
 

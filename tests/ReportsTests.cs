@@ -1,8 +1,6 @@
 using System.Net;
-using System.Reflection;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Platform.Storage;
 using Avalonia.VisualTree;
 using ClosedXML.Excel;
 using ObreNia.Desktop.ViewModels.Common;
@@ -13,44 +11,11 @@ using ObreNia.Desktop.Views.Pages;
 
 namespace ObreNia.Desktop.Tests;
 
-/// <summary>
-/// Test stand-in for the window's save dialog: each save goes to a fresh temporary file, <see cref="SavedPath"/>.
-/// The proxy serves both the storage provider and the chosen file.
-/// </summary>
-public class SavedFiles : DispatchProxy
-{
-    public static string? SuggestedName;
-    public static string SavedPath = "";
-
-    public static void Attach(AppServices services)
-    {
-        var window = new Window();
-        typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .SetValue(window, Create<IStorageProvider, SavedFiles>());
-        services.Files.Attach(window);
-    }
-
-    protected override object? Invoke(MethodInfo? method, object?[]? args)
-    {
-        switch (method!.Name)
-        {
-            case "SaveFilePickerAsync":
-                SuggestedName = ((FilePickerSaveOptions)args![0]!).SuggestedFileName;
-                SavedPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xlsx");
-                return Task.FromResult<IStorageFile?>(Create<IStorageFile, SavedFiles>());
-            case "OpenWriteAsync": return Task.FromResult<Stream>(File.Create(SavedPath));
-            case "get_Path": return new Uri(SavedPath);
-            default: throw new NotSupportedException(method.Name);
-        }
-    }
-}
-
 public class ReportsTests
 {
     private static async Task<(AppServices Services, T Page)> OpenAsync<T>(string key) where T : PageViewModel
     {
         var services = PickedFiles.Services();
-        SavedFiles.Attach(services);
         var page = Assert.IsType<T>(PageFactory.Create(key, services));
         await page.ActivateAsync();
         return (services, page);
@@ -157,8 +122,8 @@ public class ReportsTests
         var (services, page) = await OpenAsync<RestaurantReportViewModel>("report-restaurants");
 
         await page.ExportCommand.ExecuteAsync(null);
-        Assert.Equal(SavedFiles.SavedPath, services.Toasts.Items.Single(t => t.Title == "Rapor kaydedildi").Message);
-        using (var all = new XLWorkbook(SavedFiles.SavedPath))
+        Assert.Equal(PickedFiles.SavedPath, services.Toasts.Items.Single(t => t.Title == "Rapor kaydedildi").Message);
+        using (var all = new XLWorkbook(PickedFiles.SavedPath))
         {
             var sheet = all.Worksheet("Mağaza Raporu");
             Assert.Equal(1 + 6 + 7 + 8 + 1, sheet.LastRowUsed()!.RowNumber());
@@ -169,8 +134,8 @@ public class ReportsTests
         }
 
         await page.ExportStoreCommand.ExecuteAsync(page.Groups[1]);
-        Assert.StartsWith("magaza-kebapçı-mahir-", SavedFiles.SuggestedName);
-        using var one = new XLWorkbook(SavedFiles.SavedPath);
+        Assert.StartsWith("magaza-kebapçı-mahir-", PickedFiles.SuggestedName);
+        using var one = new XLWorkbook(PickedFiles.SavedPath);
         var rows = one.Worksheet(1).RowsUsed().Select(r => r.Cell(1).GetString()).ToList();
         Assert.Equal(1 + 5 + 2 + 1, rows.Count);
         Assert.All(rows.Skip(1).SkipLast(1), name => Assert.StartsWith("Kebapçı Mahir", name));
@@ -206,7 +171,7 @@ public class ReportsTests
         await shown;
 
         await page.ExportCommand.ExecuteAsync(null);
-        using (var book = new XLWorkbook(SavedFiles.SavedPath))
+        using (var book = new XLWorkbook(PickedFiles.SavedPath))
         {
             var sheet = book.Worksheet("Kurye Raporu");
             Assert.Equal(1 + 6 + 7 + 8 + 1, sheet.LastRowUsed()!.RowNumber());

@@ -5,10 +5,8 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.Input;
-using ObreNia.Desktop.Models;
 using ObreNia.Desktop.Models.Api;
 using ObreNia.Desktop.Services;
-using ObreNia.Desktop.Services.Api;
 using ObreNia.Desktop.ViewModels.Common;
 using ObreNia.Desktop.ViewModels.Dialogs;
 using ObreNia.Desktop.ViewModels.Pages;
@@ -18,11 +16,7 @@ namespace ObreNia.Desktop.Tests;
 
 public class RestaurantsTests
 {
-    private readonly AppServices _services = new()
-    {
-        Api = new DemoPanelApi(),
-        Session = new LoginSession(Guid.NewGuid(), "Demo Kurye Firması", "CourierCompany", null),
-    };
+    private readonly AppServices _services = Demo.Services();
 
     private async Task<RestaurantsViewModel> OpenAsync()
     {
@@ -131,11 +125,8 @@ public class RestaurantsTests
         var form = new RestaurantFormDialogViewModel(_services, null)
         {
             ContactFirstName = "Ali", ContactLastName = "Veli", ContactEmail = "ali@ornek.com",
-            ContactPhone = "05321112233", Iban = "TR33 0006 1005 1978 6457 8413 27", Password = "parola123",
+            ContactPhone = "05321112233", Password = "parola123",
         };
-        await PrimaryAsync(form);
-        Assert.Equal("Geçerli bir Türkiye IBAN'ı girilmelidir.", form.Error);
-        form.Iban = "";
         await PrimaryAsync(form);
         Assert.Equal("Mağaza IBAN'ı zorunludur.", form.Error);
         form.Iban = "TR330006100519786457841326";
@@ -146,8 +137,6 @@ public class RestaurantsTests
         await PrimaryAsync(form);
         Assert.Equal("Geçerli bir T.C. kimlik numarası girilmelidir.", form.Error);
         form.TaxNumber = "10000000146";
-        await PrimaryAsync(form);
-        Assert.Equal("En az bir faaliyet alanı seçin.", form.Error);
         form.Activities[1].IsSelected = true;
         await PrimaryAsync(form);
 

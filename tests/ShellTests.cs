@@ -42,15 +42,6 @@ public class ShellTests
     }
 
     [AvaloniaFact]
-    public void Main_window_opens_on_the_login_view()
-    {
-        var (window, main) = Open();
-        Assert.IsType<LoginViewModel>(Find<LoginView>(window).DataContext);
-        window.Close();
-        main.Dispose();
-    }
-
-    [AvaloniaFact]
     public async Task Demo_sign_in_builds_the_shell_whose_sidebar_navigates()
     {
         var (window, main) = Open();

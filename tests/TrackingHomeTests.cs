@@ -6,8 +6,6 @@ using Avalonia.Input;
 using Mapsui;
 using Mapsui.Projections;
 using Mapsui.UI.Avalonia;
-using ObreNia.Desktop.Models;
-using ObreNia.Desktop.Services.Api;
 using ObreNia.Desktop.ViewModels;
 using ObreNia.Desktop.ViewModels.Common;
 using ObreNia.Desktop.ViewModels.Dialogs;
@@ -18,15 +16,9 @@ namespace ObreNia.Desktop.Tests;
 
 public class TrackingHomeTests
 {
-    private static AppServices Demo() => new()
-    {
-        Api = new DemoPanelApi(1248.50m),
-        Session = new LoginSession(Guid.Empty, "Demo Kurye Firması", "CourierCompany", Guid.Empty),
-    };
-
     private static async Task<TrackingViewModel> LoadedTracking()
     {
-        var vm = (TrackingViewModel)PageFactory.Create("tracking", Demo());
+        var vm = (TrackingViewModel)PageFactory.Create("tracking", Demo.Services());
         await vm.RefreshNowCommand.ExecuteAsync(null);
         return vm;
     }
@@ -78,7 +70,7 @@ public class TrackingHomeTests
     [AvaloniaFact]
     public async Task Home_shows_the_demo_figures()
     {
-        using var home = (HomeViewModel)PageFactory.Create("home", Demo());
+        using var home = (HomeViewModel)PageFactory.Create("home", Demo.Services());
         await home.ActivateAsync();
 
         Assert.Null(home.ErrorMessage);
@@ -96,7 +88,7 @@ public class TrackingHomeTests
     [AvaloniaFact]
     public async Task Closing_a_store_pool_reaches_the_api_and_shows_when_reopened()
     {
-        var services = Demo();
+        var services = Demo.Services();
         using var home = (HomeViewModel)PageFactory.Create("home", services);
 
         var first = home.OpenPoolCommand.ExecuteAsync(null);
