@@ -70,6 +70,13 @@ public class CouriersTests
 
         Assert.Null(services.Dialogs.Current);
         Assert.True(Row(page, "Deniz Koç").HasCriminalRecord);
+
+        // Its edit form comes back with the number (masked) and IBAN that were saved.
+        var editing = page.EditCommand.ExecuteAsync(Row(page, "Deniz Koç"));
+        form = Assert.IsType<CourierFormDialogViewModel>(services.Dialogs.Current);
+        Assert.Equal(("100*****46", "TR330006100519786457841326"), (form.Tckn, form.Iban));
+        form.CancelCommand.Execute(null);
+        await editing;
     }
 
     [AvaloniaFact]

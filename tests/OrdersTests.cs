@@ -78,6 +78,9 @@ public class OrdersTests
         Assert.All(page.Delivered.All, r => Assert.Equal(6, r.Order.Status));
         Assert.Equal(5, page.Overdue.Count);
         Assert.True(page.HasOverdue);
+        // Each courier's own phone, none without a courier.
+        Assert.Equal(3, page.Overdue.Where(r => r.HasCourier).Select(r => r.CourierPhone).Distinct().Count());
+        Assert.All(page.Overdue.Where(r => r.NoCourier), r => Assert.Equal("Telefon kayıtlı değil", r.CourierPhone));
         page.Delivered.Search = "TT-48213";
         Assert.Single(page.Delivered.Rows);
         page.Dispose();
@@ -217,13 +220,17 @@ public class OrdersTests
     public async Task Multi_order_without_a_courier_groups_the_selection()
     {
         var page = await Page();
-        page.NewOrders.All.Where(r => r.CanAssign).Take(2).ToList().ForEach(r => r.IsSelected = true);
+        // A single order and one of the demo's grouped pair end up in one new group.
+        var picked = new[] { false, true }.Select(grouped => page.NewOrders.All.First(r => r.CanAssign && (r.Order.OrderGroupId is not null) == grouped)).ToList();
+        picked.ForEach(r => r.IsSelected = true);
 
         var run = page.BulkMultiOrderCommand.ExecuteAsync(null);
         Dialog<MultiOrderDialogViewModel>().TertiaryCommand!.Execute(null);
         await Finish(run);
 
         Assert.Equal("Siparişler çoklu sipariş olarak birleştirildi.", _services.Toasts.Items.Last().Message);
+        var groups = picked.Select(r => Row(page, r.Id)).Select(r => (r.Order.OrderGroupId, r.HasGroupBadge)).Distinct();
+        Assert.True(Assert.Single(groups) is ({ }, true));
         page.Dispose();
     }
 
@@ -269,6 +276,7 @@ public class OrdersTests
         Dialog<ConfirmDialogViewModel>().PrimaryCommand!.Execute(null);
         await Finish(run);
 
+        Assert.Equal("3 sipariş teslim edildi olarak işaretlendi.", _services.Toasts.Items.Last().Message);
         Assert.All(page.Overdue, r => Assert.True(r.NoCourier));
         Assert.Equal(2, page.Overdue.Count);
         page.ToggleAllOverdueCommand.Execute(null);

@@ -198,5 +198,28 @@ public class ReportsTests
         Assert.Equal(3, dialog.Items.Count);
         dialog.PrimaryCommand!.Execute(null);
         await shown;
+
+        // The mode that is on is listed as an open period.
+        await services.Api.ActivateBadWeatherAsync();
+        await page.ActivateAsync();
+        Assert.True(page.HasActive);
+        Assert.Equal(("Aktif", "—"), (page.Table.Rows[0].StatusText, page.Table.Rows[0].EndText));
+    }
+
+    [AvaloniaFact]
+    public async Task A_range_without_deliveries_shows_no_stores_couriers_or_earnings()
+    {
+        var (_, stores) = await OpenAsync<RestaurantReportViewModel>("report-restaurants");
+        var (_, couriers) = await OpenAsync<CourierReportViewModel>("report-couriers");
+        var (_, earnings) = await OpenAsync<EarningsReportViewModel>("report-earnings");
+
+        foreach (ReportBaseViewModel page in new ReportBaseViewModel[] { stores, couriers, earnings })
+        {
+            page.FromDate = page.ToDate = DateTime.Today.AddDays(-40);
+            await page.ApplyCommand.ExecuteAsync(null);
+        }
+
+        Assert.Equal((true, true, "0"), (stores.IsEmpty, couriers.IsEmpty, earnings.DeliveredText));
+        Assert.Empty(earnings.Table.All);
     }
 }

@@ -81,6 +81,15 @@ public class RestaurantsTests
         await adding;
 
         Assert.Equal("Bursa / Mudanya", Row(page, "Yeni Döner").LocationText);
+
+        // Its edit form comes back with what was saved.
+        var editing = page.EditCommand.ExecuteAsync(Row(page, "Yeni Döner"));
+        form = Dialog<RestaurantFormDialogViewModel>();
+        Assert.Equal(("Ali", "ali@ornek.com", "1234567890", "TR330006100519786457841326"),
+            (form.ContactFirstName, form.ContactEmail, form.TaxNumber, form.Iban));
+        Assert.Equal(("Sahil Cad. No:5", 40.37, 28.88), (form.AddressLine, form.Latitude, form.Longitude));
+        form.CancelCommand.Execute(null);
+        await editing;
     }
 
     [AvaloniaFact]

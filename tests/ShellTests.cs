@@ -1,6 +1,8 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Styling;
 using Avalonia.Threading;
@@ -76,6 +78,32 @@ public class ShellTests
         Settle(window);
         Assert.Equal(Color.FromUInt32(0xFFF3F6F9), ((ISolidColorBrush)window.Background!).Color);
         shell.SetThemeCommand.Execute(ThemeMode.System);
+        window.Close();
+        main.Dispose();
+    }
+
+    [AvaloniaFact]
+    public async Task Closing_a_toast_with_the_mouse_leaves_the_next_click_working()
+    {
+        var (window, main) = Open();
+        var shell = await SignInDemo(window, main);
+        void Click(Button button)
+        {
+            var point = button.TranslatePoint(new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), window)!.Value;
+            window.MouseDown(point, MouseButton.Left);
+            window.MouseUp(point, MouseButton.Left);
+            Settle(window);
+        }
+
+        shell.Services.Dialogs.Current!.PrimaryCommand!.Execute(null); // the demo's announcement
+        shell.Services.Toasts.Info("Bilgi", "Kapatılacak");
+        var toast = shell.Services.Toasts.Items.Single();
+        Settle(window);
+        Click(window.GetVisualDescendants().OfType<Button>().Single(b => b.Command == toast.CloseCommand));
+        Assert.Empty(shell.Services.Toasts.Items);
+        Click(window.GetVisualDescendants().OfType<Button>().Single(b => b.Classes.Contains("nav") && Equals(b.CommandParameter, "couriers")));
+
+        Assert.IsType<CouriersViewModel>(shell.CurrentPage);
         window.Close();
         main.Dispose();
     }

@@ -38,6 +38,10 @@ public class TrackingHomeTests
 
         vm.Search = "selin";
         Assert.Equal("Selin Arslan", Assert.Single(vm.Visible).Name);
+        vm.Search = "ayse";
+        Assert.Equal("Ayşe Demir", Assert.Single(vm.Visible).Name);
+        vm.Search = "SAHIN";
+        Assert.Equal("Hasan Şahin", Assert.Single(vm.Visible).Name);
         vm.Search = "TT-48220";
         Assert.Equal("Mert Yıldız", Assert.Single(vm.Visible).Name);
         vm.Search = "kebapçı";

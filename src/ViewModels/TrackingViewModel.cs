@@ -221,14 +221,16 @@ public sealed partial class TrackingViewModel : PageViewModel
     }
 
     /// <summary>
-    /// Turkish culture rules, so dotted and dotless i fold correctly and accents are ignored. The
-    /// phone is compared without spaces: "532 1" matches "5321234".
+    /// Invariant rules with dotless ı folded to i, as the tables search, so dotted and dotless i
+    /// fold and accents are ignored: "ayse" finds "Ayşe". The phone is compared without spaces:
+    /// "532 1" matches "5321234".
     /// </summary>
     private static bool Matches(CourierItemViewModel item, string term)
     {
-        var cmp = CultureInfo.GetCultureInfo("tr-TR").CompareInfo;
+        var cmp = CultureInfo.InvariantCulture.CompareInfo;
+        term = term.Replace('ı', 'i');
 
-        if (cmp.IndexOf(item.Name, term, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0)
+        if (cmp.IndexOf(item.Name.Replace('ı', 'i'), term, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0)
             return true;
         if (item.Phone is not null && item.Phone.Replace(" ", "").Contains(term.Replace(" ", ""), StringComparison.Ordinal))
             return true;
@@ -236,7 +238,7 @@ public sealed partial class TrackingViewModel : PageViewModel
             cmp.IndexOf(item.Location.OrderNumber, term, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0)
             return true;
         if (item.Location.RestaurantName is not null &&
-            cmp.IndexOf(item.Location.RestaurantName, term, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0)
+            cmp.IndexOf(item.Location.RestaurantName.Replace('ı', 'i'), term, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0)
             return true;
         return false;
     }

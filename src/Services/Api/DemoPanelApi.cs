@@ -273,11 +273,26 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     public Task<ApiOutcome<CourierDetailDto>> GetCourierDetailAsync(Guid id, CancellationToken ct = default)
     {
         var courier = _couriers.FirstOrDefault(x => x.Id == id);
+        var (tckn, iban) = Identity(id);
         return courier is null
             ? Fail<CourierDetailDto>("Kurye bulunamadı.")
-            : Ok(new CourierDetailDto(courier, "123*****45", "TR36 **** **** **** **** **12",
-                "TR360001000000000000000012"));
+            : Ok(new CourierDetailDto(courier, tckn is null ? null : $"{tckn[..3]}*****{tckn[^2..]}",
+                iban is null ? null : MaskIban(iban), iban));
     }
+
+    /// <summary>The identity number and IBAN the courier form saved, by courier.</summary>
+    private readonly Dictionary<Guid, (string? Tckn, string? Iban)> _identities = [];
+    private const string SampleIban = "TR360001000000000000000012";
+
+    /// <summary>What the form saved; a sample courier has a masked sample number and the sample IBAN.</summary>
+    private (string? Tckn, string? Iban) Identity(Guid id) =>
+        _identities.TryGetValue(id, out var saved) ? saved : ("123*****45", SampleIban);
+
+    private static string MaskIban(string iban) => $"{iban[..4]} **** **** **** **** **{iban[^2..]}";
+
+    /// <summary>A value sent back masked is the one on record, kept as it was.</summary>
+    private static string? Kept(string? sent, string? stored) =>
+        Validation.TurkishValidators.IsMasked(sent) ? stored : sent;
 
     private static CourierDto ToDto(Guid id, CourierForm f) => new(id,
         f.FirstName, f.LastName, f.Email, f.Phone, f.VehicleType ?? 1, f.BloodGroup,
@@ -289,6 +304,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         var dto = ToDto(Guid.NewGuid(), form);
         _couriers.Add(dto);
+        _identities[dto.Id] = (form.Tckn, form.Iban);
         KeepDocuments(dto.Id, form);
         return Ok(dto.Id, "Kurye kaydedildi. Mobil uygulama girişine hazır.");
     }
@@ -307,6 +323,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             CriminalRecordContentType = form.CriminalRecord?.ContentType ?? old.CriminalRecordContentType,
             Status = old.Status,
         };
+        var (tckn, iban) = Identity(id);
+        _identities[id] = (Kept(form.Tckn, tckn), Kept(form.Iban, iban));
         KeepDocuments(id, form);
         return Ok(id, "Kurye bilgileri güncellendi.");
     }
@@ -409,6 +427,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         CompanyRestaurantDto? r = _restaurants.FirstOrDefault(x => x.Id == id);
         if (r is null) return Fail<RestaurantEditDto>("Mağaza bulunamadı.");
+        if (_restaurantForms.TryGetValue(id, out var saved))
+            return Ok(new RestaurantEditDto(saved, [], r.HasLogo, saved.Iban is null ? null : MaskIban(saved.Iban), saved.Iban));
         var edit = new RestaurantRequest
         {
             Id = r.Id,
@@ -434,11 +454,17 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
                                         "TR360001000000000000000012"));
     }
 
+    /// <summary>The store form as last saved, by store; the password is not kept.</summary>
+    private readonly Dictionary<Guid, RestaurantRequest> _restaurantForms = [];
+
     public Task<ApiOutcome<Guid>> CreateRestaurantAsync(RestaurantRequest request, CancellationToken ct = default)
     {
         var id = Guid.NewGuid();
         _restaurants.Add(new CompanyRestaurantDto(id, request.BusinessName, request.ContactPhone,
             request.Address.City, request.Address.District, request.Address.Neighborhood, 4, false, false, null, true));
+        request.Id = id;
+        request.Password = null;
+        _restaurantForms[id] = request;
         return Ok(id, "Mağaza kaydedildi.");
     }
 
@@ -455,6 +481,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             District = request.Address.District,
             Neighborhood = request.Address.Neighborhood,
         };
+        request.Iban = Kept(request.Iban, _restaurantForms.TryGetValue(request.Id, out var before) ? before.Iban : SampleIban);
+        _restaurantForms[request.Id] = request;
         return Ok(request.Id, "Mağaza güncellendi.");
     }
 
@@ -594,7 +622,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             .Select(o => new OverdueOrderDto(o.OrderId, o.OrderNumber, o.RestaurantName, o.Status, o.CreatedAtUtc,
                 (int)(DateTimeOffset.UtcNow - o.CreatedAtUtc).TotalMinutes,
                 o.DeliveryAddressText, o.CustomerName, o.AssignedCourierId, o.CourierName,
-                CourierPhone: "+905320000011",
+                CourierPhone: _couriers.FirstOrDefault(c => c.Id == o.AssignedCourierId)?.Phone,
                 CourierLocationText: "Nilüfer civarı",
                 CourierLocationAtUtc: DateTimeOffset.UtcNow.AddMinutes(-3),
                 CourierLocationMapUrl: null, o.RestaurantId, HasLogo: false,
@@ -671,7 +699,15 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         CancellationToken ct = default)
     {
         if (orderIds.Count < 2) return Fail<bool>("Çoklu sipariş en az 2 sipariş içermelidir.");
-        // Grouping is a no-op in the demo.
+        Guid groupId = Guid.NewGuid();
+        foreach (var orderId in orderIds)
+            Update(orderId, o => o with
+            {
+                OrderGroupId = groupId,
+                OrderGroupStatus = 1,
+                DispatchReady = true,
+                DispatchNotBeforeUtc = DateTimeOffset.UtcNow.AddMinutes(2),
+            });
         return Ok(true, "Siparişler çoklu sipariş olarak birleştirildi.");
     }
 
@@ -722,9 +758,11 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
 
     public Task<ApiOutcome<bool>> DeliverManyAsync(IReadOnlyList<Guid> orderIds, CancellationToken ct = default)
     {
+        int delivered = 0;
         foreach (var orderId in orderIds)
-            Update(orderId, o => o.AssignedCourierId != null ? o with { Status = 6 } : o);
-        return Ok(true, $"{orderIds.Count} sipariş teslim edildi olarak işaretlendi.");
+            if (_orders.Any(o => o.OrderId == orderId && o.AssignedCourierId != null))
+                delivered += Update(orderId, o => o with { Status = 6 }) ? 1 : 0;
+        return Ok(true, $"{delivered} sipariş teslim edildi olarak işaretlendi.");
     }
 
     public Task<ApiOutcome<List<RegionPricingDto>>> GetRegionsAsync(CancellationToken ct = default) =>
@@ -918,7 +956,8 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             ? Ok(new DownloadedFile(receipt.Bytes, receipt.ContentType, receipt.FileName))
             : Fail<DownloadedFile>("Örnek veride dekont yok.");
 
-    private List<OrderLineReportDto> Lines(int count, int seed)
+    /// <summary>Sample report lines, only those delivered on an Istanbul day within the range.</summary>
+    private static List<OrderLineReportDto> Lines(int count, int seed, DateOnly from, DateOnly to)
     {
         return Enumerable.Range(0, count).Select(i =>
         {
@@ -928,29 +967,34 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
                 created.AddMinutes(14), created.AddMinutes(32),
                 PackageFee: i % 5 == 4 ? null : 2.4m + i * 0.60m,
                 Kilometers: i % 5 == 4 ? null : 62m + i * 4m);
-        }).ToList();
+        }).Where(x => DateOnly.FromDateTime(Clock.ToIstanbul(x.DeliveredAtUtc).DateTime) is var day
+                      && day >= from && day <= to).ToList();
     }
 
     public Task<ApiOutcome<List<CourierReportDto>>> GetCouriersAsync(DateOnly from, DateOnly to,
-        CancellationToken ct = default) =>
-        Ok(_couriers.Select((c, i) => i == 1 ? new CourierReportDto(c.Id, c.FullName, 14, 0m, 43.4m, 3.1m, 1500m, 14, 0)
+        CancellationToken ct = default)
+    {
+        // The earnings rows carry no dates: they are today's work, so a range without today has none.
+        if (Clock.IstanbulToday < from || Clock.IstanbulToday > to) return Ok(new List<CourierReportDto>());
+        return Ok(_couriers.Select((c, i) => i == 1 ? new CourierReportDto(c.Id, c.FullName, 14, 0m, 43.4m, 3.1m, 1500m, 14, 0)
            : new CourierReportDto(c.Id, c.FullName, 18 - i * 2, (18 - i * 2) * 68m, (18 - i * 2) * 3.1m, 3.1m, 0m, 0, i == 0 ? 2 : 0)).ToList());
+    }
 
     public Task<ApiOutcome<List<RestaurantReportDto>>> GetRestaurantsAsync(DateOnly from, DateOnly to,
         CancellationToken ct = default) =>
         Ok(_restaurants.Take(3).Select((r, i) =>
         {
-            List<OrderLineReportDto> lines = Lines(4 + i, i + 1);
+            List<OrderLineReportDto> lines = Lines(4 + i, i + 1, from, to);
             return new RestaurantReportDto(r.Id, r.BusinessName, r.District + " / " + r.City,
                 lines.Count, lines.Sum(x => x.Kilometers ?? 0m), lines.Sum(x => x.PackageFee ?? 0m), lines,
                 2400m + i * 100);
-        }).ToList());
+        }).Where(x => x.Orders.Count > 0).ToList());
 
     public Task<ApiOutcome<List<CourierDetailReportDto>>> GetCourierDetailAsync(DateOnly from, DateOnly to,
         CancellationToken ct = default) =>
         Ok(_couriers.Take(3).Select((c, i) =>
         {
-            List<OrderLineReportDto> orders = Lines(3 + i, i + 2);
+            List<OrderLineReportDto> orders = Lines(3 + i, i + 2, from, to);
             return new CourierDetailReportDto(c.Id, c.FullName, orders.Count, orders.Sum(x => x.Kilometers ?? 0m), orders.Sum(x => x.PackageFee ?? 0m),
                 orders,
                 new List<CourierShiftReportDto> { new(DateOnly.FromDateTime(DateTime.Today), new TimeOnly(10, 0), new TimeOnly(16, 0), "Giriş yapıldı", DateTimeOffset.UtcNow.AddHours(-5)) },
@@ -963,14 +1007,20 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
                 18.3,
                 31.0,
                 0m);
-        }).ToList());
+        }).Where(x => x.Orders.Count > 0).ToList());
 
-    public Task<ApiOutcome<List<BadWeatherPeriodDto>>> GetBadWeatherReportAsync(CancellationToken ct = default) =>
-        Ok(new List<BadWeatherPeriodDto>
+    public Task<ApiOutcome<List<BadWeatherPeriodDto>>> GetBadWeatherReportAsync(CancellationToken ct = default)
+    {
+        var periods = new List<BadWeatherPeriodDto>
         {
             new(Guid.NewGuid(), DateTimeOffset.UtcNow.AddDays(-9), DateTimeOffset.UtcNow.AddDays(-9).AddHours(5),
                 false, 34, 510m),
-        });
+        };
+        // The mode that is on is an open period: active since it was turned on, no end yet.
+        if (_badWeatherActive && _badWeatherStarted is { } started)
+            periods.Insert(0, new(Guid.NewGuid(), started, null, true, 0, 0m));
+        return Ok(periods);
+    }
 
     public Task<ApiOutcome<List<BadWeatherCourierDto>>> GetBadWeatherCouriersAsync(Guid periodId,
         CancellationToken ct = default) =>

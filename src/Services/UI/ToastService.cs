@@ -19,7 +19,9 @@ public sealed class ToastService
     public void Show(ToastKind kind, string title, string? message, string? actionText, Action? action, int seconds)
     {
         var toast = new ToastViewModel(kind, title, message, actionText, action);
-        toast.Dismiss = t => Items.Remove(t);
+        // Removed once the click that closed it has finished: a card taken away inside its own
+        // click keeps the pointer, and the next click is lost.
+        toast.Dismiss = t => Dispatcher.UIThread.Post(() => Items.Remove(t));
         Items.Add(toast);
         DispatcherTimer.RunOnce(() => Items.Remove(toast), TimeSpan.FromSeconds(seconds));
     }

@@ -31,14 +31,15 @@ namespace ObreNia.Desktop.Views.Pages
 
                 // The four star columns split what is left in the ratio 1.6:1.8:1.5:1.7 (6.6 in
                 // all). With 660 px left they get 160, 180, 150 and 170 px. That space comes after
-                // the 26 px and 90 px columns, the Auto column and six 12 px gaps (72 px).
+                // the 26 px and 118 px columns (the latter holds "Kurye Havuzunda"), the Auto column
+                // and six 12 px gaps (72 px).
                 var grid = new Grid
                 {
                     ColumnDefinitions = new ColumnDefinitions
                     {
                         new ColumnDefinition(new GridLength(26, GridUnitType.Pixel)),
                         new ColumnDefinition(new GridLength(1.6, GridUnitType.Star)),
-                        new ColumnDefinition(new GridLength(90, GridUnitType.Pixel)),
+                        new ColumnDefinition(new GridLength(118, GridUnitType.Pixel)),
                         new ColumnDefinition(new GridLength(1.8, GridUnitType.Star)),
                         new ColumnDefinition(new GridLength(1.5, GridUnitType.Star)),
                         new ColumnDefinition(new GridLength(1.7, GridUnitType.Star)),
