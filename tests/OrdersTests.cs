@@ -17,6 +17,8 @@ public class OrdersTests
     {
         var page = (OrdersViewModel)PageFactory.Create("orders", _services);
         await page.ActivateAsync();
+        // The demo's orders are from the last hours; seven days keeps them all just after midnight too.
+        await page.SetPeriodCommand.ExecuteAsync("7d");
         return page;
     }
 
