@@ -517,14 +517,14 @@ public partial class App : Application
         new(property, new DynamicResourceExtension(key));
 
     /// <summary>
-    /// Binds to the Foreground of the nearest Button ancestor, so text and icons inside chip and
-    /// menuitem buttons follow the colour the button's own state styles set. Outside a Button the
-    /// binding finds no source.
+    /// Binds to the Foreground of the nearest ContentPresenter ancestor, the button's
+    /// PART_ContentPresenter, so text and icons inside chip and menuitem buttons follow the colour
+    /// the button's state styles set on it. Outside a presenter the binding finds no source.
     /// </summary>
     private static Setter AncestorForegroundSetting(AvaloniaProperty property) =>
         new(property, new Binding("Foreground")
         {
-            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Button) }
+            RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ContentPresenter) }
         });
 
     /// <summary>

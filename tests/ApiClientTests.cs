@@ -1,5 +1,7 @@
 using System.Net;
+using System.IO.Pipelines;
 using ObreNia.Desktop.Services.Api;
+using ObreNia.Desktop.Services.Logging;
 using ObreNia.Desktop.Services.Updates;
 
 namespace ObreNia.Desktop.Tests;
@@ -53,5 +55,43 @@ public class ApiClientTests
             Assert.Single(server.Seen);
         }
         finally { UpdateRequiredSignal.Raised -= onRaised; }
+    }
+
+    /// <summary>Sends the headers of a success, then a body that never comes.</summary>
+    private sealed class StalledBody : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StreamContent(new Pipe().Reader.AsStream()) });
+    }
+
+    [Fact]
+    public async Task A_body_that_stalls_after_the_headers_ends_in_the_timeout_failure()
+    {
+        using var client = new ApiClient(new Uri("http://localhost:5156/"), "key", null, new StalledBody());
+
+        var call = client.GetAsync<List<int>>("api/items");
+
+        Assert.Same(call, await Task.WhenAny(call, Task.Delay(TimeSpan.FromSeconds(40))));
+        Assert.Equal("İstek zaman aşımına uğradı. Lütfen tekrar deneyin.", (await call).Error);
+    }
+
+    [Fact]
+    public async Task Log_upload_sends_the_queued_warnings_past_a_broken_line()
+    {
+        var directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(directory);
+        AppLog.Directory = directory;
+        try
+        {
+            File.WriteAllText(Path.Combine(directory, "pending-upload.jsonl"), "{\"TimeUtc\":\"2026-12-\n");
+            AppLog.Warning("Yedek kayit 42", "test");
+            var server = new RecordingServer(_ => """{"success":true}""");
+
+            using (new LogUploader(new HttpPanelApi(Client(server))))
+                for (var i = 0; i < 50 && server.Seen.Count == 0; i++) await Task.Delay(100);
+
+            Assert.Contains("Yedek kayit 42", Assert.Single(server.Seen).Body);
+        }
+        finally { AppLog.Directory = null!; }
     }
 }

@@ -121,4 +121,27 @@ public class ShellTests
         window.Close();
         main.Dispose();
     }
+
+    [AvaloniaFact]
+    public async Task A_busy_dialog_keeps_its_footer_buttons_disabled()
+    {
+        var (window, main) = Open();
+        var shell = await SignInDemo(window, main);
+        shell.Services.Dialogs.Current!.PrimaryCommand!.Execute(null); // the demo's announcement
+        shell.NavigateCommand.Execute("regions");
+        var page = (RegionsViewModel)shell.CurrentPage!;
+        await page.ActivateAsync();
+
+        _ = page.GeneralRuleCommand.ExecuteAsync(null);
+        var dialog = shell.Services.Dialogs.Current!;
+        dialog.IsBusy = true;
+        Settle(window);
+
+        var buttons = window.GetVisualDescendants().OfType<Button>().Where(b => b.IsEffectivelyVisible
+            && (b.Command == dialog.PrimaryCommand || b.Command == dialog.TertiaryCommand)).ToList();
+        Assert.Contains(buttons, b => b.Classes.Contains("dangerghost"));
+        Assert.All(buttons, b => Assert.False(b.IsEffectivelyEnabled));
+        window.Close();
+        main.Dispose();
+    }
 }

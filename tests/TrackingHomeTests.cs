@@ -51,12 +51,16 @@ public class TrackingHomeTests
     }
 
     [AvaloniaFact]
-    public async Task A_click_on_a_courier_marker_selects_that_courier()
+    public async Task A_click_on_a_courier_marker_selects_that_courier_also_after_the_map_was_away()
     {
         using var vm = await LoadedTracking();
+        vm.Search = "yok böyle biri";
         var view = new CourierMapView { DataContext = vm };
         var window = new Window { Width = 1000, Height = 700, Content = view };
         window.Show();
+        window.Content = null;
+        window.Content = view;
+        vm.Search = "";
         var courier = vm.Visible.First(c => c.Name == "Burak Çelik");
         var map = view.FindControl<MapControl>("MapView")!;
         var (x, y) = SphericalMercator.FromLonLat(courier.Location.Longitude, courier.Location.Latitude);

@@ -109,6 +109,8 @@ public sealed partial class LoginViewModel : ViewModelBase, IDisposable
     {
         UpdateService.Instance.UpdateReady -= OnUpdateReady;
         _countdown.Stop();
+        _resetApi?.Dispose();
+        _resetApi = null;
     }
 
     public bool HasError => !string.IsNullOrEmpty(Error);

@@ -95,7 +95,9 @@ public partial class CourierMapView : UserControl
 
         DataContextChanged += (_, _) => Attach(DataContext as TrackingViewModel);
         // The timer holds a reference to this view through its Tick handler, and the view holds
-        // the view model's events, so both are released when the view leaves the visual tree.
+        // the view model's events, so both are released when the view leaves the visual tree,
+        // and the view model is taken up again when the view comes back.
+        AttachedToVisualTree += (_, _) => Attach(DataContext as TrackingViewModel);
         DetachedFromVisualTree += (_, _) =>
         {
             _animation.Stop();

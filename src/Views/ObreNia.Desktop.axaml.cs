@@ -460,14 +460,15 @@ namespace ObreNia.Desktop.Views
             var dangerSecondary = new Button { Classes = { "dangerghost" }, Margin = new Thickness(0, 0, 10, 0) };
             Grid.SetColumn(dangerSecondary, 2);
             BindPath(dangerSecondary, Visual.IsVisibleProperty, DialogPath + ".HasTertiaryDanger");
+            BindPath(dangerSecondary, InputElement.IsEnabledProperty, DialogPath + ".IsNotBusy");
             BindPath(dangerSecondary, Button.CommandProperty, DialogPath + ".TertiaryCommand");
             BindPath(dangerSecondary, ContentControl.ContentProperty, DialogPath + ".TertiaryText");
             footerBar.Children.Add(dangerSecondary);
 
             var secondary = new Button { Classes = { "soft" } };
             BindPath(secondary, Visual.IsVisibleProperty, DialogPath + ".HasSecondary");
-            // IsNotBusy disables this button and the primary button while the dialog is busy, so a
-            // command cannot be started twice.
+            // IsNotBusy disables this button, the tertiary buttons and the primary button while the
+            // dialog is busy, so a command cannot be started twice.
             BindPath(secondary, InputElement.IsEnabledProperty, DialogPath + ".IsNotBusy");
             BindPath(secondary, Button.CommandProperty, DialogPath + ".SecondaryCommand");
             BindPath(secondary, ContentControl.ContentProperty, DialogPath + ".SecondaryText");
@@ -489,6 +490,7 @@ namespace ObreNia.Desktop.Views
             var tertiary = new Button { Classes = { "soft" }, Margin = new Thickness(0, 0, 10, 0) };
             Grid.SetColumn(tertiary, 2);
             BindPath(tertiary, Visual.IsVisibleProperty, DialogPath + ".HasTertiaryNeutral");
+            BindPath(tertiary, InputElement.IsEnabledProperty, DialogPath + ".IsNotBusy");
             BindPath(tertiary, Button.CommandProperty, DialogPath + ".TertiaryCommand");
             BindPath(tertiary, ContentControl.ContentProperty, DialogPath + ".TertiaryText");
             footerBar.Children.Add(tertiary);

@@ -31,10 +31,11 @@ public sealed class StringToWidthConverter
                 CultureInfo.CurrentCulture,
                 FlowDirection.LeftToRight,
                 Typeface.Default,
-                0,
+                14,
                 Brushes.Black
             );
-            // Adds 40 to the measured text width. For example, text measured at 60 gives 100.
+            // Measured at the default text size of 14, plus 40. For example, text measured at 60
+            // gives 100.
             // Non-string input gives the int 0.
             return formattedText.Width + 40;
         }

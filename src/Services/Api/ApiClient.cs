@@ -92,11 +92,11 @@ public sealed class ApiClient : IDisposable
             () => new HttpRequestMessage(HttpMethod.Get, path),
             DefaultTimeout,
             ct,
-            async response =>
+            async (response, token) =>
             {
                 // A JSON body of "null" yields no data and is reported as a failure rather than an
                 // empty success.
-                var data = await response.Content.ReadFromJsonAsync<T>(Json, ct);
+                var data = await response.Content.ReadFromJsonAsync<T>(Json, token);
                 return data is null
                     ? ApiOutcome<T>.Fail("Sunucudan boş bir yanıt alındı.")
                     : ApiOutcome<T>.Ok(data);
@@ -115,7 +115,7 @@ public sealed class ApiClient : IDisposable
             },
             DefaultTimeout,
             ct,
-            response => UnwrapAsync<T>(response, ct));
+            (response, token) => UnwrapAsync<T>(response, token));
 
     /// PUT/POST/DELETE — başarı mesajıyla birlikte bool döndürür.
     public async Task<ApiOutcome<bool>> SendActionAsync(HttpMethod method, string path, object? body = null, CancellationToken ct = default)
@@ -141,7 +141,7 @@ public sealed class ApiClient : IDisposable
             },
             UploadTimeout,
             ct,
-            response => UnwrapAsync<T>(response, ct));
+            (response, token) => UnwrapAsync<T>(response, token));
 
     /// İç/arka-uç ikili dosya indirme (sunucu <c>File(...)</c> ile döndürdüğü raporlar). Ham bayt + MIME
     /// + dosya adıyla döner; caller aynı ekranın önizleme/komut yollarına bağlar.
@@ -150,10 +150,10 @@ public sealed class ApiClient : IDisposable
             () => new HttpRequestMessage(HttpMethod.Get, path),
             UploadTimeout,
             ct,
-            async response =>
+            async (response, token) =>
             {
                 // The whole file is buffered in memory before returning.
-                var bytes = await response.Content.ReadAsByteArrayAsync(ct);
+                var bytes = await response.Content.ReadAsByteArrayAsync(token);
                 var contentType = response.Content.Headers.ContentType?.MediaType ?? "application/octet-stream";
                 // FileNameStar is preferred because it carries encoded, non-ASCII names; the plain
                 // name is the fallback and surrounding quotes are stripped.
@@ -169,7 +169,7 @@ public sealed class ApiClient : IDisposable
         Func<HttpRequestMessage> build,
         TimeSpan timeout,
         CancellationToken ct,
-        Func<HttpResponseMessage, Task<ApiOutcome<T>>> onSuccess)
+        Func<HttpResponseMessage, CancellationToken, Task<ApiOutcome<T>>> onSuccess)
     {
         // Read once into a local so the check and the message come from the same value of the
         // volatile field.
@@ -197,7 +197,7 @@ public sealed class ApiClient : IDisposable
             // timeout token.
             using var response = await _http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, source.Token);
             if (response.IsSuccessStatusCode)
-                return await onSuccess(response);
+                return await onSuccess(response, source.Token);
 
             // 5xx kritik (sunucu hata verdi); 401/403 yetki sorunları — ikisi de logla (401 reconnect-loop'unu teşhis edebilelim)
             if ((int)response.StatusCode >= 500 || response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden)
@@ -351,10 +351,10 @@ public sealed class ApiClient : IDisposable
                     if (root.TryGetProperty("errors", out var validationErrors) &&
                         validationErrors.ValueKind == JsonValueKind.Object)
                     {
-                        // Values that are not strings make GetString throw
-                        // InvalidOperationException, which the JsonException catch does not stop.
+                        // Values that are not strings are skipped, as GetString would throw on them.
                         var parts = validationErrors.EnumerateObject()
                             .SelectMany(p => p.Value.ValueKind == JsonValueKind.Array ? p.Value.EnumerateArray() : Enumerable.Empty<JsonElement>())
+                            .Where(v => v.ValueKind == JsonValueKind.String)
                             .Select(v => v.GetString())
                             .Where(v => !string.IsNullOrWhiteSpace(v))
                             .ToList();

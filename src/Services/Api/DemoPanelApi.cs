@@ -803,15 +803,18 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             .GroupBy(FoldKey).Select(g => g.First()).ToList();
         if (names.Count == 0) return Fail<int>("En az bir mahalle seçilmelidir.");
         int added = 0;
+        // The whole-district row's pricing and surcharge go on to the new rows, as in SetRegionNeighborhoodsAsync.
+        RegionPricingDto? whole = _regions.FirstOrDefault(x => x.Province == province && x.District == district && x.Neighborhood.Length == 0);
         foreach (string name in names)
         {
             if (_regions.Any(x => x.Province == province && x.District == district
                                   && FoldKey(x.Neighborhood) == FoldKey(name))) continue;
-            _regions.Add(new RegionPricingDto(Guid.NewGuid(), province, district, null, null, 0, 1, false, null, name, 0, 0));
+            _regions.Add(whole is not null ? whole with { Id = Guid.NewGuid(), Neighborhood = name }
+                : new RegionPricingDto(Guid.NewGuid(), province, district, null, null, 0, 1, false, null, name, 0, 0));
             added++;
         }
         // Eklenen mahalleler ayrı bölge kayıtları olarak tutuluyor; ilçenin tamamını temsil
-        // eden eski ilçe satırı artık gerekmiyor, varsa kaldırılır.
+        // eden eski ilçe satırı artık gerekmiyor, varsa kaldırılır (fiyatı yeni satırlarda kalır).
         _regions.RemoveAll(x => x.Province == province && x.District == district && x.Neighborhood.Length == 0);
         return Ok(added, added == 0 ? "Seçilen mahalleler zaten hizmet bölgelerinizde." : $"{added} mahalle eklendi.");
     }

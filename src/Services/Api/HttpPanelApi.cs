@@ -32,7 +32,7 @@ public sealed class HttpPanelApi : IPanelApi, IDisposable
     /// Dates use an invariant ISO form. For example, 5 March 2024 becomes "2024-03-05" regardless
     /// of the machine culture.
     /// </summary>
-    private static string Date(DateOnly value) => value.ToString("yyyy-MM-dd");
+    private static string Date(DateOnly value) => value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
     /// <summary>
     /// A null value is sent as an empty text part, so optional form fields are still present with
     /// an empty value.

@@ -101,7 +101,8 @@ public static class AppLog
 
     /// <summary>
     /// Peek and RemovePending are a pair: the caller uploads what it peeked and then removes the
-    /// same count. Lines that fail to deserialize are skipped but still counted in that removal.
+    /// same count. Lines that fail to deserialize are skipped; the removal by count takes them off
+    /// the head too, and a sent entry that this leaves behind goes again in the next batch.
     /// </summary>
     public static IReadOnlyList<LogEntry> PeekPending(int max)
     {
@@ -113,9 +114,10 @@ public static class AppLog
                 var result = new List<LogEntry>();
                 foreach (var line in File.ReadLines(PendingPath).Take(max))
                 {
-                    // A malformed line throws, and the catch then returns an empty list for the
-                    // whole batch.
-                    var entry = JsonSerializer.Deserialize<LogEntry>(line);
+                    // A malformed line, such as a partial write after a crash, is skipped alone.
+                    LogEntry? entry;
+                    try { entry = JsonSerializer.Deserialize<LogEntry>(line); }
+                    catch (JsonException) { continue; }
                     if (entry is not null) result.Add(entry);
                 }
                 return result;

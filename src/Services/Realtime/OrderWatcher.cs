@@ -29,8 +29,10 @@ public sealed class OrderWatcher : IDisposable
     private async System.Threading.Tasks.Task PollAsync()
     {
         // Polling is skipped while the hub is connected or an earlier poll is still running, so
-        // ticks never overlap.
-        if (_busy || _isRealtimeConnected()) return;
+        // ticks never overlap. The hub announces orders itself, so the first poll after it drops
+        // takes a fresh baseline instead of announcing them again.
+        if (_busy) return;
+        if (_isRealtimeConnected()) { _baseline = false; return; }
         _busy = true;
         try
         {

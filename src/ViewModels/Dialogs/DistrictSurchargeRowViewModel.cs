@@ -12,7 +12,7 @@ public sealed class DistrictSurchargeRowViewModel : ViewModelBase
         IReadOnlyList<BadWeatherRegionDto> regions)
     {
         Name = district + " / " + province;
-        CountText = province;
+        CountText = $"{regions.Count} bölge";
         // Only positive surcharges are kept, so regions with zero add nothing to the range.
         _amounts = regions.Where(x => x.Surcharge > 0).Select(x => x.Surcharge).ToList();
     }

@@ -234,13 +234,14 @@ public sealed partial class RestaurantFormDialogViewModel : DialogViewModel
     private async Task LoadDistrictsAsync(int provinceId)
     {
         var items = await FetchAsync(() => _services.Api.GetDistrictsAsync(provinceId));
-        Districts = items;
+        // An answer for a province that is no longer selected is dropped.
+        if (SelectedProvince?.Value == provinceId) Districts = items;
     }
 
     private async Task LoadNeighborhoodsAsync(int districtId)
     {
         var items = await FetchAsync(() => _services.Api.GetLocalitiesAsync(districtId));
-        Neighborhoods = items;
+        if (SelectedDistrict?.Value == districtId) Neighborhoods = items;
     }
 
     partial void OnStepChanged(int value)
@@ -297,6 +298,8 @@ public sealed partial class RestaurantFormDialogViewModel : DialogViewModel
         OnPropertyChanged(nameof(HasResults));
         if (results.Count == 0)
             Error = "Adres bulunamadı. Aramayı değiştirin ya da haritadan konum seçin.";
+        else
+            Error = null;
     }
 
     /// <summary>

@@ -72,15 +72,19 @@ public sealed partial class EarningsReportViewModel : ReportBaseViewModel
 
         // Ciro = restoranlardan alınan ücretler toplamı; kurye ve maaş gideri ayrı.
         var restaurantResponse = await Services.Api.GetRestaurantsAsync(from, to);
-        // A failed restaurant call is not reported as an error; revenue falls back to zero and the
-        // courier figures still show.
+        // A failed restaurant call is reported like a failed courier call, so no profit is shown
+        // without its revenue.
+        if (!restaurantResponse.IsSuccess)
+        {
+            ErrorMessage = restaurantResponse.Error;
+            return; // önceki tablo/toplam ekranda kalır
+        }
         var revenue = restaurantResponse.IsSuccess
             ? restaurantResponse.Value!.Sum(x => x.ChargedAmount)
             : 0m;
 
         RevenueText = Format.Money(revenue);
-        // The explanatory caption appears only when there were deliveries but no revenue, which
-        // also covers the failed restaurant call above.
+        // The explanatory caption appears only when there were deliveries but no revenue.
         RevenueCaption = revenue <= 0 && delivered > 0
             ? "Restorandan alınan ücret tanımlı değil ya da henüz tahsil edilmedi"
             : "Restorandan alınan ücretler";

@@ -77,6 +77,9 @@ public sealed partial class ProfileViewModel : PageViewModel
         return null;
     });
 
+    /// <summary>A replaced or removed photo gives back its image memory.</summary>
+    partial void OnPhotoChanged(IImage? oldValue, IImage? newValue) => (oldValue as IDisposable)?.Dispose();
+
     private async Task LoadPhotoAsync()
     {
         var result = await Services.Api.GetPhotoAsync();

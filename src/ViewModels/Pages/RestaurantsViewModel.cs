@@ -44,6 +44,8 @@ public sealed partial class RestaurantsViewModel : PageViewModel
         var rows = outcome.Value!.OrderBy(x => x.BusinessName, StringComparer.Create(CultureInfo.GetCultureInfo("tr-TR"), true))
                                  .Select(x => new RestaurantRowViewModel(x))
                         .ToList();
+        // The rows being replaced give back their logos' image memory.
+        foreach (var old in Table.All) (old.Logo as IDisposable)?.Dispose();
         Table.SetItems(rows);
 
         // Logolar satırları bloklamadan, sonradan tek tek gelir.

@@ -139,12 +139,10 @@ public sealed partial class WalletViewModel : PageViewModel
 
         // Kalıcı vurguyu yansıt: takip (ödeme bildirilmemiş/reddedilmiş) kalın; aksi halde en
         // yeni takip talebi varsa o vurgulanır.
-        TopUpDto? keep = (_highlightId is { } id ? _topUps.FirstOrDefault(x => x.Id == id) : null)
+        TopUpDto? keep = (_highlightId is { } id ? _topUps.FirstOrDefault(x => x.Id == id && x.Status is TopUpStatuses.WaitingBankTransfer or TopUpStatuses.Rejected) : null)
             ?? _topUps.FirstOrDefault(x => x.Status is TopUpStatuses.WaitingBankTransfer or TopUpStatuses.Rejected);
-        // The fallback pick can land on an id that is no longer waiting or rejected; then nothing
-        // is highlighted rather than a settled request. A request that was paid or cancelled
-        // elsewhere drops out of the panel on the next reload even if _highlightId still points at
-        // it.
+        // A remembered request that was paid or cancelled elsewhere gives way to the fallback on
+        // the next reload; with no request waiting or rejected nothing is highlighted.
         Highlight = keep is { Status: TopUpStatuses.WaitingBankTransfer or TopUpStatuses.Rejected } ? keep : null;
         return null;
     });

@@ -31,9 +31,8 @@ public partial class LocationPickerView : UserControl
 
         var map = new Map { CRS = "EPSG:3857" };
         map.Layers.Add(_tiles, index: 0);
-        // Inserted at index 0 after the tiles, which pushes tiles to index 1, keeping the pin
-        // layer first.
-        map.Layers.Add(_pin, index: 0);
+        // Added after the tiles, so the pin layer is drawn over them.
+        map.Layers.Add(_pin);
         // Default map focus
         var (cx, cy) = SphericalMercator.FromLonLat(29.06, 40.19);
         map.Navigator.CenterOnAndZoomTo(new MPoint(cx, cy), 40);
