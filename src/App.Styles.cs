@@ -791,7 +791,7 @@ public partial class App : Application
 
     /// <summary>
     /// Icons the pages and the sidebar use besides the eight in CreateResources, in the same
-    /// 24-unit stroke style as App.3's Icons.
+    /// 24-unit stroke style as App.Palette's Icons.
     /// </summary>
     private static readonly (string Key, string Data)[] SharedIcons =
     {
@@ -830,7 +830,7 @@ public partial class App : Application
         return resources;
     }
 
-    // Colours come from App.3's ThemeBrushes table, each under the key of its entry there.
+    // Colours come from App.Palette's ThemeBrushes table, each under the key of its entry there.
     private static IBrush Light(string key) => new SolidColorBrush(Color.FromUInt32(ThemeBrushes.First(b => b.Key == key).Light));
     private static IBrush Dark(string key) => new SolidColorBrush(Color.FromUInt32(ThemeBrushes.First(b => b.Key == key).Dark));
     private static IBrush CreateLightCanvas() => Light("AppBackgroundBrush");
@@ -890,7 +890,7 @@ public partial class App : Application
     private static IBrush CreateDarkInfoText() => Dark("InfoTextBrush");
     private static IBrush CreateDarkScrim() => Dark("OverlayBrush");
 
-    // The eight header icons parse App.3's Icons path data.
+    // The eight header icons parse App.Palette's Icons path data.
     private static Geometry IconData(string key) => StreamGeometry.Parse(Icons.First(i => i.Key == key).Data);
     private static Geometry CreateIconSun() => IconData("IconSun");
     private static Geometry CreateIconMoon() => IconData("IconMoon");
