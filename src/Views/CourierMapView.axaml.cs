@@ -223,7 +223,7 @@ public partial class CourierMapView : UserControl
     private void Animate()
     {
         var now = DateTime.UtcNow;
-        var any = false;
+        var stillMoving = false;
         foreach (var marker in _markers.Values)
         {
             if (!marker.Moving)
@@ -242,13 +242,13 @@ public partial class CourierMapView : UserControl
             }
             else
             {
-                any = true;
+                stillMoving = true;
             }
         }
         RebuildMarkers();
         // Markers are rebuilt one last time on the tick where every glide reaches t = 1, so each
         // marker settles exactly on its target before the timer stops.
-        if (!any)
+        if (!stillMoving)
         {
             _animation.Stop();
         }

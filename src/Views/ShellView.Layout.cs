@@ -457,13 +457,13 @@ namespace ObreNia.Desktop.Views
 
             // This button and the plain tertiary button below share column 2, the same command
             // and the same text. TertiaryIsDanger decides which one appears.
-            var dangerSecondary = new Button { Classes = { "dangerghost" }, Margin = new Thickness(0, 0, 10, 0) };
-            Grid.SetColumn(dangerSecondary, 2);
-            BindPath(dangerSecondary, Visual.IsVisibleProperty, DialogPath + ".HasTertiaryDanger");
-            BindPath(dangerSecondary, InputElement.IsEnabledProperty, DialogPath + ".IsNotBusy");
-            BindPath(dangerSecondary, Button.CommandProperty, DialogPath + ".TertiaryCommand");
-            BindPath(dangerSecondary, ContentControl.ContentProperty, DialogPath + ".TertiaryText");
-            footerBar.Children.Add(dangerSecondary);
+            var dangerTertiary = new Button { Classes = { "dangerghost" }, Margin = new Thickness(0, 0, 10, 0) };
+            Grid.SetColumn(dangerTertiary, 2);
+            BindPath(dangerTertiary, Visual.IsVisibleProperty, DialogPath + ".HasTertiaryDanger");
+            BindPath(dangerTertiary, InputElement.IsEnabledProperty, DialogPath + ".IsNotBusy");
+            BindPath(dangerTertiary, Button.CommandProperty, DialogPath + ".TertiaryCommand");
+            BindPath(dangerTertiary, ContentControl.ContentProperty, DialogPath + ".TertiaryText");
+            footerBar.Children.Add(dangerTertiary);
 
             var secondary = new Button { Classes = { "soft" } };
             BindPath(secondary, Visual.IsVisibleProperty, DialogPath + ".HasSecondary");
@@ -564,7 +564,7 @@ namespace ObreNia.Desktop.Views
         }
 
         /// <summary>The toast card of ShellViewBuilder; its bindings resolve against the toast.</summary>
-        private static Control BuildToastItem(ToastViewModel toast) => (Control)ShellViewBuilder.BuildViewTree(null!);
+        private static Control BuildToastItem(ToastViewModel toast) => ShellViewBuilder.BuildToastCard();
 
         private static Panel? BuildFooterItemsPanel() => new WrapPanel { ItemSpacing = 14, VerticalAlignment = VerticalAlignment.Center };
 
@@ -618,17 +618,15 @@ namespace ObreNia.Desktop.Views
 
         private static void BindPath(AvaloniaObject target, AvaloniaProperty property, string path)
         {
-            // The cast to IBinding selects the Bind overload that takes a binding, not the
-            // overload that takes an observable. The path resolves against the inherited
-            // DataContext.
-            target.Bind(property, (IBinding)new Binding(path));
+            // The path resolves against the inherited DataContext.
+            target.Bind(property, new Binding(path));
         }
 
         private static void BindResource(AvaloniaObject target, AvaloniaProperty property, string resourceKey)
         {
             // A dynamic resource is looked up again when resources change, so brushes and icon
             // geometry follow a theme switch without rebuilding the tree.
-            target.Bind(property, (IBinding)new DynamicResourceExtension(resourceKey));
+            target.Bind(property, new DynamicResourceExtension(resourceKey));
         }
     }
 }

@@ -29,7 +29,7 @@ public partial class ShellView : UserControl
         /// No binding here sets a source, so every path resolves against the DataContext that the
         /// host gives the card.
         /// </summary>
-        public static object BuildViewTree(IServiceProvider serviceProvider)
+        public static Control BuildToastCard()
         {
             var card = new Border { Margin = new Thickness(0, 0, 0, 10) };
             card.Classes.Add("toast");

@@ -11,14 +11,14 @@ namespace ObreNia.Desktop.Views.Pages
 
     public partial class HomeView : UserControl
     {
-        private partial class XamlClosure_37
+        private partial class ImportRowBuilder
         {
             /// <summary>
             /// Builds the visual tree for one list row; every binding path resolves against the
             /// row's DataContext, so the item must expose DateDisplay, TimeDisplay, File,
             /// StatusText, the Is* flags, the credit members, RowCount and DurationDisplay.
             /// </summary>
-            public static object Build_1(IServiceProvider serviceProvider)
+            public static object BuildImportRow(IServiceProvider serviceProvider)
             {
                 var row = new Border();
                 row.Classes.Add("row");

@@ -14,15 +14,15 @@ public partial class HomeView : UserControl
         /// Both templates call one builder so their rows match. Each call builds new controls,
         /// since a control can have only one parent.
         /// </summary>
-        public static object BuildPanelTree(IServiceProvider serviceProvider) => BuildCarRow();
+        public static Control BuildStoreRow() => BuildPerformanceRow();
 
-        public static object BuildPanelTreeAlt(IServiceProvider serviceProvider) => BuildCarRow();
+        public static Control BuildCourierRow() => BuildPerformanceRow();
 
         /// <summary>
         /// One compact two-line row: bold title, supporting line and percentage on top,
         /// full-width progress bar underneath.
         /// </summary>
-        private static Control BuildCarRow()
+        private static Control BuildPerformanceRow()
         {
             var title = new TextBlock
             {

@@ -14,7 +14,7 @@ public partial class HomeView : UserControl
         // Must run first so named controls exist before anything uses them.
         this.InitializeComponent();
         // The performance rows are code-built: one bar row per PerfItem in each list.
-        StoreList.ItemTemplate = new FuncDataTemplate<PerfItem>((_, _) => (Control)HomeViewBuilders.BuildPanelTree(null!));
-        CourierList.ItemTemplate = new FuncDataTemplate<PerfItem>((_, _) => (Control)HomeViewBuilders.BuildPanelTreeAlt(null!));
+        StoreList.ItemTemplate = new FuncDataTemplate<PerfItem>((_, _) => HomeViewBuilders.BuildStoreRow());
+        CourierList.ItemTemplate = new FuncDataTemplate<PerfItem>((_, _) => HomeViewBuilders.BuildCourierRow());
     }
 }

@@ -15,22 +15,22 @@ namespace ObreNia.Desktop.Views.Pages
     public partial class OrdersView : UserControl
     {
         /// <summary>
-        /// Builds the whole orders page in code and sets it as the content of rootInstance. Every
+        /// Builds the whole orders page in code and sets it as the content of view. Every
         /// binding path below is relative to the inherited DataContext, so the page shows nothing
         /// useful until a view model exposing these names is assigned.
         /// </summary>
-        private static void Build(IServiceProvider serviceProvider, OrdersView rootInstance)
+        private static void Build(OrdersView view)
         {
             IDataTemplate orderRow = CreateOrderRowTemplate();
             IDataTemplate orderHead = CreateOrderHeadTemplate();
             // The two templates are stored in Resources and also passed straight into
             // AddPagedList, so the three paged lists share one header and one row template
             // instance each.
-            rootInstance.Resources["OrderRow"] = orderRow;
-            rootInstance.Resources["OrderHead"] = orderHead;
+            view.Resources["OrderRow"] = orderRow;
+            view.Resources["OrderHead"] = orderHead;
 
             var page = new StackPanel { Margin = new Thickness(28, 0, 28, 28), Spacing = 16 };
-            rootInstance.Content = new ScrollViewer
+            view.Content = new ScrollViewer
             {
                 VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
                 Content = page
@@ -162,12 +162,12 @@ namespace ObreNia.Desktop.Views.Pages
             bulkCreate.Bind(Button.CommandProperty, new Binding("BulkMultiOrderCommand"));
             newHeader.Children.Add(bulkCreate);
 
-            var createOrder = new Button { Classes = { "primary", "compact" } };
-            Grid.SetColumn(createOrder, 3);
-            createOrder.Bind(InputElement.IsEnabledProperty, new Binding("HasNewSelection"));
-            createOrder.Bind(Button.CommandProperty, new Binding("BulkAssignNewCommand"));
-            createOrder.Bind(ContentControl.ContentProperty, new Binding("BulkNewText"));
-            newHeader.Children.Add(createOrder);
+            var assignNew = new Button { Classes = { "primary", "compact" } };
+            Grid.SetColumn(assignNew, 3);
+            assignNew.Bind(InputElement.IsEnabledProperty, new Binding("HasNewSelection"));
+            assignNew.Bind(Button.CommandProperty, new Binding("BulkAssignNewCommand"));
+            assignNew.Bind(ContentControl.ContentProperty, new Binding("BulkNewText"));
+            newHeader.Children.Add(assignNew);
 
             AddPagedList(newPanel, "NewOrders", "Bu dönemde kurye bekleyen sipariş yok.", orderHead, orderRow);
 

@@ -26,12 +26,11 @@ public partial class OrdersView : UserControl
 {
     /// <summary>The row of the three order lists, over an <see cref="ViewModels.Common.OrderRowViewModel"/>.</summary>
     private static IDataTemplate CreateOrderRowTemplate() =>
-        new FuncDataTemplate<ViewModels.Common.OrderRowViewModel>((_, _) => (Control)DataTemplateClosure.Build_2(null!));
+        new FuncDataTemplate<ViewModels.Common.OrderRowViewModel>((_, _) => DataTemplateClosure.BuildOrderRow());
 
     private partial class DataTemplateClosure
     {
-        // Views/Pages/OrdersView.axaml: order row template
-        public static object Build_2(IServiceProvider serviceProvider)
+        public static Control BuildOrderRow()
         {
             var row = new Border();
             row.Classes.Add("row");
@@ -47,12 +46,12 @@ public partial class OrdersView : UserControl
             row.Child = grid;
 
             // Selection checkbox, only on rows that can still get a courier (the new orders)
-            var seenBox = new CheckBox { VerticalAlignment = VerticalAlignment.Center, MinWidth = 0 };
+            var selectionBox = new CheckBox { VerticalAlignment = VerticalAlignment.Center, MinWidth = 0 };
             // IsChecked binds two-way by default, so ticking the box writes back to IsSelected.
-            seenBox.Bind(ToggleButton.IsCheckedProperty, new Binding("IsSelected"));
-            seenBox.Bind(Visual.IsVisibleProperty, new Binding("CanAssign"));
+            selectionBox.Bind(ToggleButton.IsCheckedProperty, new Binding("IsSelected"));
+            selectionBox.Bind(Visual.IsVisibleProperty, new Binding("CanAssign"));
             // No Grid.SetColumn here, so the checkbox sits in column 0 by default.
-            grid.Children.Add(seenBox);
+            grid.Children.Add(selectionBox);
 
             // Order number and details; a click on them opens the order's detail
             var titlePanel = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Spacing = 1 };
@@ -63,14 +62,14 @@ public partial class OrdersView : UserControl
 
             // Trimming works here because the star column limits the width of the vertical
             // StackPanel.
-            var shortNo = new TextBlock
+            var orderNumber = new TextBlock
             {
                 FontSize = 13,
                 FontWeight = FontWeight.SemiBold,
                 TextTrimming = TextTrimming.CharacterEllipsis
             };
-            shortNo.Bind(TextBlock.TextProperty, new Binding("Order.OrderNumber"));
-            titlePanel.Children.Add(shortNo);
+            orderNumber.Bind(TextBlock.TextProperty, new Binding("Order.OrderNumber"));
+            titlePanel.Children.Add(orderNumber);
 
             var details = new TextBlock { TextTrimming = TextTrimming.CharacterEllipsis };
             details.Classes.Add("muted");
@@ -84,20 +83,20 @@ public partial class OrdersView : UserControl
             titlePanel.Children.Add(details);
 
             // Store
-            var customerPanel = new StackPanel
+            var storePanel = new StackPanel
             {
                 Orientation = Orientation.Horizontal,
                 Spacing = 10,
                 VerticalAlignment = VerticalAlignment.Center
             };
-            Grid.SetColumn(customerPanel, 2);
-            grid.Children.Add(customerPanel);
+            Grid.SetColumn(storePanel, 2);
+            grid.Children.Add(storePanel);
 
             var avatar = new Border { Width = 30, Height = 30, CornerRadius = new CornerRadius(9) };
             // A resource observable, rather than a one-time lookup, keeps the brush updated when
             // the resource changes.
             avatar.Bind(Border.BackgroundProperty, avatar.GetResourceObservable("BrandSoft"));
-            customerPanel.Children.Add(avatar);
+            storePanel.Children.Add(avatar);
 
             var initial = new TextBlock
             {
@@ -110,7 +109,7 @@ public partial class OrdersView : UserControl
             initial.Bind(TextBlock.ForegroundProperty, initial.GetResourceObservable("BrandText"));
             avatar.Child = initial;
 
-            var customerName = new TextBlock
+            var storeName = new TextBlock
             {
                 FontSize = 13,
                 TextTrimming = TextTrimming.CharacterEllipsis,
@@ -119,8 +118,8 @@ public partial class OrdersView : UserControl
             };
             // The horizontal StackPanel gives its children unlimited width, so without this
             // MaxWidth the name would never be trimmed and could push past column 2.
-            customerName.Bind(TextBlock.TextProperty, new Binding("Order.RestaurantName"));
-            customerPanel.Children.Add(customerName);
+            storeName.Bind(TextBlock.TextProperty, new Binding("Order.RestaurantName"));
+            storePanel.Children.Add(storeName);
 
             // Status badges
             var statusPanel = new StackPanel
@@ -145,28 +144,28 @@ public partial class OrdersView : UserControl
             statusBadge.Child = statusLabel;
             statusPanel.Children.Add(statusBadge);
 
-            var slowBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
-            slowBadge.Classes.Add("badge");
-            slowBadge.Classes.Add("danger");
-            slowBadge.Bind(Visual.IsVisibleProperty, new Binding("AwaitingCredit"));
-            slowBadge.Child = new TextBlock { Text = "Kontör bekliyor" };
-            statusPanel.Children.Add(slowBadge);
+            var creditBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
+            creditBadge.Classes.Add("badge");
+            creditBadge.Classes.Add("danger");
+            creditBadge.Bind(Visual.IsVisibleProperty, new Binding("AwaitingCredit"));
+            creditBadge.Child = new TextBlock { Text = "Kontör bekliyor" };
+            statusPanel.Children.Add(creditBadge);
 
-            var editBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
-            editBadge.Classes.Add("badge");
-            editBadge.Classes.Add("info");
-            editBadge.Bind(Visual.IsVisibleProperty, new Binding("HasGroupBadge"));
+            var groupBadge = new Border { HorizontalAlignment = HorizontalAlignment.Left };
+            groupBadge.Classes.Add("badge");
+            groupBadge.Classes.Add("info");
+            groupBadge.Bind(Visual.IsVisibleProperty, new Binding("HasGroupBadge"));
             // The multi-order badge; the tooltip shows the same text as its dimmed group label.
-            editBadge.Bind(ToolTip.TipProperty, new Binding("GroupLabel"));
-            var editPanel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 5 };
-            var editClaim = new TextBlock();
-            editClaim.Bind(TextBlock.TextProperty, new Binding("GroupBadgeText"));
-            editPanel.Children.Add(editClaim);
-            var editSub = new TextBlock { Opacity = 0.7 };
-            editSub.Bind(TextBlock.TextProperty, new Binding("GroupLabel"));
-            editPanel.Children.Add(editSub);
-            editBadge.Child = editPanel;
-            statusPanel.Children.Add(editBadge);
+            groupBadge.Bind(ToolTip.TipProperty, new Binding("GroupLabel"));
+            var groupPanel = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 5 };
+            var groupBadgeText = new TextBlock();
+            groupBadgeText.Bind(TextBlock.TextProperty, new Binding("GroupBadgeText"));
+            groupPanel.Children.Add(groupBadgeText);
+            var groupLabel = new TextBlock { Opacity = 0.7 };
+            groupLabel.Bind(TextBlock.TextProperty, new Binding("GroupLabel"));
+            groupPanel.Children.Add(groupLabel);
+            groupBadge.Child = groupPanel;
+            statusPanel.Children.Add(groupBadge);
 
             // Price and courier
             var price = new TextBlock { FontWeight = FontWeight.SemiBold, VerticalAlignment = VerticalAlignment.Center };
@@ -174,10 +173,10 @@ public partial class OrdersView : UserControl
             price.Bind(TextBlock.TextProperty, new Binding("TotalText"));
             grid.Children.Add(price);
 
-            var remaining = new TextBlock { FontSize = 13, VerticalAlignment = VerticalAlignment.Center };
-            Grid.SetColumn(remaining, 5);
-            remaining.Bind(TextBlock.TextProperty, new Binding("CourierShort"));
-            grid.Children.Add(remaining);
+            var courier = new TextBlock { FontSize = 13, VerticalAlignment = VerticalAlignment.Center };
+            Grid.SetColumn(courier, 5);
+            courier.Bind(TextBlock.TextProperty, new Binding("CourierShort"));
+            grid.Children.Add(courier);
 
             // Created time
             var createdPanel = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Spacing = 1 };
@@ -188,11 +187,11 @@ public partial class OrdersView : UserControl
             created.Bind(TextBlock.TextProperty, new Binding("DateText"));
             createdPanel.Children.Add(created);
 
-            var createdAgo = new TextBlock();
-            createdAgo.Classes.Add("muted");
-            createdAgo.Classes.Add("small");
-            createdAgo.Bind(TextBlock.TextProperty, new Binding("TimeText"));
-            createdPanel.Children.Add(createdAgo);
+            var createdTime = new TextBlock();
+            createdTime.Classes.Add("muted");
+            createdTime.Classes.Add("small");
+            createdTime.Bind(TextBlock.TextProperty, new Binding("TimeText"));
+            createdPanel.Children.Add(createdTime);
 
             // Actions
             var actionsPanel = new Panel { VerticalAlignment = VerticalAlignment.Center, Width = 40 };
@@ -221,31 +220,31 @@ public partial class OrdersView : UserControl
             menu.AddHandler(Button.ClickEvent, (_, _) => flyout.Hide());
 
             // The label of this entry is bound, while the other entries use fixed text.
-            var editItem = MenuItem("AssignCommand", "ShowAssign");
-            editItem.Bind(ContentControl.ContentProperty, new Binding("AssignText"));
-            menu.Children.Add(editItem);
+            var assignItem = CreateMenuEntry("AssignCommand", "ShowAssign");
+            assignItem.Bind(ContentControl.ContentProperty, new Binding("AssignText"));
+            menu.Children.Add(assignItem);
 
-            var preparedItem = MenuItem("MarkPreparedCommand", "CanMarkPrepared");
+            var preparedItem = CreateMenuEntry("MarkPreparedCommand", "CanMarkPrepared");
             preparedItem.Content = "Hazırlandı";
             menu.Children.Add(preparedItem);
 
-            var deliveredItem = MenuItem("ArrivedCommand", "CanArrive");
-            deliveredItem.Content = "Mağazaya Vardım";
+            var arrivedItem = CreateMenuEntry("ArrivedCommand", "CanArrive");
+            arrivedItem.Content = "Mağazaya Vardım";
+            menu.Children.Add(arrivedItem);
+
+            var pickedUpItem = CreateMenuEntry("PickedUpCommand", "CanPickUp");
+            pickedUpItem.Content = "Teslim Aldım";
+            menu.Children.Add(pickedUpItem);
+
+            var deliveredItem = CreateMenuEntry("DeliveredCommand", "CanDeliver");
+            deliveredItem.Content = "Teslim Edildi";
             menu.Children.Add(deliveredItem);
 
-            var receivedItem = MenuItem("PickedUpCommand", "CanPickUp");
-            receivedItem.Content = "Teslim Aldım";
-            menu.Children.Add(receivedItem);
+            var dissolveGroupItem = CreateMenuEntry("DissolveGroupCommand", "ShowDissolveGroup");
+            dissolveGroupItem.Content = "Çoklu siparişi çöz";
+            menu.Children.Add(dissolveGroupItem);
 
-            var paidItem = MenuItem("DeliveredCommand", "CanDeliver");
-            paidItem.Content = "Teslim Edildi";
-            menu.Children.Add(paidItem);
-
-            var bulkItem = MenuItem("DissolveGroupCommand", "ShowDissolveGroup");
-            bulkItem.Content = "Çoklu siparişi çöz";
-            menu.Children.Add(bulkItem);
-
-            var cancelItem = MenuItem("CancelCommand", "CanCancel");
+            var cancelItem = CreateMenuEntry("CancelCommand", "CanCancel");
             cancelItem.Bind(TemplatedControl.ForegroundProperty, cancelItem.GetResourceObservable("Danger"));
             cancelItem.Content = "İptal Et";
             menu.Children.Add(cancelItem);
@@ -275,7 +274,7 @@ public partial class OrdersView : UserControl
         /// Builds a Button styled as a menu entry, not an Avalonia MenuItem. Visibility comes only
         /// from its own flag, and hidden entries take no space in the menu's StackPanel.
         /// </summary>
-        private static Button MenuItem(string commandPath, string visibilityPath)
+        private static Button CreateMenuEntry(string commandPath, string visibilityPath)
         {
             var item = new Button();
             item.Classes.Add("menuitem");

@@ -16,7 +16,7 @@ namespace ObreNia.Desktop.Views.Pages
     {
         /// <summary>A row of the overdue card; the row's own view model is its DataContext.</summary>
         private static Control CreateOverdueRow(ViewModels.Common.OverdueRowViewModel row) =>
-            (Control)DataTemplateClosure.Build_5(null!);
+            DataTemplateClosure.BuildOverdueRow();
 
         private partial class DataTemplateClosure
         {
@@ -24,7 +24,7 @@ namespace ObreNia.Desktop.Views.Pages
             /// Builds the visual tree for one overdue-order row. Every binding resolves against the
             /// row's DataContext, and nothing here sets it.
             /// </summary>
-            public static object Build_5(IServiceProvider serviceProvider)
+            public static Control BuildOverdueRow()
             {
                 var row = new Border();
                 row.Classes.Add("row");
@@ -63,15 +63,15 @@ namespace ObreNia.Desktop.Views.Pages
 
                 // Avatar, order number, store and customer; the texts fill the rest of the column,
                 // so they are trimmed there instead of running under the status badge.
-                var patientPanel = new DockPanel
+                var orderPanel = new DockPanel
                 {
                     HorizontalSpacing = 10,
                     VerticalAlignment = VerticalAlignment.Center
                 };
                 // Column indices must follow the ColumnDefinitions order. Adding or removing a
                 // column means renumbering every SetColumn below.
-                Grid.SetColumn(patientPanel, 1);
-                grid.Children.Add(patientPanel);
+                Grid.SetColumn(orderPanel, 1);
+                grid.Children.Add(orderPanel);
 
                 // A radius of 9 on a 30 px box gives a rounded square; a circle would need 15.
                 var avatar = new Border
@@ -90,14 +90,14 @@ namespace ObreNia.Desktop.Views.Pages
                         VerticalAlignment = VerticalAlignment.Center
                     }
                 };
-                patientPanel.Children.Add(avatar);
+                orderPanel.Children.Add(avatar);
 
-                var patientTexts = new StackPanel { Spacing = 1 };
-                patientPanel.Children.Add(patientTexts);
+                var orderTexts = new StackPanel { Spacing = 1 };
+                orderPanel.Children.Add(orderTexts);
 
                 // The star columns can shrink, so long texts get an ellipsis instead of
                 // overflowing into the next column.
-                patientTexts.Children.Add(new TextBlock
+                orderTexts.Children.Add(new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("Order.OrderNumber"),
                     FontWeight = FontWeight.SemiBold,
@@ -105,16 +105,16 @@ namespace ObreNia.Desktop.Views.Pages
                     TextTrimming = TextTrimming.CharacterEllipsis
                 });
 
-                var patientName = new TextBlock
+                var storeAndCustomer = new TextBlock
                 {
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
-                patientName.Inlines!.Add(new Run { [!Run.TextProperty] = new Binding("Order.RestaurantName") });
-                patientName.Inlines.Add(new Run(" · "));
-                patientName.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Order.CustomerName") });
-                patientName.Classes.Add("muted");
-                patientName.Classes.Add("small");
-                patientTexts.Children.Add(patientName);
+                storeAndCustomer.Inlines!.Add(new Run { [!Run.TextProperty] = new Binding("Order.RestaurantName") });
+                storeAndCustomer.Inlines.Add(new Run(" · "));
+                storeAndCustomer.Inlines.Add(new Run { [!Run.TextProperty] = new Binding("Order.CustomerName") });
+                storeAndCustomer.Classes.Add("muted");
+                storeAndCustomer.Classes.Add("small");
+                orderTexts.Children.Add(storeAndCustomer);
 
                 // Status
                 var statusBadge = new Border
@@ -134,28 +134,28 @@ namespace ObreNia.Desktop.Views.Pages
                 grid.Children.Add(statusBadge);
 
                 // Address and time over the limit
-                var carePanel = new StackPanel
+                var deliveryPanel = new StackPanel
                 {
                     VerticalAlignment = VerticalAlignment.Center,
                     Spacing = 1
                 };
-                Grid.SetColumn(carePanel, 3);
-                grid.Children.Add(carePanel);
+                Grid.SetColumn(deliveryPanel, 3);
+                grid.Children.Add(deliveryPanel);
 
-                carePanel.Children.Add(new TextBlock
+                deliveryPanel.Children.Add(new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("Order.DeliveryAddressText"),
                     FontSize = 12.5,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 });
 
-                var serviceLabel = new TextBlock
+                var durationText = new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("DurationText")
                 };
-                serviceLabel.Classes.Add("muted");
-                serviceLabel.Classes.Add("small");
-                carePanel.Children.Add(serviceLabel);
+                durationText.Classes.Add("muted");
+                durationText.Classes.Add("small");
+                deliveryPanel.Children.Add(durationText);
 
                 var creditBadge = new Border
                 {
@@ -165,11 +165,11 @@ namespace ObreNia.Desktop.Views.Pages
                 };
                 creditBadge.Classes.Add("badge");
                 creditBadge.Classes.Add("danger");
-                carePanel.Children.Add(creditBadge);
+                deliveryPanel.Children.Add(creditBadge);
 
                 // The multi-order badge of the order list's row. The group label also goes into the
                 // tooltip, because the inline copy is dimmed and can be crowded out by the column width.
-                var sosBadge = new Border
+                var groupBadge = new Border
                 {
                     HorizontalAlignment = HorizontalAlignment.Left,
                     [!Visual.IsVisibleProperty] = new Binding("AsRow.HasGroupBadge"),
@@ -192,9 +192,9 @@ namespace ObreNia.Desktop.Views.Pages
                         }
                     }
                 };
-                sosBadge.Classes.Add("badge");
-                sosBadge.Classes.Add("info");
-                carePanel.Children.Add(sosBadge);
+                groupBadge.Classes.Add("badge");
+                groupBadge.Classes.Add("info");
+                deliveryPanel.Children.Add(groupBadge);
 
                 // Courier
                 var courierPanel = new StackPanel
@@ -215,14 +215,14 @@ namespace ObreNia.Desktop.Views.Pages
                     [!Visual.IsVisibleProperty] = new Binding("HasCourier")
                 });
 
-                var courierPlate = new TextBlock
+                var courierPhone = new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("CourierPhone"),
                     [!Visual.IsVisibleProperty] = new Binding("HasCourier")
                 };
-                courierPlate.Classes.Add("muted");
-                courierPlate.Classes.Add("small");
-                courierPanel.Children.Add(courierPlate);
+                courierPhone.Classes.Add("muted");
+                courierPhone.Classes.Add("small");
+                courierPanel.Children.Add(courierPhone);
 
                 var noCourierBadge = new Border
                 {
@@ -235,16 +235,16 @@ namespace ObreNia.Desktop.Views.Pages
                 courierPanel.Children.Add(noCourierBadge);
 
                 // Courier location and its age
-                var addressPanel = new StackPanel
+                var locationPanel = new StackPanel
                 {
                     VerticalAlignment = VerticalAlignment.Center,
                     Spacing = 1,
                     [!Visual.IsVisibleProperty] = new Binding("HasCourier")
                 };
-                Grid.SetColumn(addressPanel, 5);
-                grid.Children.Add(addressPanel);
+                Grid.SetColumn(locationPanel, 5);
+                grid.Children.Add(locationPanel);
 
-                addressPanel.Children.Add(new TextBlock
+                locationPanel.Children.Add(new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("LocationText"),
                     FontSize = 12.5,
@@ -253,23 +253,23 @@ namespace ObreNia.Desktop.Views.Pages
 
                 // This and the next TextBlock share LocationAge and use opposite LocationStale
                 // conditions, so exactly one shows: muted when fresh, danger-coloured when stale.
-                var unscheduledDelivery = new TextBlock
+                var freshLocationAge = new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("LocationAge"),
                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Muted"),
                     [!Visual.IsVisibleProperty] = new Binding("LocationStale") { Converter = BoolConverters.Not }
                 };
-                unscheduledDelivery.Classes.Add("small");
-                addressPanel.Children.Add(unscheduledDelivery);
+                freshLocationAge.Classes.Add("small");
+                locationPanel.Children.Add(freshLocationAge);
 
-                var scheduledDelivery = new TextBlock
+                var staleLocationAge = new TextBlock
                 {
                     [!TextBlock.TextProperty] = new Binding("LocationAge"),
                     [!TextBlock.ForegroundProperty] = new DynamicResourceExtension("Danger"),
                     [!Visual.IsVisibleProperty] = new Binding("LocationStale")
                 };
-                scheduledDelivery.Classes.Add("small");
-                addressPanel.Children.Add(scheduledDelivery);
+                staleLocationAge.Classes.Add("small");
+                locationPanel.Children.Add(staleLocationAge);
 
                 // Actions
                 var actionsPanel = new StackPanel
@@ -294,13 +294,13 @@ namespace ObreNia.Desktop.Views.Pages
 
                 // The button's content comes from the view model, so the label can change without
                 // changing this template.
-                var openButton = new Button
+                var assignButton = new Button
                 {
                     [!Button.CommandProperty] = new Binding("AssignCommand"),
                     [!ContentControl.ContentProperty] = new Binding("AssignText")
                 };
-                openButton.Classes.Add("chip");
-                actionsPanel.Children.Add(openButton);
+                assignButton.Classes.Add("chip");
+                actionsPanel.Children.Add(assignButton);
 
                 // The outer Border is the template root, so the "row" style class applies to the
                 // whole row.

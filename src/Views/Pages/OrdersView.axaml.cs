@@ -11,6 +11,6 @@ public partial class OrdersView : UserControl
     /// </summary>
     public OrdersView()
     {
-        Build(null!, this);
+        Build(this);
     }
 }

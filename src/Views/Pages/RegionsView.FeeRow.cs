@@ -11,11 +11,11 @@ namespace ObreNia.Desktop.Views.Pages;
 
 public partial class RegionsView : UserControl
 {
-    private static Control BuildFeeRow(DistrictRowViewModel row) => (Control)RegionsViewXamlBuilder.BuildRegionsView(null!);
+    private static Control BuildFeeRow(DistrictRowViewModel row) => RegionsViewXamlBuilder.CreateFeeRow();
 
     private partial class RegionsViewXamlBuilder
     {
-        public static object BuildRegionsView(IServiceProvider serviceProvider)
+        public static Control CreateFeeRow()
         {
             var row = new Border();
             row.Classes.Add("row");
@@ -98,23 +98,23 @@ public partial class RegionsView : UserControl
             statusPanel.Children.Add(noteText);
 
             // Columns 2 and 3: figures
-            var firstValueText = new TextBlock
+            var restaurantFeeText = new TextBlock
             {
                 VerticalAlignment = VerticalAlignment.Center,
                 FontSize = 13
             };
-            Grid.SetColumn(firstValueText, 2);
-            firstValueText.Bind(TextBlock.TextProperty, ItemBinding("RestaurantFeeText"));
-            grid.Children.Add(firstValueText);
+            Grid.SetColumn(restaurantFeeText, 2);
+            restaurantFeeText.Bind(TextBlock.TextProperty, ItemBinding("RestaurantFeeText"));
+            grid.Children.Add(restaurantFeeText);
 
-            var secondValueText = new TextBlock
+            var surchargeText = new TextBlock
             {
                 VerticalAlignment = VerticalAlignment.Center,
                 FontSize = 13
             };
-            Grid.SetColumn(secondValueText, 3);
-            secondValueText.Bind(TextBlock.TextProperty, ItemBinding("SurchargeText"));
-            grid.Children.Add(secondValueText);
+            Grid.SetColumn(surchargeText, 3);
+            surchargeText.Bind(TextBlock.TextProperty, ItemBinding("SurchargeText"));
+            grid.Children.Add(surchargeText);
 
             // Column 4: actions
             var actionsPanel = new StackPanel

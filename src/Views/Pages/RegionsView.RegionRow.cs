@@ -8,14 +8,14 @@ using ObreNia.Desktop.ViewModels.Pages;
 namespace ObreNia.Desktop.Views.Pages;
 public partial class RegionsView : UserControl
 {
-    private static Control BuildRegionRow(DistrictRowViewModel row) => (Control)RegionsViewXamlBuilder.BuildVisualTree(null!);
+    private static Control BuildRegionRow(DistrictRowViewModel row) => RegionsViewXamlBuilder.CreateRegionRow();
 
     private partial class RegionsViewXamlBuilder
     {
         /// <summary>
         /// Builds one region row; every item binding resolves against the row's DataContext.
         /// </summary>
-        public static object BuildVisualTree(IServiceProvider serviceProvider)
+        public static Control CreateRegionRow()
         {
             var row = new Border();
             row.Classes.Add("row");
@@ -120,9 +120,9 @@ public partial class RegionsView : UserControl
             selectNeighborhoodsButton.Content = "Mahalleleri Seç";
             actionPanel.Children.Add(selectNeighborhoodsButton);
 
-            var toggleButton = CreateActionButton("ToggleIntakeCommand");
-            toggleButton.Bind(ContentControl.ContentProperty, ItemBinding("IntakeActionText"));
-            actionPanel.Children.Add(toggleButton);
+            var toggleIntakeButton = CreateActionButton("ToggleIntakeCommand");
+            toggleIntakeButton.Bind(ContentControl.ContentProperty, ItemBinding("IntakeActionText"));
+            actionPanel.Children.Add(toggleIntakeButton);
 
             var removeButton = CreateActionButton("RemoveCommand");
             removeButton.Content = "Çıkar";

@@ -23,10 +23,10 @@ public partial class RegionsView : UserControl
     /// </summary>
     public RegionsView()
     {
-        InitializeComponent();
+        BuildLayout();
     }
 
-    private void InitializeComponent()
+    private void BuildLayout()
     {
         var root = new StackPanel { Margin = new Thickness(28, 0, 28, 28), Spacing = 16 };
 
