@@ -13,7 +13,7 @@ namespace ObreNia.Desktop.Services.Api;
 /// rapor dosyaları (yolcu manifesti, TÜİK EK-5, ...) ham bayt, MIME türü ve dosya adıyla iner.
 public sealed record DownloadedFile(byte[] Bytes, string ContentType, string? FileName);
 
-/// panel-arayuzu/src/api/client.ts portu: ApiResponse<T> zarfı, JWT anahtarı, dahili API anahtarı,
+/// ApiResponse<T> zarfı, JWT anahtarı, dahili API anahtarı,
 /// hata çözümleme. TÜM HTTP burada — ViewModel'ler bunu çağırır.<para/>
 /// <b>Sessiz hata yutulmaz:</b> aşağıdaki catch'ler (OperationCanceledException /
 /// HttpRequestException / JsonException) API'ye ulaşılamama, zaman aşımı, çözümlenemeyen
@@ -23,7 +23,7 @@ public sealed record DownloadedFile(byte[] Bytes, string ContentType, string? Fi
 /// sorunlar sonradan teşhis edilebilir.
 public sealed class ApiClient : IDisposable
 {
-    /// F20 / F34 — Desktop sürüm header'ı. Tüm isteklere SABİT olarak eklenir;
+    /// Desktop sürüm header'ı. Tüm isteklere SABİT olarak eklenir;
     /// değeri <see cref="AppInfo.Version"/>. Sunucu 426 döndürürse
     /// <see cref="UpdateRequiredSignal"/> tetiklenir ve sonraki istekler kısa devre yapılır.
     public const string VersionHeader = "X-ObreNia-Desktop-Version";
@@ -53,7 +53,7 @@ public sealed class ApiClient : IDisposable
     private readonly HttpClient _http;
 
     /// Connection token state — login sonrası JWT paylaşılır; null ise Desktop token-auth moduna geçmiyor.
-    /// Task #125: panel tek JWT, Desktop de aynı store'dan okuyor.
+    /// Panel tek JWT, Desktop de aynı store'dan okuyor.
     public AuthTokenStore? Tokens { get; }
     /// <summary>
     /// True only when a token store was supplied; the store may still have no token yet.
@@ -362,10 +362,10 @@ public sealed class ApiClient : IDisposable
                             return (string.Join(" ", parts), errorCode);
                     }
 
-                    if (root.TryGetProperty("title", out var titleEl2) &&
-                        titleEl2.ValueKind == JsonValueKind.String &&
-                        !string.IsNullOrWhiteSpace(titleEl2.GetString()))
-                        return (titleEl2.GetString()!, errorCode);
+                    if (root.TryGetProperty("title", out var fallbackTitleEl) &&
+                        fallbackTitleEl.ValueKind == JsonValueKind.String &&
+                        !string.IsNullOrWhiteSpace(fallbackTitleEl.GetString()))
+                        return (fallbackTitleEl.GetString()!, errorCode);
                 }
             }
         }
@@ -394,7 +394,7 @@ public sealed class ApiClient : IDisposable
 }
 
 /// Connection-time JWT container — login yanıtı sonrası set edilir
-/// (Task #125: panel + Desktop tek token paylaşıyor). Thread-safe (single-field assignment, atomic CLR).
+/// (panel + Desktop tek token paylaşıyor). Thread-safe (single-field assignment, atomic CLR).
 public sealed class AuthTokenStore
 {
     private volatile string? _token;

@@ -30,7 +30,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
             Guid.NewGuid(), n.First, n.Last, n.First.ToLowerInvariant() + "@ornek.com",
             $"+90532000{i:00}{10 + i}", i % 3 == 2 ? 2 : 1, i == 3 ? null : (int?)(1 + i % 8),
             "image/jpeg", 2 + i, "TR" + (1000 + i), "A2,B", DateOnly.FromDateTime(DateTime.Today.AddYears(2)),
-            "image/jpeg", "image/jpeg", i % 2 == 0 ? "application/pdf" : null, 4, false)).ToList();
+            "image/jpeg", "image/jpeg", i % 2 == 0 ? "application/pdf" : null, (int)CourierStatus.Active, false)).ToList();
         _restaurants =
         [
             new(Guid.NewGuid(), "Lezzet Durağı", "+905321110011", "Bursa", "Nilüfer", "Özlüce", 4, true, true, null, true),
@@ -62,12 +62,12 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
                 DispatchNotBeforeUtc = DateTimeOffset.UtcNow.AddMinutes(2),
             };
         }
-        _topUps.Add(MakeTopUp(2000, 3, "KC-A1B2C3D4"));
-        _topUps.Add(MakeTopUp(1000, 2, "KC-E5F6G7H8"));
-        _topUps.Add(MakeTopUp(3000, 1, "KC-J9K0L1M2"));
+        _topUps.Add(MakeTopUp(2000, TopUpStatuses.Approved, "KC-A1B2C3D4"));
+        _topUps.Add(MakeTopUp(1000, TopUpStatuses.AwaitingReview, "KC-E5F6G7H8"));
+        _topUps.Add(MakeTopUp(3000, TopUpStatuses.WaitingBankTransfer, "KC-J9K0L1M2"));
         // Older settled requests, so the history runs past one page.
         for (int i = 0; i < 9; i++)
-            _topUps.Add(MakeTopUp(1000 * (1 + i % 3), i == 1 ? 4 : 3, $"KC-00{i}DEMO") with { CreatedAtUtc = DateTimeOffset.UtcNow.AddDays(-8 - 6 * i) });
+            _topUps.Add(MakeTopUp(1000 * (1 + i % 3), i == 1 ? TopUpStatuses.Rejected : TopUpStatuses.Approved, $"KC-00{i}DEMO") with { CreatedAtUtc = DateTimeOffset.UtcNow.AddDays(-8 - 6 * i) });
         _notifications =
         [
             new(Guid.NewGuid(), _couriers[0].Id, _couriers[0].FullName, "Kaza bildirimi",
@@ -133,9 +133,9 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         decimal total = CourierCompanyCreditOptions.ComputeTotalPrice(credits) ?? 0m;
         return new TopUpDto(Guid.NewGuid(), Guid.Empty, "Demo Kurye Firması", reference,
             credits, total, bank.Id, bank.BankName, bank.AccountHolder, bank.MaskedIban,
-            status >= 2 ? "Demo Kurye Firması" : null,
-            status >= 2 ? DateOnly.FromDateTime(DateTime.Today) : default(DateOnly?),
-            null, null, null, false, status, status == 4 ? 4 : default(int?),
+            status >= TopUpStatuses.AwaitingReview ? "Demo Kurye Firması" : null,
+            status >= TopUpStatuses.AwaitingReview ? DateOnly.FromDateTime(DateTime.Today) : default(DateOnly?),
+            null, null, null, false, status, status == TopUpStatuses.Rejected ? 4 : default(int?),
             TurkishLabels.TopUpStatus(status), null, null, null,
             DateTimeOffset.UtcNow.AddDays(-status), null);
     }
@@ -298,7 +298,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         f.FirstName, f.LastName, f.Email, f.Phone, f.VehicleType ?? 1, f.BloodGroup,
         f.Photo?.ContentType, f.ExperienceYears, f.DriverLicenseNumber,
         string.Join(",", f.DriverLicenseClasses), f.DriverLicenseExpiresOn,
-        f.DriverLicenseFront?.ContentType, f.DriverLicenseBack?.ContentType, f.CriminalRecord?.ContentType, 4, false);
+        f.DriverLicenseFront?.ContentType, f.DriverLicenseBack?.ContentType, f.CriminalRecord?.ContentType, (int)CourierStatus.Active, false);
 
     public Task<ApiOutcome<Guid>> CreateCourierAsync(CourierForm form, CancellationToken ct = default)
     {
@@ -335,7 +335,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         if (i < 0) return Fail<bool>("Kurye bulunamadı.");
         if (!active && _orders.Any(o => o.AssignedCourierId == id && o.Status is 4 or 5 or 8))
             return Fail<bool>("Kuryenin aktif paketi var. Önce teslimatın tamamlanmasını bekleyin.");
-        _couriers[i] = _couriers[i] with { Status = active ? 4 : 2 };
+        _couriers[i] = _couriers[i] with { Status = active ? (int)CourierStatus.Active : (int)CourierStatus.Ready };
         return Ok(true, active ? "Kurye aktifleştirildi." : "Kurye pasife alındı.");
     }
 
@@ -425,33 +425,33 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
 
     public Task<ApiOutcome<RestaurantEditDto>> GetRestaurantEditAsync(Guid id, CancellationToken ct = default)
     {
-        CompanyRestaurantDto? r = _restaurants.FirstOrDefault(x => x.Id == id);
-        if (r is null) return Fail<RestaurantEditDto>("Mağaza bulunamadı.");
+        CompanyRestaurantDto? restaurant = _restaurants.FirstOrDefault(x => x.Id == id);
+        if (restaurant is null) return Fail<RestaurantEditDto>("Mağaza bulunamadı.");
         if (_restaurantForms.TryGetValue(id, out var saved))
-            return Ok(new RestaurantEditDto(saved, [], r.HasLogo, saved.Iban is null ? null : MaskIban(saved.Iban), saved.Iban));
+            return Ok(new RestaurantEditDto(saved, [], restaurant.HasLogo, saved.Iban is null ? null : MaskIban(saved.Iban), saved.Iban));
         var edit = new RestaurantRequest
         {
-            Id = r.Id,
-            BusinessName = r.BusinessName,
+            Id = restaurant.Id,
+            BusinessName = restaurant.BusinessName,
             TaxIdentityType = 1,
             TaxIdentityNumber = "1234567890",
             ContactFirstName = "Yetkili",
             ContactLastName = "Kişi",
             ContactEmail = "yetkili@ornek.com",
-            ContactPhone = r.ContactPhone ?? "",
+            ContactPhone = restaurant.ContactPhone ?? "",
             ActivityIds = [Activities[0].Id],
             Address = new AddressDto
             {
-                City = r.City ?? "",
-                District = r.District ?? "",
-                Neighborhood = r.Neighborhood ?? "",
+                City = restaurant.City ?? "",
+                District = restaurant.District ?? "",
+                Neighborhood = restaurant.Neighborhood ?? "",
                 AddressLine = "Örnek Cad. No:1",
                 Latitude = 40.19m,
                 Longitude = 29.06m,
             },
         };
         return Ok(new RestaurantEditDto(edit, [], true, "TR36 **** **** **** **** **12",
-                                        "TR360001000000000000000012"));
+                                        SampleIban));
     }
 
     /// <summary>The store form as last saved, by store; the password is not kept.</summary>
@@ -488,11 +488,11 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
 
     public Task<ApiOutcome<OverdraftDto>> GetOverdraftAsync(Guid id, CancellationToken ct = default)
     {
-        CompanyRestaurantDto? r = _restaurants.FirstOrDefault(x => x.Id == id);
-        return r is null
+        CompanyRestaurantDto? restaurant = _restaurants.FirstOrDefault(x => x.Id == id);
+        return restaurant is null
             ? Fail<OverdraftDto>("Mağaza bulunamadı.")
-            : Ok(new OverdraftDto(r.BusinessName, 320, _overdrafts.TryGetValue(id, out var o) ? o.Limit : 500,
-                OverdraftDebt: 0m, o.Free));
+            : Ok(new OverdraftDto(restaurant.BusinessName, 320, _overdrafts.TryGetValue(id, out var overdraft) ? overdraft.Limit : 500,
+                OverdraftDebt: 0m, overdraft.Free));
     }
 
     public Task<ApiOutcome<decimal?>> SetRestaurantFeeAsync(Guid id, decimal? amount, CancellationToken ct = default)
@@ -921,7 +921,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     public Task<ApiOutcome<TopUpDto>> CreateTopUpAsync(int creditCount, Guid bankAccountId, CancellationToken ct = default)
     {
         BankAccountDto bank = _banks.FirstOrDefault(x => x.Id == bankAccountId) ?? _banks[0];
-        var topUp = MakeTopUp(creditCount, 1, "KC-" + Guid.NewGuid().ToString("N")[..8].ToUpperInvariant()) with
+        var topUp = MakeTopUp(creditCount, TopUpStatuses.WaitingBankTransfer, CourierCompanyCreditOptions.ReferencePrefix + Guid.NewGuid().ToString("N")[..CourierCompanyCreditOptions.ReferenceCodeLength].ToUpperInvariant()) with
         {
             BankAccountId = bank.Id,
             BankName = bank.BankName,
@@ -940,7 +940,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
         if (form.Receipt is not null) _receipts[id] = form.Receipt;
         _topUps[index] = _topUps[index] with
         {
-            Status = 2, StatusText = TurkishLabels.TopUpStatus(2), SenderName = form.SenderName,
+            Status = TopUpStatuses.AwaitingReview, StatusText = TurkishLabels.TopUpStatus(TopUpStatuses.AwaitingReview), SenderName = form.SenderName,
             TransferDate = form.TransferDate, HasReceipt = form.Receipt is not null,
         };
         return Ok(_topUps[index], "Bildiriminiz alındı. Ödemeniz kontrol edildikten sonra onaylanacaktır.");
@@ -950,7 +950,7 @@ public sealed class DemoPanelApi : IPanelApi, IAuthApi, ICompanyApi, ITrackingAp
     {
         int index = _topUps.FindIndex(x => x.Id == id);
         if (index < 0) return Fail<TopUpDto>("Talep bulunamadı.");
-        _topUps[index] = _topUps[index] with { Status = 5, StatusText = TurkishLabels.TopUpStatus(5) };
+        _topUps[index] = _topUps[index] with { Status = TopUpStatuses.Cancelled, StatusText = TurkishLabels.TopUpStatus(TopUpStatuses.Cancelled) };
         return Ok(_topUps[index], "Kontör yükleme talebi iptal edildi.");
     }
 

@@ -126,21 +126,21 @@ public sealed class HttpPanelApi : IPanelApi, IDisposable
         // session together.
         if (_client.Tokens is not null)
         {
-            var token = await _client.SendAsync<DesktopLogin>(HttpMethod.Post, "api/desktop/v1/auth/login",
+            var login = await _client.SendAsync<DesktopLogin>(HttpMethod.Post, "api/desktop/v1/auth/login",
                 new { phone, password, rememberMe = remember }, ct);
-            if (!token.IsSuccess || token.Value is null)
-                return ApiOutcome<LoginSession>.Fail(token.Error ?? "Giriş yapılamadı.");
-            _client.Tokens.Set(token.Value.Token, token.Value.ExpiresAtUtc);
-            _session = token.Value.Session;
+            if (!login.IsSuccess || login.Value is null)
+                return ApiOutcome<LoginSession>.Fail(login.Error ?? "Giriş yapılamadı.");
+            _client.Tokens.Set(login.Value.Token, login.Value.ExpiresAtUtc);
+            _session = login.Value.Session;
             // "Remember" is honoured only where saved sessions are supported; in every other case
             // any earlier saved session is cleared, so an old token is not reused on the next
             // start.
             _remembered = remember && SavedSession.IsSupported;
             if (_remembered)
-                SavedSession.Save(token.Value.Token, token.Value.ExpiresAtUtc, token.Value.Session);
+                SavedSession.Save(login.Value.Token, login.Value.ExpiresAtUtc, login.Value.Session);
             else
                 SavedSession.Clear();
-            outcome = ApiOutcome<LoginSession>.Ok(token.Value.Session, token.Message);
+            outcome = ApiOutcome<LoginSession>.Ok(login.Value.Session, login.Message);
         }
         else
         {
@@ -285,7 +285,7 @@ public sealed class HttpPanelApi : IPanelApi, IDisposable
     {
         var result = await _client.GetAsync<List<CourierDto>>(Company("couriers"), ct);
         return result.IsSuccess
-            ? ApiOutcome<List<CourierDto>>.Ok(result.Value!.Where(x => !x.IsDeleted && x.Status != 0).ToList())
+            ? ApiOutcome<List<CourierDto>>.Ok(result.Value!.Where(x => !x.IsDeleted && x.Status != (int)CourierStatus.Deleted).ToList())
             : result;
     }
 
@@ -320,9 +320,9 @@ public sealed class HttpPanelApi : IPanelApi, IDisposable
         // Enums are sent as their integer values, and optional fields that are not set are left
         // out of the form entirely.
         if (form.VehicleType is { } vehicle)
-            content.Add(Text(((int)vehicle).ToString()), "VehicleType");
+            content.Add(Text(vehicle.ToString()), "VehicleType");
         if (form.BloodGroup is { } blood)
-            content.Add(Text(((int)blood).ToString()), "BloodGroup");
+            content.Add(Text(blood.ToString()), "BloodGroup");
         content.Add(Text(form.Tckn), "Tckn");
         content.Add(Text(form.Iban), "Iban");
         if (form.ExperienceYears is { } years)
@@ -342,7 +342,7 @@ public sealed class HttpPanelApi : IPanelApi, IDisposable
 
     public Task<ApiOutcome<bool>> SetCourierActiveAsync(Guid id, bool active, CancellationToken ct = default)
         => _client.SendActionAsync(HttpMethod.Post, Company($"couriers/{id}/status"),
-            new { status = active ? 4 : 2 }, ct);
+            new { status = active ? (int)CourierStatus.Active : (int)CourierStatus.Ready }, ct);
 
     // ---- İşletmeler ----
 
