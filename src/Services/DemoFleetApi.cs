@@ -46,13 +46,13 @@ public sealed class DemoFleetApi
     /// these fields or the courier list changes the whole fleet. Next(10, 99) yields 10 to 98, so
     /// the suffix is always two digits.
     /// </summary>
-    private Sim Make(string name, string? order, string? restaurant, int? status, int vehicle, bool offline = false) => new()
+    private Sim Make(string name, string? orderNumber, string? restaurant, int? status, int vehicle, bool offline = false) => new()
     {
         Name = name,
         Phone = "0532 000 00 " + _random.Next(10, 99),
         Lat = Jitter(40.19), Lng = Jitter(29.06),
         DestLat = Jitter(40.19), DestLng = Jitter(29.06),
-        Order = order, Restaurant = restaurant,
+        OrderNumber = orderNumber, Restaurant = restaurant,
         Status = status, Vehicle = vehicle, Offline = offline,
     };
 
@@ -66,7 +66,7 @@ public sealed class DemoFleetApi
         /// </summary>
         public Guid Id = Guid.NewGuid();
         public double Lat, Lng, DestLat, DestLng;
-        public string? Order, Restaurant;
+        public string? OrderNumber, Restaurant;
         public int? Status;
         public int Vehicle;
         public bool Offline;
@@ -108,7 +108,7 @@ public sealed class DemoFleetApi
         // Offline couriers are still returned at their frozen position, with their stale timestamp.
         return ApiOutcome<IReadOnlyList<CourierLocation>>.Ok(_couriers.Select(c => new CourierLocation(
             c.Id, c.Name, c.Phone, c.Lat, c.Lng, c.Offline ? _staleAt : now,
-            IsBusy: c.Status is not null, OrderStatus: c.Status, OrderNumber: c.Order, RestaurantName: c.Restaurant,
+            IsBusy: c.Status is not null, OrderStatus: c.Status, OrderNumber: c.OrderNumber, RestaurantName: c.Restaurant,
             VehicleType: c.Vehicle, DestinationLatitude: c.Status is null ? null : c.DestLat,
             DestinationLongitude: c.Status is null ? null : c.DestLng)).ToList());
     }

@@ -64,17 +64,17 @@ public sealed class ReportBuilder
  /// encoded, as Kpi, Table and Heading produce it.
  /// </summary>
  public string PrintPage(string title,string rangeText,string bodyHtml)=>
-  "<!doctype html><html lang=\"tr\"><head><meta charset=\"utf-8\"><title>"+E(title)+" – TalneTia</title><style>"+Css+"</style></head><body>"+
-  "<h1>"+E(title)+"</h1><div class=\"muted\">TalneTia Kurye Firma Paneli · "+E(rangeText)+" · Oluşturulma: "+E(Format.DateTime(DateTimeOffset.UtcNow))+"</div>"+
+  "<!doctype html><html lang=\"tr\"><head><meta charset=\"utf-8\"><title>"+Encode(title)+" – TalneTia</title><style>"+Css+"</style></head><body>"+
+  "<h1>"+Encode(title)+"</h1><div class=\"muted\">TalneTia Kurye Firma Paneli · "+Encode(rangeText)+" · Oluşturulma: "+Encode(Format.DateTime(DateTimeOffset.UtcNow))+"</div>"+
   bodyHtml+"<script>window.addEventListener('load',function(){setTimeout(function(){window.print()},300)})</script></body></html>";
 
- public string Kpi(string label,string value)=>$"<div class=\"kpi\"><span class=\"muted\">{E(label)}</span><b>{E(value)}</b></div>";
+ public string Kpi(string label,string value)=>$"<div class=\"kpi\"><span class=\"muted\">{Encode(label)}</span><b>{Encode(value)}</b></div>";
  public string Table(IReadOnlyList<string> headers,IEnumerable<IReadOnlyList<string>> rows,bool lastRowTotal=false)
  {
   var sb=new StringBuilder("<table><thead><tr>");
   // A header starting with "r:" marks a right-aligned column; the prefix is cut off before it is
   // shown, so "r:Tutar" shows "Tutar".
-  foreach(var h in headers) sb.Append(h.StartsWith("r:")?"<th class=\"r\">"+E(h[2..])+"</th>":"<th>"+E(h)+"</th>");
+  foreach(var h in headers) sb.Append(h.StartsWith("r:")?"<th class=\"r\">"+Encode(h[2..])+"</th>":"<th>"+Encode(h)+"</th>");
   sb.Append("</tr></thead><tbody>");
   var list=rows.ToList();
   for(int i=0;i<list.Count;i++)
@@ -83,14 +83,14 @@ public sealed class ReportBuilder
    // nothing is styled.
    sb.Append(lastRowTotal&&i==list.Count-1?"<tr class=\"total\">":"<tr>");
    // Cells beyond the header count are still written, only left-aligned.
-   for(int c=0;c<list[i].Count;c++)sb.Append(headers.Count>c&&headers[c].StartsWith("r:")?"<td class=\"r\">"+E(list[i][c])+"</td>":"<td>"+E(list[i][c])+"</td>");
+   for(int c=0;c<list[i].Count;c++)sb.Append(headers.Count>c&&headers[c].StartsWith("r:")?"<td class=\"r\">"+Encode(list[i][c])+"</td>":"<td>"+Encode(list[i][c])+"</td>");
    sb.Append("</tr>");
   }
   return sb.Append("</tbody></table>").ToString();
  }
- public string Heading(string text)=>"<h2>"+E(text)+"</h2>";
+ public string Heading(string text)=>"<h2>"+Encode(text)+"</h2>";
  /// <summary>
  /// Null turns into an empty string, so missing values make empty cells rather than errors.
  /// </summary>
- static string E(string? s)=>WebUtility.HtmlEncode(s??"");
+ static string Encode(string? s)=>WebUtility.HtmlEncode(s??"");
 }

@@ -29,14 +29,14 @@ public static class TurkishLabels
     /// </summary>
     public static string Vehicle(int vehicle)=>vehicle==2?"Arabalı kurye":"Motor kurye";
 
-    public static string RuleSummary(RegionPricingDto r)
-    {var amount=Format.Money(r.FeeAmount??0m);
+    public static string RuleSummary(RegionPricingDto rule)
+    {var amount=Format.Money(rule.FeeAmount??0m);
      // With per-kilometre pricing and KilometerPricing 2, the fee comes from elsewhere, so no
      // amount is shown.
-     if(r.PricingModel==2&&r.KilometerPricing==2)return"Kilometre Başı · Dinamik";
+     if(rule.PricingModel==2&&rule.KilometerPricing==2)return"Kilometre Başı · Dinamik";
      // The base fee is shown only when positive, for example "base + amount/km"; other models show
      // the model name and the amount.
-     return r.PricingModel==2?"Kilometre Başı · "+(r.BaseFeeAmount>0?Format.Money(r.BaseFeeAmount)+" + ":"")+amount+"/km":PricingModel(r.PricingModel)+" · "+amount;}
+     return rule.PricingModel==2?"Kilometre Başı · "+(rule.BaseFeeAmount>0?Format.Money(rule.BaseFeeAmount)+" + ":"")+amount+"/km":PricingModel(rule.PricingModel)+" · "+amount;}
     public static string SalaryPeriod(int period)=>period switch
     {
         1=>"Günlük",

@@ -133,11 +133,11 @@ public static class AppLog
             lock (Gate)
             {
                 if (!File.Exists(PendingPath)) return;
-                var all = File.ReadAllLines(PendingPath).Skip(count).ToArray();
+                var remaining = File.ReadAllLines(PendingPath).Skip(count).ToArray();
                 // If the count covers every line, the file is deleted so that later counts start
                 // from zero.
-                if (all.Length == 0) File.Delete(PendingPath);
-                else File.WriteAllLines(PendingPath, all, Encoding.UTF8);
+                if (remaining.Length == 0) File.Delete(PendingPath);
+                else File.WriteAllLines(PendingPath, remaining, Encoding.UTF8);
             }
         }
         catch { }

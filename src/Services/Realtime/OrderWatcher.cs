@@ -14,7 +14,7 @@ public sealed class OrderWatcher : IDisposable
     private readonly Func<bool> _isRealtimeConnected;
     private readonly DispatcherTimer _timer = new() { Interval = TimeSpan.FromSeconds(15) };
     private readonly Dictionary<Guid, string> _known = new();
-    private bool _baseline;
+    private bool _hasBaseline;
     private bool _busy;
 
     public OrderWatcher(AppServices services, Func<bool> isRealtimeConnected)
@@ -32,14 +32,14 @@ public sealed class OrderWatcher : IDisposable
         // ticks never overlap. The hub announces orders itself, so the first poll after it drops
         // takes a fresh baseline instead of announcing them again.
         if (_busy) return;
-        if (_isRealtimeConnected()) { _baseline = false; return; }
+        if (_isRealtimeConnected()) { _hasBaseline = false; return; }
         _busy = true;
         try
         {
             var today = Clock.IstanbulToday;
             // Only the first 50 of today's orders are compared; anything beyond that is never
             // fingerprinted.
-            var result = await ((IOrdersApi)_services.Api).ListOrdersAsync(today, today, 50);
+            var result = await _services.Api.ListOrdersAsync(today, today, 50);
             if (!result.IsSuccess) return;
             foreach (OrderListItemDto order in result.Value)
             {
@@ -50,7 +50,7 @@ public sealed class OrderWatcher : IDisposable
                 {
                     // The first successful poll only records the baseline, so existing orders do
                     // not set off a new-order sound at startup.
-                    if (_baseline) _services.Events.RaiseOrderCreated(order.RestaurantName, order.OrderNumber);
+                    if (_hasBaseline) _services.Events.RaiseOrderCreated(order.RestaurantName, order.OrderNumber);
                 }
                 else if (previous != fingerprint)
                 {
@@ -59,7 +59,7 @@ public sealed class OrderWatcher : IDisposable
                 _known[order.OrderId] = fingerprint;
             }
             // A failed fetch returns before this point and leaves the baseline unset.
-            _baseline = true;
+            _hasBaseline = true;
         }
         finally
         {

@@ -12,7 +12,7 @@ namespace ObreNia.Desktop.Services.Realtime;
 /// <summary>Şirket hub kanalı: sipariş olaylarını dinler. Olaylar UI thread'ine gider.</summary>
 public sealed class RealtimeService : IAsyncDisposable
 {
-    private readonly ApiClient _api;
+    private readonly ApiClient _client;
     private readonly Guid _companyId;
     private readonly AppEvents _events;
     private HubConnection? _connection;
@@ -20,7 +20,7 @@ public sealed class RealtimeService : IAsyncDisposable
 
     public RealtimeService(ApiClient client, Guid companyId, AppEvents events)
     {
-        _api = client;
+        _client = client;
         _companyId = companyId;
         _events = events;
     }
@@ -39,15 +39,15 @@ public sealed class RealtimeService : IAsyncDisposable
 
     private async Task ConnectLoopAsync(CancellationToken ct)
     {
-        var url = new Uri(_api.BaseAddress, $"api/internal/hubs/courier-company?companyId={_companyId}&desktopVersion={Uri.EscapeDataString(AppInfo.Version)}");
+        var url = new Uri(_client.BaseAddress, $"api/internal/hubs/courier-company?companyId={_companyId}&desktopVersion={Uri.EscapeDataString(AppInfo.Version)}");
 
         _connection = new HubConnectionBuilder()
             .WithUrl(url, options =>
             {
-                if (!string.IsNullOrEmpty(_api.InternalKey))
-                    options.Headers["X-Internal-Api-Key"] = _api.InternalKey!;
+                if (!string.IsNullOrEmpty(_client.InternalKey))
+                    options.Headers["X-Internal-Api-Key"] = _client.InternalKey!;
                 options.Headers["X-ObreNia-Desktop-Version"] = AppInfo.Version;
-                var tokens = _api.Tokens;
+                var tokens = _client.Tokens;
                 if (tokens is not null)
                     options.AccessTokenProvider = () => Task.FromResult<string?>(tokens.Token);
             })
