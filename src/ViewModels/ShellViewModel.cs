@@ -357,7 +357,6 @@ public sealed partial class ShellViewModel : ViewModelBase, IDisposable
         try
         {
             var fetch = await _api.GetPhotoAsync(_cts.Token);
-            byte[] bytes;
             // A failed fetch or an empty byte array clears the photo, so HasNoPhoto becomes true
             // and the view can fall back to the initials.
             if (!fetch.IsSuccess || fetch.Value is not { Length: > 0 } photo)
@@ -365,8 +364,7 @@ public sealed partial class ShellViewModel : ViewModelBase, IDisposable
                 Photo = null;
                 return;
             }
-            bytes = photo;
-            using var stream = new MemoryStream(bytes);
+            using var stream = new MemoryStream(photo);
             Photo = new Bitmap(stream);
         }
         catch (Exception error) when (error is OperationCanceledException or ArgumentException or InvalidOperationException)

@@ -7,7 +7,7 @@ using ObreNia.Desktop.Services.Updates;
 namespace ObreNia.Desktop.ViewModels;
 
 /// <summary>
-/// S9.V09 — desteklenmeyen sürüm için tam ekran "Güncelleme gerekli" kilit
+/// Desteklenmeyen sürüm için tam ekran "Güncelleme gerekli" kilit
 /// ekranı. Tek görevi: kullanıcıyı güncellemeye yönlendirmek.
 /// </summary>
 public sealed partial class UpdateRequiredViewModel : ViewModelBase

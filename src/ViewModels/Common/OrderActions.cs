@@ -37,9 +37,7 @@ public static class OrderGroupActions
                 "Siparişler tek tek dağıtılacak.", "Çöz", "Vazgeç", destructive: false))
             return false;
 
-        // Api is cast to IOrdersApi; it throws InvalidCastException if that interface is not
-        // implemented.
-        var result = await ((IOrdersApi)services.Api).DissolveOrderGroupAsync(groupId);
+        var result = await services.Api.DissolveOrderGroupAsync(groupId);
         if (!result.IsSuccess)
         {
             services.Toasts.Error("İşlem tamamlanamadı", result.Error);

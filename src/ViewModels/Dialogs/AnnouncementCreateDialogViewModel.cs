@@ -76,8 +76,8 @@ public sealed partial class AnnouncementCreateDialogViewModel : DialogViewModel
             Error = outcome.Error;
             return;
         }
-        // Only couriers with Status 4 are listed, matching the filter in the assign dialog.
-        foreach (var courier in outcome.Value!.Where(c => c.Status == 4))
+        // Only active couriers are listed, matching the filter in the assign dialog.
+        foreach (var courier in outcome.Value!.Where(c => c.Status == (int)CourierStatus.Active))
             Couriers.Add(new SelectableCourier(courier.Id, courier.FullName));
     }
 

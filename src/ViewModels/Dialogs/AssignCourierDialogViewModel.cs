@@ -66,7 +66,7 @@ public sealed partial class AssignCourierDialogViewModel : DialogViewModel
         // and Ş order correctly.
         var culture = CultureInfo.GetCultureInfo("tr-TR");
         Couriers = outcome.Value!
-            .Where(c => c.Status == 4)
+            .Where(c => c.Status == (int)CourierStatus.Active)
             .OrderBy(c => c.FullName, StringComparer.Create(culture, ignoreCase: true))
             .Select(c => new CourierOption(c.Id, c.FullName + " — " + Format.Phone(c.Phone)))
             .ToList();

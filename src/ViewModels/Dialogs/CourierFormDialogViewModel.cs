@@ -56,23 +56,23 @@ public sealed partial class CourierFormDialogViewModel : DialogViewModel
 
     private void Load(CourierDetailDto detail)
     {
-        var c = detail.Courier;
-        FirstName = c.FirstName;
-        LastName = c.LastName;
-        Email = c.Email ?? "";
-        Phone = Format.Phone(c.Phone);
+        var courier = detail.Courier;
+        FirstName = courier.FirstName;
+        LastName = courier.LastName;
+        Email = courier.Email ?? "";
+        Phone = Format.Phone(courier.Phone);
         // A stored blood group that matches no option leaves the selection null, which step 1
         // validation then rejects until one is picked.
-        SelectedBlood = BloodOptions.FirstOrDefault(x => x.Value == c.BloodGroup);
-        SelectedVehicle = VehicleOptions.FirstOrDefault(x => x.Value == c.VehicleType) ?? VehicleOptions[0];
+        SelectedBlood = BloodOptions.FirstOrDefault(x => x.Value == courier.BloodGroup);
+        SelectedVehicle = VehicleOptions.FirstOrDefault(x => x.Value == courier.VehicleType) ?? VehicleOptions[0];
         Tckn = detail.MaskedTckn ?? "";
         Iban = detail.Iban ?? "";
-        ExperienceText = c.ExperienceYears?.ToString() ?? "";
-        LicenseNumber = c.DriverLicenseNumber ?? "";
-        LicenseExpires = c.DriverLicenseExpiresOn?.ToDateTime(TimeOnly.MinValue);
+        ExperienceText = courier.ExperienceYears?.ToString() ?? "";
+        LicenseNumber = courier.DriverLicenseNumber ?? "";
+        LicenseExpires = courier.DriverLicenseExpiresOn?.ToDateTime(TimeOnly.MinValue);
         // Stored classes are a comma list; matching ignores case and surrounding spaces, and names
         // not in the known list are dropped on the next save.
-        var selected = (c.DriverLicenseClasses ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        var selected = (courier.DriverLicenseClasses ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         foreach (var cls in LicenseClasses)
             cls.IsSelected = selected.Contains(cls.Text, StringComparer.OrdinalIgnoreCase);
     }
@@ -255,17 +255,17 @@ public sealed partial class CourierFormDialogViewModel : DialogViewModel
         {
             // Edit mode is decided by whether a detail was passed in, so an existing courier is
             // updated by its Id and a missing detail always creates a new one.
-            var r = _detail == null
-                ? await ((ICouriersApi)_services.Api).CreateCourierAsync(form)
-                : await ((ICouriersApi)_services.Api).UpdateCourierAsync(_detail.Courier.Id, form);
-            if (!r.IsSuccess)
+            var outcome = _detail == null
+                ? await _services.Api.CreateCourierAsync(form)
+                : await _services.Api.UpdateCourierAsync(_detail.Courier.Id, form);
+            if (!outcome.IsSuccess)
             {
                 // On failure the dialog stays open with the server's message, so the user can
                 // correct and resubmit.
-                Error = r.Error ?? "Kurye kaydedilemedi.";
+                Error = outcome.Error ?? "Kurye kaydedilemedi.";
                 return;
             }
-            _services.Toasts.Success("Başarılı", r.Message ?? (IsEdit ? "Kurye güncellendi." : "Kurye kaydedildi. Mobil uygulama girişine hazır."));
+            _services.Toasts.Success("Başarılı", outcome.Message ?? (IsEdit ? "Kurye güncellendi." : "Kurye kaydedildi. Mobil uygulama girişine hazır."));
             // The change event is raised only after a successful save, so other views reload only
             // when the record has actually changed.
             _services.Events.RaiseCouriersChanged();

@@ -2,6 +2,7 @@ using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ObreNia.Desktop.Models;
+using ObreNia.Desktop.Models.Api;
 using ObreNia.Desktop.Services;
 using ObreNia.Desktop.Services.UI;
 using ObreNia.Desktop.ViewModels.Common;
@@ -58,10 +59,10 @@ public sealed partial class MultiOrderDialogViewModel : DialogViewModel
             return;
         }
 
-        // Only couriers with status 4 can be chosen. Names are sorted case-insensitively under
+        // Only active couriers can be chosen. Names are sorted case-insensitively under
         // Turkish rules, so "İ" and "ı" land where Turkish readers expect them.
         Couriers = outcome.Value!
-            .Where(x => x.Status == 4)
+            .Where(x => x.Status == (int)CourierStatus.Active)
             .OrderBy(x => x.FullName, StringComparer.Create(CultureInfo.GetCultureInfo("tr-TR"), true))
             .Select(x => new CourierOption(x.Id, $"{x.FullName} — {Format.Phone(x.Phone)}"))
             .ToList();

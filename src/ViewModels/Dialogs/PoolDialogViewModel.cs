@@ -79,7 +79,7 @@ public sealed partial class PoolDialogViewModel : DialogViewModel
             return;
         }
 
-        var trLocale = StringComparer.Create(
+        var turkishComparer = StringComparer.Create(
             System.Globalization.CultureInfo.GetCultureInfo("tr-TR"),
             ignoreCase: true);
 
@@ -88,7 +88,7 @@ public sealed partial class PoolDialogViewModel : DialogViewModel
         // case-insensitive comparison.
         foreach (var restaurant in restaurants.Result.Value!
             .Where(x => x.Status is 2 or 4)
-            .OrderBy(x => x.BusinessName, trLocale))
+            .OrderBy(x => x.BusinessName, turkishComparer))
         {
             // Id is copied into a local so each row's callback captures its own store id.
             var id = restaurant.Id;
@@ -106,8 +106,8 @@ public sealed partial class PoolDialogViewModel : DialogViewModel
         // toggling it changes all of them.
         foreach (var district in regions.Result.Value!
             .GroupBy(x => (x.Province, x.District))
-            .OrderBy(g => g.Key.Province, trLocale)
-            .ThenBy(g => g.Key.District, trLocale))
+            .OrderBy(g => g.Key.Province, turkishComparer)
+            .ThenBy(g => g.Key.District, turkishComparer))
         {
             var rows = district.ToList();
             Districts.Add(

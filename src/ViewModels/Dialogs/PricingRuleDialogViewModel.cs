@@ -21,7 +21,7 @@ public sealed partial class PricingRuleDialogViewModel : DialogViewModel
     /// <summary>En fazla 20 kademe.</summary>
     private const int MaxTiers = 20;
 
-    private static readonly Regex Decimal = new(@"^\d+([.,]\d{1,2})?$");
+    private static readonly Regex DecimalPattern = new(@"^\d+([.,]\d{1,2})?$");
     /// <summary>
     /// The Turkish culture is used for the comma decimal separator in "0.##" output and for
     /// Turkish-aware, case-insensitive name sorting.
@@ -84,12 +84,12 @@ public sealed partial class PricingRuleDialogViewModel : DialogViewModel
         var first = regions[0];
         // This counts distinct districts, so several neighbourhoods of one district still show a
         // single "Province / District" subtitle.
-        var district = regions.Select(x => x.District).Distinct().Count();
+        var districtCount = regions.Select(x => x.District).Distinct().Count();
 
         Title = general ? "Toplu Fiyat Kuralı" : "İlçe Ücretleri";
         Subtitle = general
             ? "Girdiğiniz kural çalışma planınızdaki tüm ilçelere, Sabit Ücret ise tüm kuryelerinize uygulanır."
-            : district == 1 ? $"{first.Province} / {first.District}" : $"{district} ilçe";
+            : districtCount == 1 ? $"{first.Province} / {first.District}" : $"{districtCount} ilçe";
         PrimaryText = "Ücretleri Kaydet";
         PrimaryCommand = new AsyncRelayCommand(SaveAsync);
         // Clearing is offered only when at least one region is district-level, meaning its
@@ -1149,11 +1149,11 @@ public sealed partial class PricingRuleDialogViewModel : DialogViewModel
             return label + " eksik.";
         // The regex admits only digits with at most two decimals after a single '.' or ','.
         // Thousands separators such as "1.000,50" are rejected before TryParseMoney runs.
-        if (!Decimal.IsMatch(trimmed) || !ObreNia.Desktop.Validation.TurkishValidators.TryParseMoney(trimmed, out fee))
+        if (!DecimalPattern.IsMatch(trimmed) || !ObreNia.Desktop.Validation.TurkishValidators.TryParseMoney(trimmed, out fee))
             return "Geçerli bir ücret girin.";
         if (fee < 0)
             return "Ücret negatif olamaz.";
-        if (fee > 999_999.99m)
+        if (fee > ObreNia.Desktop.Validation.TurkishValidators.MaxFee)
             return "Ücret en fazla 999.999,99 ₺ olabilir.";
         return null;
     }
@@ -1196,7 +1196,7 @@ public sealed partial class PricingRuleDialogViewModel : DialogViewModel
                     return null;
                 }
 
-                if (!Decimal.IsMatch(text) || !ObreNia.Desktop.Validation.TurkishValidators.TryParseMoney(text, out var parsed) || parsed <= 0)
+                if (!DecimalPattern.IsMatch(text) || !ObreNia.Desktop.Validation.TurkishValidators.TryParseMoney(text, out var parsed) || parsed <= 0)
                 {
                     error = "Son kademeden önceki kademelere geçerli bir üst sınır kilometresi girin.";
                     return null;

@@ -45,7 +45,7 @@ public sealed partial class RestaurantFeeDialogViewModel : DialogViewModel
                 return;
             }
             // The upper bound is inclusive: 999999.99 passes, 1000000 is refused.
-            if (parsed > 999_999.99m)
+            if (parsed > TurkishValidators.MaxFee)
             {
                 Error = "Ücret en fazla 999.999,99 ₺ olabilir.";
                 return;

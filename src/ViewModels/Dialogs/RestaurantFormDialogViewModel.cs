@@ -174,45 +174,45 @@ public sealed partial class RestaurantFormDialogViewModel : DialogViewModel
 
     private async Task LoadEditAsync(RestaurantEditDto edit)
     {
-        var r = edit.Restaurant;
+        var restaurant = edit.Restaurant;
         // While set, the province/district change handlers skip clearing lists and firing loads,
         // so the stored district and neighborhood are not wiped when the province is restored; it
         // must be reset to false at the end or later user picks stop cascading.
         _loadingLocation = true;
-        ContactFirstName = r.ContactFirstName;
-        ContactLastName = r.ContactLastName;
-        ContactEmail = r.ContactEmail;
-        ContactPhone = Format.Phone(r.ContactPhone);
+        ContactFirstName = restaurant.ContactFirstName;
+        ContactLastName = restaurant.ContactLastName;
+        ContactEmail = restaurant.ContactEmail;
+        ContactPhone = Format.Phone(restaurant.ContactPhone);
         Iban = edit.Iban ?? "";
-        BusinessName = r.BusinessName;
-        SelectedTaxType = TaxTypes.FirstOrDefault(x => x.Value == r.TaxIdentityType) ?? TaxTypes[0];
-        TaxNumber = r.TaxIdentityNumber;
+        BusinessName = restaurant.BusinessName;
+        SelectedTaxType = TaxTypes.FirstOrDefault(x => x.Value == restaurant.TaxIdentityType) ?? TaxTypes[0];
+        TaxNumber = restaurant.TaxIdentityNumber;
         foreach (var activity in Activities)
-            activity.IsSelected = _activityIds.TryGetValue(activity.Text, out var id) && r.ActivityIds.Contains(id);
+            activity.IsSelected = _activityIds.TryGetValue(activity.Text, out var id) && restaurant.ActivityIds.Contains(id);
 
-        PostalCode = r.Address.PostalCode ?? "";
-        AddressLine = r.Address.AddressLine;
-        FormattedAddress = r.Address.FormattedAddress;
-        Latitude = (double)r.Address.Latitude;
-        Longitude = (double)r.Address.Longitude;
+        PostalCode = restaurant.Address.PostalCode ?? "";
+        AddressLine = restaurant.Address.AddressLine;
+        FormattedAddress = restaurant.Address.FormattedAddress;
+        Latitude = (double)restaurant.Address.Latitude;
+        Longitude = (double)restaurant.Address.Longitude;
 
         // City, district and neighborhood are matched by label, ignoring case, because the saved
         // address holds names rather than ids; if a name no longer matches, the selection stays
         // null and step 3 validation asks the user to pick again.
-        var province = Provinces.FirstOrDefault(x => string.Equals(x.Label, r.Address.City, StringComparison.OrdinalIgnoreCase));
+        var province = Provinces.FirstOrDefault(x => string.Equals(x.Label, restaurant.Address.City, StringComparison.OrdinalIgnoreCase));
         SelectedProvince = province;
-        if (province?.Value is int pid)
+        if (province?.Value is int provinceId)
         {
             // Districts are loaded here and awaited, rather than through
             // OnSelectedProvinceChanged, so the saved district can be selected only after its list
             // exists.
-            Districts = await FetchAsync(() => _services.Api.GetDistrictsAsync(pid));
-            var district = Districts.FirstOrDefault(x => string.Equals(x.Label, r.Address.District, StringComparison.OrdinalIgnoreCase));
+            Districts = await FetchAsync(() => _services.Api.GetDistrictsAsync(provinceId));
+            var district = Districts.FirstOrDefault(x => string.Equals(x.Label, restaurant.Address.District, StringComparison.OrdinalIgnoreCase));
             SelectedDistrict = district;
-            if (district?.Value is int did)
+            if (district?.Value is int districtId)
             {
-                Neighborhoods = await FetchAsync(() => _services.Api.GetLocalitiesAsync(did));
-                SelectedNeighborhood = Neighborhoods.FirstOrDefault(x => string.Equals(x.Label, r.Address.Neighborhood, StringComparison.OrdinalIgnoreCase));
+                Neighborhoods = await FetchAsync(() => _services.Api.GetLocalitiesAsync(districtId));
+                SelectedNeighborhood = Neighborhoods.FirstOrDefault(x => string.Equals(x.Label, restaurant.Address.Neighborhood, StringComparison.OrdinalIgnoreCase));
             }
         }
 

@@ -105,8 +105,8 @@ public sealed partial class StartTopUpDialogViewModel : DialogViewModel
         var price = PriceText(count);
         string? badge = count switch
         {
-            10000 => "İndirimli",
-            30000 => "En avantajlı",
+            CourierCompanyCreditOptions.MidTierMinCreditCount => "İndirimli",
+            CourierCompanyCreditOptions.TopTierMinCreditCount => "En avantajlı",
             _ => null
         };
         return new TopUpPackage(count, label, price, badge);
@@ -155,7 +155,7 @@ public sealed partial class StartTopUpDialogViewModel : DialogViewModel
         {
             // Custom amounts must lie in 1..100000; text that is not an integer or falls outside
             // that range is rejected before any request is sent.
-            if (!int.TryParse(CustomText, out count) || count < 1 || count > 100000)
+            if (!int.TryParse(CustomText, out count) || count < CourierCompanyCreditOptions.MinCustomCreditCount || count > CourierCompanyCreditOptions.MaxCustomCreditCount)
             {
                 Error = "Kontör adedi 1 ile 100.000 arasında olmalıdır.";
                 return;

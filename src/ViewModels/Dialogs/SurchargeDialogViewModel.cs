@@ -65,7 +65,7 @@ public sealed partial class SurchargeDialogViewModel : DialogViewModel
             Error = "İlave ücret negatif olamaz.";
             return;
         }
-        if (amount > 999999.99m)
+        if (amount > TurkishValidators.MaxFee)
         {
             Error = "İlave ücret en fazla 999.999,99 ₺ olabilir.";
             return;

@@ -30,26 +30,26 @@ public sealed class WorkInfoDialogViewModel : DialogViewModel
     public List<ShiftItem> Shifts { get; }
     public bool NoShifts { get; }
 
-    public WorkInfoDialogViewModel(CourierDetailReportDto r)
+    public WorkInfoDialogViewModel(CourierDetailReportDto report)
     {
         Title = "Çalışma Bilgileri";
-        Subtitle = r.CourierName;
+        Subtitle = report.CourierName;
         PrimaryText = "Kapat";
         SecondaryText = null;
         PrimaryCommand = new RelayCommand(() => Close(true));
 
-        FirstLogin = r.FirstLoginAtUtc is DateTimeOffset f
+        FirstLogin = report.FirstLoginAtUtc is DateTimeOffset f
             ? Format.DateTime(f) : "–";
-        LastLogin = r.LastLoginAtUtc is DateTimeOffset l
+        LastLogin = report.LastLoginAtUtc is DateTimeOffset l
             ? Format.DateTime(l) : "–";
-        LoginCountText = $"{r.LoginCount} kez";
+        LoginCountText = $"{report.LoginCount} kez";
 
         Averages =
         [
-            new AverageItem("Kabul → Varış",  Avg(r.AverageAcceptToArrivalMinutes)),
-            new AverageItem("Varış → Alma",   Avg(r.AverageArrivalToPickupMinutes)),
-            new AverageItem("Alma → Teslim",  Avg(r.AveragePickupToDeliveryMinutes)),
-            new AverageItem("Açılış → Teslim", Avg(r.AverageOpenToDeliveryMinutes))
+            new AverageItem("Kabul → Varış",  Avg(report.AverageAcceptToArrivalMinutes)),
+            new AverageItem("Varış → Alma",   Avg(report.AverageArrivalToPickupMinutes)),
+            new AverageItem("Alma → Teslim",  Avg(report.AveragePickupToDeliveryMinutes)),
+            new AverageItem("Açılış → Teslim", Avg(report.AverageOpenToDeliveryMinutes))
         ];
 
         // Son girişleri gün gün grupla (en yeni gün üstte).
@@ -57,7 +57,7 @@ public sealed class WorkInfoDialogViewModel : DialogViewModel
         // Logins are grouped after conversion, so day boundaries follow the converted local time.
         // Day holds the unpadded day of month, for example "7", while Weekday is a full label like
         // "07 ... 2024 ...".
-        LoginDays = r.Logins
+        LoginDays = report.Logins
             .Select(Clock.ToIstanbul)
             .GroupBy(x => x.Date)
             .OrderByDescending(g => g.Key)
@@ -69,24 +69,23 @@ public sealed class WorkInfoDialogViewModel : DialogViewModel
             .ToList();
         // This uses the period total rather than the list, so an empty list with a nonzero count
         // does not show the empty state.
-        NoLogins = r.LoginCount == 0;
+        NoLogins = report.LoginCount == 0;
         // The note appears only when the total count exceeds the listed logins, which means Logins
         // holds just the most recent subset of the period.
-        LoginNote = r.LoginCount > r.Logins.Count
-            ? $"Son {r.Logins.Count} giriş gösteriliyor (dönemde toplam {r.LoginCount})."
+        LoginNote = report.LoginCount > report.Logins.Count
+            ? $"Son {report.Logins.Count} giriş gösteriliyor (dönemde toplam {report.LoginCount})."
             : "";
 
-        Shifts = r.Shifts.Select(s =>
+        Shifts = report.Shifts.Select(s =>
         {
             var date = Format.Date(s.WorkDate);
             // The colon is escaped so it is read as a literal in the custom time format.
             var window = $"{s.StartTime:HH\\:mm}-{s.EndTime:HH\\:mm}";
-            var status = s.Status;
             var checkIn = s.CheckedInAtUtc is DateTimeOffset c
                 ? Format.DateTime(c) : "–";
             // The two flags come from an exact match on the status text. Any other status sets
             // neither flag.
-            return new ShiftItem(date, window, status, checkIn,
+            return new ShiftItem(date, window, s.Status, checkIn,
                 s.Status == "Giriş yapıldı",
                 s.Status == "Kaçırıldı");
         }).ToList();

@@ -3,7 +3,7 @@ using ObreNia.Desktop.Services;
 
 namespace ObreNia.Desktop.ViewModels.Pages;
 
-/// <summary>S6.1.4 — bir duyurunun listesindeki salt okunur satırı.</summary>
+/// <summary>Bir duyurunun listesindeki salt okunur satırı.</summary>
 public sealed class AnnouncementRowViewModel
 {
     public AnnouncementRowViewModel(AnnouncementListItemDto item)

@@ -100,11 +100,11 @@ public sealed partial class EarningsReportViewModel : ReportBaseViewModel
 
         // Only packages already paid count toward the average: delivered minus pending per
         // courier, summed.
-        var paidWorked = items.Sum(x => x.DeliveredCount - x.PendingCount);
+        var paidPackages = items.Sum(x => x.DeliveredCount - x.PendingCount);
         // Average cost covers package earnings plus salary over paid packages, rounded half away
         // from zero to 2 decimals. Example: 1000 + 500 over 300 paid gives 5.00. With no paid
         // packages it shows zero rather than dividing.
-        AverageText = Format.Money(paidWorked > 0 ? Math.Round((earning + salary) / paidWorked, 2, MidpointRounding.AwayFromZero) : 0);
+        AverageText = Format.Money(paidPackages > 0 ? Math.Round((earning + salary) / paidPackages, 2, MidpointRounding.AwayFromZero) : 0);
         // The Turkish culture is fixed here so km values always use a comma decimal separator,
         // matching the "0,0" fallbacks.
         var tr = CultureInfo.GetCultureInfo("tr-TR");

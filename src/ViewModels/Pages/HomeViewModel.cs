@@ -26,14 +26,14 @@ public sealed partial class HomeViewModel : PageViewModel
     public ObservableCollection<PerfItem> StorePerformance { get; } = new();
     public ObservableCollection<PerfItem> CourierPerformance { get; } = new();
 
-    [ObservablePropertyAttribute] private string _creditText = "—";
-    [ObservablePropertyAttribute] private string _deliveredText = "—";
-    [ObservablePropertyAttribute] private string _deliveredCaption = "";
-    [ObservablePropertyAttribute] private string _couriersText = "—";
-    [ObservablePropertyAttribute] private string _couriersCaption = "";
-    [ObservablePropertyAttribute] private string _ordersText = "—";
-    [ObservablePropertyAttribute] private string _ordersCaption = "";
-    [ObservablePropertyAttribute] private string _poolSummary = "";
+    [ObservableProperty] private string _creditText = "—";
+    [ObservableProperty] private string _deliveredText = "—";
+    [ObservableProperty] private string _deliveredCaption = "";
+    [ObservableProperty] private string _couriersText = "—";
+    [ObservableProperty] private string _couriersCaption = "";
+    [ObservableProperty] private string _ordersText = "—";
+    [ObservableProperty] private string _ordersCaption = "";
+    [ObservableProperty] private string _poolSummary = "";
 
     public bool NoStorePerformance => StorePerformance.Count == 0;
     public bool NoCourierPerformance => CourierPerformance.Count == 0;
@@ -117,13 +117,13 @@ public sealed partial class HomeViewModel : PageViewModel
 
                 // Havuz özeti tarih filtresi uygulanmadan, teslim edilmemiş ve
                 // iptal olmamış siparişlerden hesaplanır.
-                var allOrders = ordersTask.Result.Value
+                var openOrders = ordersTask.Result.Value
                     .Where(o => o.Status is not (6 or 7))
                     .ToList();
-                var unassigned = allOrders.Where(o => !o.AssignedCourierId.HasValue).ToList();
+                var unassigned = openOrders.Where(o => !o.AssignedCourierId.HasValue).ToList();
                 // The three pool figures add up to the number of listed records: unassigned +
                 // assigned + completed/cancelled.
-                PoolSummary = $"{unassigned.Count} atanmamış · {allOrders.Count - unassigned.Count} atanmış · {ordersTask.Result.Value.Count - allOrders.Count} tamamlanan/iptal";
+                PoolSummary = $"{unassigned.Count} atanmamış · {openOrders.Count - unassigned.Count} atanmış · {ordersTask.Result.Value.Count - openOrders.Count} tamamlanan/iptal";
             }
             else
                 error ??= ordersTask.Result.Error;

@@ -6,7 +6,7 @@ using ObreNia.Desktop.ViewModels.Common;
 
 namespace ObreNia.Desktop.ViewModels.Pages;
 
-/// <summary>Liste satırı — kaza / gecikme olayları (ADMIN 20.2).</summary>
+/// <summary>Liste satırı — kaza / gecikme olayları.</summary>
 public sealed class NotificationRowViewModel
 {
     public NotificationRowViewModel(NotificationDto notification) => Notification = notification;
@@ -29,7 +29,7 @@ public sealed class NotificationRowViewModel
 }
 
 /// <summary>
-/// Bildirimler — <c>GET /api/notifications</c> (ADMIN 20.1 · 20.2). Açılınca liste yenilenir
+/// Bildirimler — <c>GET /api/notifications</c>. Açılınca liste yenilenir
 /// ve tüm bildirimler görüldü olarak işaretlenir.
 /// </summary>
 public sealed partial class NotificationsViewModel : PageViewModel

@@ -110,7 +110,7 @@ public sealed partial class OrdersViewModel : PageViewModel
         // would double every refresh.
         if (!_subscribed)
         {
-            Services.Events.OrderCreated += OnOrderEvent;
+            Services.Events.OrderCreated += OnOrderCreated;
             Services.Events.OrderUpdated += OnOrderUpdated;
             _subscribed = true;
         }
@@ -123,13 +123,13 @@ public sealed partial class OrdersViewModel : PageViewModel
         _timer.Stop();
         if (_subscribed)
         {
-            Services.Events.OrderCreated -= OnOrderEvent;
+            Services.Events.OrderCreated -= OnOrderCreated;
             Services.Events.OrderUpdated -= OnOrderUpdated;
             _subscribed = false;
         }
     }
 
-    private void OnOrderEvent(string? restaurant, string? number) => ScheduleRefresh();
+    private void OnOrderCreated(string? restaurant, string? number) => ScheduleRefresh();
     private void OnOrderUpdated(Guid id) => ScheduleRefresh();
 
     /// <summary>
@@ -239,8 +239,7 @@ public sealed partial class OrdersViewModel : PageViewModel
 
     private async Task LoadOverdueAsync()
     {
-        var r = await Services.Api.GetOverdueAsync();
-        ApplyOverdue(r);
+        ApplyOverdue(await Services.Api.GetOverdueAsync());
     }
 
     private void ApplyOverdue(ApiOutcome<System.Collections.Generic.List<OverdueOrderDto>> result)

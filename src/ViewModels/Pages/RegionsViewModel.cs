@@ -69,9 +69,9 @@ public sealed partial class RegionsViewModel : PageViewModel
 
     /// <summary>Firma modeli: ücret türü tüm ilçelerde aynı. İlçe fiyatları düzenlenirken bu tür
     /// kilitlenir (ilçe bazında tür değiştirmek yok).</summary>
-    public (int PricingModel, int? KilometrePrice)? FirmRule =>
+    public (int PricingModel, int? KilometerPricing)? FirmRule =>
         Districts.Select(x => x.Region).Where(x => x.HasRule)
-            .Select(x => ((int, int?)?)((int)x.PricingModel!.Value, x.KilometerPricing)).FirstOrDefault();
+            .Select(x => ((int, int?)?)(x.PricingModel!.Value, x.KilometerPricing)).FirstOrDefault();
 
     /// <summary>İlçe fiyatları tablodan her zaman düzenlenebilir.</summary>
     public bool CanEditDistrictPrices => true;

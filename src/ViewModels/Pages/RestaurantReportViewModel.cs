@@ -108,10 +108,10 @@ public sealed partial class RestaurantReportViewModel : ReportBaseViewModel
 
     protected override async Task LoadReportAsync(DateOnly from, DateOnly to)
     {
-        var t = await Services.Api.GetRestaurantsAsync(from, to);
+        var outcome = await Services.Api.GetRestaurantsAsync(from, to);
         // On failure the previous _data and groups stay on screen, and only the error is shown.
-        if (!t.IsSuccess) { ErrorMessage = t.Error; return; }
-        _data = t.Value;
+        if (!outcome.IsSuccess) { ErrorMessage = outcome.Error; return; }
+        _data = outcome.Value;
         Apply();
     }
 

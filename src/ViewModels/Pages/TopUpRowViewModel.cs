@@ -31,10 +31,10 @@ public sealed class TopUpRowViewModel
     /// <summary>
     /// Status codes: 3 approved, 4 rejected, 2 pending; 1 and 5 are shown as neutral.
     /// </summary>
-    public bool IsApproved => TopUp.Status == 3;
-    public bool IsRejected => TopUp.Status == 4;
-    public bool IsPending => TopUp.Status == 2;
-    public bool IsNeutral => TopUp.Status is 1 or 5;
+    public bool IsApproved => TopUp.Status == TopUpStatuses.Approved;
+    public bool IsRejected => TopUp.Status == TopUpStatuses.Rejected;
+    public bool IsPending => TopUp.Status == TopUpStatuses.AwaitingReview;
+    public bool IsNeutral => TopUp.Status is TopUpStatuses.WaitingBankTransfer or TopUpStatuses.Cancelled;
     /// <summary>
     /// The reason is looked up only for rejected requests; any other status gives an empty string.
     /// </summary>
@@ -42,7 +42,7 @@ public sealed class TopUpRowViewModel
     public bool HasReject => IsRejected;
 
     /// <summary>Talep açılabiliyor mu.</summary>
-    public bool CanOpen => TopUp.Status is 1 or 4;
+    public bool CanOpen => TopUp.Status is TopUpStatuses.WaitingBankTransfer or TopUpStatuses.Rejected;
 
     public bool HasReceipt => TopUp.HasReceipt;
 

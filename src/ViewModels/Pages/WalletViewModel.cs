@@ -287,13 +287,13 @@ public sealed partial class WalletViewModel : PageViewModel
 /// <summary>Kötü hava dönemlerinden biri: durum, başlangıç/bitiş ve teslim edilen sipariş sayısı.</summary>
 public sealed partial class WeatherPeriodRowViewModel
 {
-    private readonly System.Func<WeatherPeriodRowViewModel, System.Threading.Tasks.Task> _detail;
+    private readonly System.Func<WeatherPeriodRowViewModel, System.Threading.Tasks.Task> _showDetail;
 
     public WeatherPeriodRowViewModel(
         BadWeatherPeriodDto period,
-        System.Func<WeatherPeriodRowViewModel, System.Threading.Tasks.Task> detail)
+        System.Func<WeatherPeriodRowViewModel, System.Threading.Tasks.Task> showDetail)
     {
-        _detail = detail;
+        _showDetail = showDetail;
         Period = period;
     }
 
@@ -308,5 +308,5 @@ public sealed partial class WeatherPeriodRowViewModel
     public string SearchText => $"{StatusText} {StartText} {EndText}";
 
     [RelayCommand]
-    private System.Threading.Tasks.Task Detail() => _detail(this);
+    private System.Threading.Tasks.Task Detail() => _showDetail(this);
 }
