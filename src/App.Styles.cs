@@ -35,10 +35,10 @@ public partial class App : Application
     /// </summary>
     public override void Initialize()
     {
-       InitializeLayout();
+       InitializeThemeAndStyles();
     }
 
-    private void InitializeLayout()
+    private void InitializeThemeAndStyles()
     {
         // Default follows the operating system setting, which picks the Light or Dark dictionary
         // in CreateResources at runtime.

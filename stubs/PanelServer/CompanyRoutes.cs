@@ -81,7 +81,7 @@ static class CompanyRoutes
         }
         c.MapPost("couriers", (HttpRequest r) => SaveCourier(r, null));
         c.MapPut("couriers/{id:guid}", (HttpRequest r, Guid id) => SaveCourier(r, id));
-        c.MapPost("couriers/{id:guid}/status", async (Guid id, Body b) => Send(await api.SetCourierActiveAsync(id, b.Status == 4)));
+        c.MapPost("couriers/{id:guid}/status", async (Guid id, Body b) => Send(await api.SetCourierActiveAsync(id, b.Status == (int)CourierStatus.Active)));
         c.MapDelete("couriers/{id:guid}", async (Guid id) => Send(await api.DeleteCourierAsync(id)));
 
         c.MapGet("restaurants", async () => Get(await api.ListRestaurantsAsync()));
