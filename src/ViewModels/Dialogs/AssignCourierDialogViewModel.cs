@@ -90,7 +90,7 @@ public sealed partial class AssignCourierDialogViewModel : DialogViewModel
                 "capacity_exceeded", "Kapasite aşımı", "Yine de ata", "Vazgeç");
             // A declined confirmation closes nothing and shows no error; the dialog stays open for
             // another choice.
-            if (outcome.Code == "confirm_declined") return;
+            if (outcome.Code == ConfirmRetry.Declined) return;
             if (!outcome.IsSuccess)
             {
                 Error = outcome.Error;

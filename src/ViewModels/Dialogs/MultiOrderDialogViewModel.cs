@@ -125,7 +125,7 @@ public sealed partial class MultiOrderDialogViewModel : DialogViewModel
     private Task FinishAsync(ApiOutcome<bool> result, string fallback)
     {
         // A declined confirmation is not an error: the dialog stays open and shows no message.
-        if (result.Code == "confirm_declined")
+        if (result.Code == ConfirmRetry.Declined)
             return Task.CompletedTask;
 
         if (!result.IsSuccess)
